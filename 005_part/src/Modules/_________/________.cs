@@ -1,0 +1,12 @@
+using System.Xml.Serialization;
+
+namespace БК
+{
+    [XmlRoot]
+    public class Документ : SerializableObject
+    {
+        public Документ()
+        {
+        }
+    }
+}

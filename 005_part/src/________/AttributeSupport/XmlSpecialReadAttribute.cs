@@ -1,0 +1,16 @@
+using System;
+
+namespace ALNORIX
+{
+    /// <summary>
+    /// Аннотация свойства объекта класса <see cref="SerializableObject"/>
+    /// </summary>
+    internal class XmlSpecialReadAttribute : System.Attribute
+    {
+        public XmlSpecialReadAttribute()
+        {
+
+        }
+
+    }
+}

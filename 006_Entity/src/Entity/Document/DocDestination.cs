@@ -1,0 +1,9 @@
+namespace EAN13Lib
+{
+    public enum DocDestination
+    {
+        MySelft,
+        WifeOrHusband,
+        Child
+    }
+}

@@ -1,0 +1,8 @@
+namespace EAN13Lib
+{
+    public enum DocType //Тип документа
+    {
+        Specify, //Справочная
+        Usually //Обычная
+    }
+}
