@@ -87,7 +87,7 @@ namespace EAN13Lib.Data
             DaysCountInCurrentYear = "0".Replicate(3 - DaysCountInCurrentYear.Length) + DaysCountInCurrentYear;
             sb.Append(DaysCountInCurrentYear);
 
-            sb.Append((DocumentDate.Year - 2014).ToString());
+            sb.Append(((DocumentDate.Year - 2014) % 10).ToString());
 
             sb.Append(SectionNumber);
 
@@ -114,7 +114,7 @@ namespace EAN13Lib.Data
             barCode3.IsRecentlyPassport = Byte.Parse(data.Substring(4, 1)) == 1;
             barCode3.DaysCountInCurrentYear = UInt32.Parse(data.Substring(5, 3));
             var yearOfDoc = Int32.Parse(data.Substring(8, 1));
-            barCode3.DocumentDate = new DateTime(2014 + yearOfDoc, 1, 1).AddDays(barCode3.DaysCountInCurrentYear);
+            barCode3.DocumentDate = new DateTime(2014 + yearOfDoc + (DateTime.Today.Year - 2014 - yearOfDoc) / 10 * 10, 1, 1).AddDays(barCode3.DaysCountInCurrentYear);
             barCode3.SectionNumber = Byte.Parse(data.Substring(9, 1));
             var pageNumber = Byte.Parse(data.Substring(10, 2));
             barCode3.IsLastPageInSection = false;            

@@ -1,4 +1,4 @@
-namespace Contracts
+namespace ZendaRen.SpravkaBK.Contracts
 {
     public abstract class BaseZipArc
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-namespace Contracts
+namespace ZendaRen.SpravkaBK.Contracts
 {
     public enum ZipType
     {
