@@ -8,9 +8,9 @@ using System.Windows.Controls;
 using CladrBrowser;
 using System.ObjectModel.DataProcessing;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     public sealed class Адрес : SerializableObject, CladrBrowser.ИнтерфейсАдреса, IEquatable<Адрес>
     {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ObjectModel.DataProcessing;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>
     /// Модель данных паспорта.

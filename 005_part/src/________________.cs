@@ -4,7 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.ObjectModel.DataProcessing;
 
-namespace ALNORIX
+namespace БК
 {
     [XmlRoot("Паспорт")]
     internal class ПаспортЗаявителя : Паспорт

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>
     /// Логика взаимодействия для StartupWindow.xaml
@@ -37,7 +37,7 @@ namespace ALNORIX
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
 		
-            StringCollection s = ALNORIX.Properties.Settings.Default.ПоследниеФайлы;
+            StringCollection s = БК.Properties.Settings.Default.ПоследниеФайлы;
 			
             if ((s != null) && (s.Count > 0))
             {

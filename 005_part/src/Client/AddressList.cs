@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using CladrBrowser;
 using Cladr;
 
-namespace ALNORIX
+namespace БК
 {
     public static class AddressList
     {

@@ -12,9 +12,9 @@ using System.Windows.Input;
 using System.Reflection;
 using log4net;
 
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
 	/// <summary>
     /// Окно с редактором коллекции объектов произвольного типа
@@ -454,7 +454,7 @@ namespace ALNORIX
                         }
                     ))
                     {
-                        if (MessageBox.Show(ALNORIX.Properties.Resources.ИмеютсяНезаполненныеОбязательныеПоля, ALNORIX.Properties.Resources.Внимание, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel)
+                        if (MessageBox.Show(БК.Properties.Resources.ИмеютсяНезаполненныеОбязательныеПоля, БК.Properties.Resources.Внимание, MessageBoxButton.OKCancel, MessageBoxImage.Question) == MessageBoxResult.Cancel)
                         {
                             return;
                         }
@@ -473,7 +473,7 @@ namespace ALNORIX
                     {
                         MessageBox.Show(
                             String.Format("Недопустимое значение \"{0}\" в поле \"{1}\".\nСохранение невозможно.", badProp.GetValue(SerializableObject.GetPropertyOwner(item, badProp)), badProp.DisplayName),
-                            ALNORIX.Properties.Resources.Ошибка,
+                            БК.Properties.Resources.Ошибка,
                             MessageBoxButton.OK,
                             MessageBoxImage.Error
                         );

@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     [Description("Доход, полученный от продажи квартиры")]
     [XmlRoot("Доход")]

@@ -7,9 +7,9 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     [Description("Доход, полученный от сдачи транспортного средства в аренду")]
     [XmlRoot("Доход")]

@@ -6,9 +6,7 @@ namespace БК.МодельДанных.Прочее
     using System.ObjectModel.DataProcessing;
     using System.Runtime.InteropServices;
     using System.Windows;
-    using Базы.Триады;
     using БК.МодельДанных.Управление;
-    using Shared.Service;
     using ZendaRen.SpravkaBK.Reporting;
     using System.Xml.Serialization;
 

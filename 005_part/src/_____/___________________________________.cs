@@ -6,9 +6,9 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     [Description("Доход, полученный от продажи ценных бумаг")]
     [XmlRoot("Доход")]

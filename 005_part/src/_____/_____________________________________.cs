@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Serialization;
 
-namespace ALNORIX
+namespace БК
 {
     [Description("Доход, полученный от сдачи квартиры в аренду")]
     [XmlRoot("Доход")]

@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 
-namespace ALNORIX
+namespace БК
 {
     [Description("Доход, полученный от продажи земельного участка")]
     [XmlRoot("Доход")]

@@ -8,8 +8,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Xml.Serialization;
 using log4net;
-using БК.Коллекции;
-using БК.МодельДанных.ТипыДанных;
 using БК.МодельДанных.Управление;
 using System.ObjectModel.DataProcessing.Converters;
 

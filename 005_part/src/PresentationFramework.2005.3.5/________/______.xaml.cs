@@ -16,7 +16,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using БК.Converters;
 using БК.Help;
-using БК.MLB;
 using BindingOperations = System.Windows.Data.BindingOperations;
 using DataGrid = System.ObjectModel.DataProcessing.UI.DataGrid;
 using DataGridCell = System.ObjectModel.DataProcessing.UI.DataGridCell;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using KBCommon.Data;
 using БК.МодельДанных.Имущество;
 using БК.МодельДанных.Управление;
 using РезультатПроверки = System.ObjectModel.DataProcessing.Tuple<System.ObjectModel.DataProcessing.DataErrorInfoState, string, string, object>;

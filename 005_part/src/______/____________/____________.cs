@@ -7,14 +7,14 @@ using System.ComponentModel;
 using System.Windows;
 using System.Linq;
 using log4net;
-using ALNORIX.МодельДанных.Счета;
-using ALNORIX.МодельДанных.Управление;
-using ALNORIX.МодельДанных.Имущество;
+using БК.МодельДанных.Счета;
+using БК.МодельДанных.Управление;
+using БК.МодельДанных.Имущество;
 using System.Text;
 using System.Xml.Serialization;
-using ALNORIX.МодельДанных.Расходы;
+using БК.МодельДанных.Расходы;
 
-namespace ALNORIX.МодельДанных.ЦенныеБумаги
+namespace БК.МодельДанных.ЦенныеБумаги
 {
     /// <summary>
     /// Участие в коммерческих организациях и фондах

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>
     /// Аннотация свойства объекта класса <see cref="SerializableObject"/>

@@ -1,6 +1,6 @@
 using System;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>
     /// Аннотация свойства объекта класса <see cref="SerializableObject"/>

@@ -1,6 +1,6 @@
 using System;
 
-namespace ALNORIX
+namespace БК
 {
     [System.AttributeUsage(System.AttributeTargets.All, AllowMultiple = true)]
     internal class XmlElementTypeSelectorAttribute : System.Attribute

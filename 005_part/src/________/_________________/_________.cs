@@ -1,13 +1,13 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using INamedXmlSerializable = ALNORIX.МодельДанных.Управление.INamedXmlSerializable;
+using INamedXmlSerializable = БК.МодельДанных.Управление.INamedXmlSerializable;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;
 using Bold = System.Windows.Documents.Bold;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>Класс типа 'ИнойДоход'.</summary>
     /// <attent>Элемент класса не имеет вложенных элементов</attent>
@@ -22,7 +22,7 @@ namespace ALNORIX
         {
             get
             {
-                return ALNORIX.ВидДохода.ИнойДоход;
+                return БК.ВидДохода.ИнойДоход;
             }
             set
             {

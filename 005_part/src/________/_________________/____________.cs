@@ -9,7 +9,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using log4net;
 
-namespace ALNORIX
+namespace БК
 {
     using System.ObjectModel.DataProcessing;
 

@@ -1,16 +1,16 @@
 using System;
 using System.Xml;
-using ALNORIX.Converters;
-using ALNORIX.МодельДанных.Управление;
+using БК.Converters;
+using БК.МодельДанных.Управление;
 using System.Windows;
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>Место работы</summary>
     public sealed class МестоРаботы
-        : ALNORIX.SerializableObject
+        : БК.SerializableObject
     {
         #region FIELDS
 

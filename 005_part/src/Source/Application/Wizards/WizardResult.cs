@@ -1,4 +1,4 @@
-namespace ALNORIX.Wizards
+namespace БК.Wizards
 {
     public class WizardReturnEventArgs<T>
     {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using KBCommon.Data;
 using БК.МодельДанных.Имущество;
 using БК.МодельДанных.Управление;
 using b = БК.МодельДанных;

@@ -3,7 +3,6 @@ using System.ObjectModel.DataProcessing;
 using БК;
 using System.Xml.Serialization;
 using System.Windows;
-using Базы.Триады;
 using СтатусСохранения = System.ObjectModel.DataProcessing.SaveStatus;
 using Dt = System.DateTime;
 using Nt = System.Nullable<System.DateTime>;
@@ -12,11 +11,7 @@ using System.Xml.XPath;
 using System.ObjectModel;
 using System.Security;
 using System.Security.Policy;
-using Shared.Service;
-using Models;
 using System.Xml.Xsl;
-using Shared.Application;
-
 namespace БК
 {
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using log4net;
 
-namespace ALNORIX
+namespace БК
 {
 	using System.ObjectModel.DataProcessing;
 

@@ -1,16 +1,16 @@
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 using System.ObjectModel.DataProcessing;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 
-namespace ALNORIX.МодельДанных.Доходы
+namespace БК.МодельДанных.Доходы
 {
     /// <summary>Класс типа 'ИнойДоходПрочее'.</summary>
     /// <attent>Элемент класса не имеет вложенных элементов</attent>
     [XmlRoot("Доход")]
-    public class ИнойДоходПрочее : ALNORIX.ИнойДоход
+    public class ИнойДоходПрочее : БК.ИнойДоход
     {
         /// <summary>Категория иного дохода</summary>
         /// <para>Обязательно для заполнения</para>

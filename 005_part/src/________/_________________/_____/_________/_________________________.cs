@@ -4,17 +4,17 @@ using System.Xml.Serialization;
 using System;
 using System.Windows;
 using log4net;
-using ALNORIX.МодельДанных.Имущество;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Имущество;
+using БК.МодельДанных.Управление;
 using System.Collections.Generic;
 using Bold = System.Windows.Documents.Bold;
 using Run = System.Windows.Documents.Run;
 using System.Collections;
 using System.Linq;
 
-namespace ALNORIX.МодельДанных.Доходы
+namespace БК.МодельДанных.Доходы
 {
-    public abstract class ДоходСвязанныйСИмуществом : ALNORIX.ИнойДоход
+    public abstract class ДоходСвязанныйСИмуществом : БК.ИнойДоход
     {
         /// <summary>
         /// Регистратор для протоколирования ошибок
@@ -174,13 +174,13 @@ namespace ALNORIX.МодельДанных.Доходы
 
         protected ДоходСвязанныйСИмуществом()
         {
-            Собственность = new ALNORIX.МодельДанных.Имущество.Собственность();
+            Собственность = new БК.МодельДанных.Имущество.Собственность();
         }
 
         protected ДоходСвязанныйСИмуществом(Type filter)
             : base(filter)
         {
-            Собственность = new ALNORIX.МодельДанных.Имущество.Собственность();
+            Собственность = new БК.МодельДанных.Имущество.Собственность();
         }
 
     }

@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace ALNORIX.МодельДанных.Доходы
+namespace БК.МодельДанных.Доходы
 {
-    using ALNORIX.МодельДанных.Управление;
+    using БК.МодельДанных.Управление;
 
     /// <summary>Класс типа 'ДоходПолученныйВПорядкеДарения'.</summary>
     /// <attent>Элемент класса не имеет вложенных элементов</attent>
@@ -22,11 +22,11 @@ namespace ALNORIX.МодельДанных.Доходы
         [Browsable(false)]
         [Хранение]
         [ReadOnly(true)]
-        public override ALNORIX.ВидИногоДохода ВидИногоДохода
+        public override БК.ВидИногоДохода ВидИногоДохода
         {
             get
             {
-                return ALNORIX.ВидИногоДохода.ДоходПолученныйВПорядкеДарения;
+                return БК.ВидИногоДохода.ДоходПолученныйВПорядкеДарения;
             }
             set
             {

@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Documents;
-using ALNORIX.МодельДанных.Доходы;
-using ALNORIX.МодельДанных.Управление;
-using ВидИногоДохода = ALNORIX.ВидИногоДохода;
+using БК.МодельДанных.Доходы;
+using БК.МодельДанных.Управление;
+using ВидИногоДохода = БК.ВидИногоДохода;
 using System.ComponentModel;
 using Bold = System.Windows.Documents.Bold;
 using Run = System.Windows.Documents.Run;
@@ -10,7 +10,7 @@ using System.Xml.Serialization;
 using System.ObjectModel.DataProcessing;
 using Converters = System.ObjectModel.DataProcessing.Converters;
 
-namespace ALNORIX
+namespace БК
 {
     /// <summary>Класс типа 'ДоходПолученныйОтПродажиИмущества'.</summary>
     /// <attent>Элемент класса не имеет вложенных элементов</attent>

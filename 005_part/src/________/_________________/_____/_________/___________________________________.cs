@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
 
-namespace ALNORIX.МодельДанных.Доходы
+namespace БК.МодельДанных.Доходы
 {
-    using ALNORIX.МодельДанных.Управление;
+    using БК.МодельДанных.Управление;
 
     /// <summary>Класс типа 'ДоходПолученныйВПорядкеНаследования'.</summary>
     /// <attent>Элемент класса не имеет вложенных элементов</attent>
@@ -22,11 +22,11 @@ namespace ALNORIX.МодельДанных.Доходы
         [ReadOnly(true)]
         [Browsable(false)]
         [Хранение]
-        public override ALNORIX.ВидИногоДохода ВидИногоДохода
+        public override БК.ВидИногоДохода ВидИногоДохода
         {
             get
             {
-                return ALNORIX.ВидИногоДохода.ДоходПолученныйВПорядкеНаследования;
+                return БК.ВидИногоДохода.ДоходПолученныйВПорядкеНаследования;
             }
             set
             {

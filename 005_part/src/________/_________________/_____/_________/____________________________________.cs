@@ -7,10 +7,10 @@ using System.Windows;
 using System.Xml.Serialization;
 using log4net;
 using System.ObjectModel.DataProcessing;
-using ALNORIX.МодельДанных.Управление;
+using БК.МодельДанных.Управление;
 using Converters = System.ObjectModel.DataProcessing.Converters;
 
-namespace ALNORIX.МодельДанных.Доходы
+namespace БК.МодельДанных.Доходы
 {
     /// <summary>
     /// Доход для представления в диалоге редактирования.
