@@ -8,7 +8,6 @@ namespace БК.МодельДанных.Прочее
     using System.Windows;
     using Базы.Триады;
     using БК.МодельДанных.Управление;
-    using Shared.Service;
     using ZendaRen.SpravkaBK.Reporting;
     using System.Xml.Serialization;
 

@@ -10,7 +10,6 @@ using System.Security.Principal;
 using System.Xml;
 using System.Collections;
 using System.Runtime;
-using Shared.Service;
 using Базы.Триады;
 using System.Windows.Controls;
 using 
@@ -19,7 +18,6 @@ using System.Windows.Threading;
 using System.Windows.Navigation;
 using System.ObjectModel.DataProcessing;
 using CladrBrowser;
-using Shared.Application;
 using MDITWrapper;
 
 namespace БК

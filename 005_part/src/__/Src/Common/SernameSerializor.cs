@@ -12,10 +12,8 @@ using System.Xml.XPath;
 using System.ObjectModel;
 using System.Security;
 using System.Security.Policy;
-using Shared.Service;
 using Models;
 using System.Xml.Xsl;
-using Shared.Application;
 
 namespace БК
 {

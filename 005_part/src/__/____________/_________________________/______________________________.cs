@@ -8,7 +8,6 @@ namespace БК
     using System.Windows.Controls;
     using System.Windows.Documents;
     using МодельДанных.Управление;
-    using Shared.Service;
     using System.Xml.Serialization;
 
     [XmlRoot("Доход")]

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Threading;
-using Shared.Windows;
 
 
 namespace БК.Help

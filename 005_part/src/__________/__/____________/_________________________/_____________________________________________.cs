@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using Базы.Триады;
 using БК.МодельДанных.Управление;
-using Shared.Service;
 using m = БК.Базы.Формуляр.Модель;
 using _s = БК.Базы.Формуляр.Модель.ПрисвоениеСтатуса;
 using System.Windows.Documents;
