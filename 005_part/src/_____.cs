@@ -6,12 +6,13 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using CladrBrowser;
-using System.ObjectModel.DataProcessing;
 using System.Xml.Serialization;
 using БК.МодельДанных.Управление;
 
 namespace БК
 {
+    using System.ObjectModel.DataProcessing;
+
     public sealed class Адрес : SerializableObject, CladrBrowser.ИнтерфейсАдреса, IEquatable<Адрес>
     {
         public static System.Windows.Media.Color InvalidAddressColor = Color.FromArgb(0xFF, 0xFF, 0xFF, 0xC1);

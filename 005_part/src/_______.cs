@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.ObjectModel.DataProcessing;
 using System.Xml.Serialization;
 using БК.МодельДанных.Управление;
 
 namespace БК
 {
+    using System.ObjectModel.DataProcessing;
+
     /// <summary>
     /// Модель данных паспорта.
     /// </summary>

@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using System.ObjectModel.DataProcessing;
 
 namespace БК
 {
+    using System.ObjectModel.DataProcessing;
+
     [XmlRoot("Паспорт")]
     internal class ПаспортЗаявителя : Паспорт
     {

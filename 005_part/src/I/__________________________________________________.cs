@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.ObjectModel.DataProcessing;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
@@ -11,6 +10,8 @@ using БК.МодельДанных.Управление;
 
 namespace БК
 {
+    using System.ObjectModel.DataProcessing;
+
     [Description("Доход, полученный от сдачи транспортного средства в аренду")]
     [XmlRoot("Доход")]
     class ДоходПолученныйОтСдачиТранспортногоСредстваВАренду

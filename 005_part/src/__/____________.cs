@@ -7,7 +7,6 @@ namespace БК.МодельДанных.Прочее
     using System.Runtime.InteropServices;
     using System.Windows;
     using БК.МодельДанных.Управление;
-    using ZendaRen.SpravkaBK.Reporting;
     using System.Xml.Serialization;
 
     [Description("Приложение")]

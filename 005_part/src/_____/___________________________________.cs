@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ObjectModel.DataProcessing;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Documents;
@@ -10,6 +9,8 @@ using БК.МодельДанных.Управление;
 
 namespace БК
 {
+    using System.ObjectModel.DataProcessing;
+
     [Description("Доход, полученный от продажи ценных бумаг")]
     [XmlRoot("Доход")]
     public class ДоходПолученныйОтПродажиЦенныхБумаг

@@ -25,7 +25,7 @@ using БК.МодельДанных.Управление;
 using БК.Properties;
 using log4net;
 using BooleanConverter = БК.Converters.BooleanConverter;
-using EnumConverter = БК.Converters.EnumConverter;
+using EnumConverter = БК.EnumConverter;
 using Tuple = System.ObjectModel.DataProcessing.Tuple;
 
 #endregion
@@ -1339,21 +1339,6 @@ namespace БК
                 default:
                     return String.Empty;
             }
-        }
-
-        /// <summary>
-        /// Записывает данные в объект XmlWriter
-        /// </summary>
-        public override void WriteXml(XmlWriter writer)
-        {
-            base.WriteXml(writer);
-            writer.WriteStartElement("Справка");
-            if (ЛичныеДанные.ДокументУдостоверяющийЛичность != null)
-            {
-                var serializer = new XmlSerializer(ЛичныеДанные.ДокументУдостоверяющийЛичность.GetType());
-                serializer.Serialize(writer, ЛичныеДанные.ДокументУдостоверяющийЛичность);
-            }
-            writer.WriteEndElement();
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ObjectModel.DataProcessing;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.ComponentModel;
@@ -16,6 +15,8 @@ using БК.МодельДанных.Расходы;
 
 namespace БК.МодельДанных.ЦенныеБумаги
 {
+    using System.ObjectModel.DataProcessing;
+
     /// <summary>
     /// Участие в коммерческих организациях и фондах
     /// </summary>
@@ -29,7 +30,7 @@ namespace БК.МодельДанных.ЦенныеБумаги
         /// Имущество
         /// </summary>
         private static readonly DependencyProperty СвойствоКоммерческаяОрганизация =
-            DependencyProperty.Register("Имущество", typeof(КоммерческаяОрганизация), typeof(УчастиеВКоммерческихОрганизацияхИФондах));
+            DependencyProperty.Register("КоммерческаяОрганизация", typeof(КоммерческаяОрганизация), typeof(УчастиеВКоммерческихОрганизацияхИФондах));
 
         [XmlElementTypeSelector(typeof(КоммерческаяОрганизация), "Атрибут[(@Имя=\"ОрганизационноПравоваяФорма\")]", new Type[] { })]
         [DisplayName("Коммерческая организация")]
@@ -372,7 +373,7 @@ namespace БК.МодельДанных.ЦенныеБумаги
         {
             for (int j = 0; j < source.Count; j++)
             {
-                source.UpdateСноскаName(source[j].Name, "");
+                SerializableObject.UpdateСноскаName(source, source[j].Name, "");
             }
             return source;
         }

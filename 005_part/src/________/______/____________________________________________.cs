@@ -7,13 +7,14 @@ using System.Text;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
-using System.ObjectModel.DataProcessing;
 using БК.МодельДанных.Имущество;
 using БК.МодельДанных.Управление;
 using System.Windows;
 
 namespace БК
 {
+	using System.ObjectModel.DataProcessing;
+
 	[Description("Доход, полученный от продажи иного недвижимого имущества")]
 	[XmlRoot("Доход")]
 	public class ДоходПолученныйОтПродажиНедвижимогоИмущества : ДоходПолученныйОтПродажиИмущества,

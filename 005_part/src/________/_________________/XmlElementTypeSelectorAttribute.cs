@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace БК
 {
@@ -30,6 +31,13 @@ namespace БК
             InstanceId = Guid.NewGuid();
             Arguments = args;
             Order = order;
+        }
+        /// <summary>
+        /// Условие для класса type, создаваемого с аргументами конструктора args
+        /// </summary>
+        public XmlElementTypeSelectorAttribute(Type type, string condition, params Type[] args)
+            : this(0, condition, type, args.Cast<object>().ToArray())
+        {
         }
         public override bool Equals(object other)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using INamedXmlSerializable = БК.МодельДанных.Управление.INamedXmlSerializable;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;

@@ -1,5 +1,14 @@
 namespace БК.Wizards
 {
+    /// <summary>
+    /// Результат мастера
+    /// </summary>
+    public enum WizardResult
+    {
+        Finished,
+        Canceled
+    }
+
     public class WizardReturnEventArgs<T>
     {
 

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using System.ObjectModel.DataProcessing;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Xml.Serialization;
@@ -12,6 +11,8 @@ using БК.МодельДанных.ЦенныеБумаги;
 
 namespace БК.МодельДанных.Расходы
 {
+		using System.ObjectModel.DataProcessing;
+
 		[XmlRoot("Расход")]
 		[Description("Приобретение")]
 		[Код("расход")]

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
-using System.ObjectModel.DataProcessing;
 using БК.МодельДанных.Управление;
 using System.Collections.Generic;
 using System.Reflection;
@@ -11,12 +10,14 @@ using log4net;
 
 namespace БК.МодельДанных.Расходы
 {
+		using System.ObjectModel.DataProcessing;
+
 		/// <summary>
 		/// Источник средств
 		/// </summary>
 		[Description("Источник средств")]
 		[XmlRoot("ИсточникСредств")]
-		[DisplayMemberPath("ИсточникСредствДляПечати")]
+		[DisplayMemberPath("DisplayName")]
 		public class ИсточникСредств : SerializableObject, IProvideDisplayName
 		{
 				//////////////////////////////////////////////

@@ -74,7 +74,7 @@ namespace БК.МодельДанных.Доходы
         /// <para>не обязательно для заполнения</para>
         public static readonly DependencyProperty СвойствоДатаРождения = DependencyProperty.Register("ДатаРождения", typeof (DateTime), typeof(ИнойДоходПолученныйОтФизическогоЛица), new FrameworkPropertyMetadata(default(DateTime)));
 
-        [TypeConverter(typeof(Converters.DateConverter))]
+        [TypeConverter(typeof(System.ObjectModel.DataProcessing.Converters.DateConverter))]
         [XmlElement("ДатаРождения")]
         [XmlDateTime("yyyy-MM-dd")]
         [DispId(51)]

@@ -7,10 +7,11 @@ using System.Windows;
 using System.Xml.Serialization;
 using log4net;
 using БК.МодельДанных.Управление;
-using System.ObjectModel.DataProcessing;
 
 namespace БК.МодельДанных.Имущество
 {
+    using System.ObjectModel.DataProcessing;
+
     [XmlRoot("Собственность")]
     [Description("Собственность")]
     public class Собственность<T> : Собственность where T : Имущество
@@ -50,6 +51,7 @@ namespace БК.МодельДанных.Имущество
         #region СвойствоИмущество
 
         [Browsable(false)]
+        [XmlIgnore]
         public T Имущество
         {
             get
