@@ -22,13 +22,13 @@ namespace БК
         /// Представляет собой метаданные свойства ВидДохода
         /// </summary>
         public static readonly DependencyProperty СвойствоВидДохода = DependencyProperty.Register(
-            "ВидДохода", typeof(ВидДохода), typeof(Доход), new FrameworkPropertyMetadata(ВидДохода.ДоходПоОсновномуМестуРаботы));
+            "ВидДохода", typeof(ВидДохода), typeof(Доход), new PropertyMetadata(ВидДохода.ДоходПоОсновномуМестуРаботы));
 
         /// <summary>
         /// Представляет собой метаданные свойства ВеличинаДохода
         /// </summary>
         public static readonly DependencyProperty СвойствоВеличинаДохода = DependencyProperty.Register(
-            "ВеличинаДохода", typeof(decimal?), typeof(Доход), new FrameworkPropertyMetadata(null));
+            "ВеличинаДохода", typeof(decimal?), typeof(Доход), new PropertyMetadata(null));
 
         public Доход()
         {

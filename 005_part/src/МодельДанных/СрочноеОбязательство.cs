@@ -15,25 +15,25 @@ namespace БК.МодельДанных.Счета
     public class СрочноеОбязательство : SerializableObject
     {
         public static readonly DependencyProperty СвойствоВидОбязательства = DependencyProperty.Register(
-            "ВидОбязательства", typeof(string), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "ВидОбязательства", typeof(string), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоПоясненияОбязательства = DependencyProperty.Register(
-            "ПоясненияОбязательства", typeof(string), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "ПоясненияОбязательства", typeof(string), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоВтораяСторонаОбязательства = DependencyProperty.Register(
-            "ВтораяСторонаОбязательства", typeof(string), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "ВтораяСторонаОбязательства", typeof(string), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоОснованиеВозникновения = DependencyProperty.Register(
-            "ОснованиеВозникновения", typeof(string), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "ОснованиеВозникновения", typeof(string), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоСуммаОбязательства = DependencyProperty.Register(
-            "СуммаОбязательства", typeof(decimal?), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "СуммаОбязательства", typeof(decimal?), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоРазмерОбязательства = DependencyProperty.Register(
-            "РазмерОбязательства", typeof(decimal?), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "РазмерОбязательства", typeof(decimal?), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public static readonly DependencyProperty СвойствоУсловиеОбязательства = DependencyProperty.Register(
-            "УсловиеОбязательства", typeof(string), typeof(СрочноеОбязательство), new FrameworkPropertyMetadata(null));
+            "УсловиеОбязательства", typeof(string), typeof(СрочноеОбязательство), new PropertyMetadata(null));
 
         public СрочноеОбязательство()
         {

@@ -18,7 +18,7 @@ namespace БК.МодельДанных.Счета
         /// Представляет собой метаданные свойства Имя
         /// </summary>
         public static readonly DependencyProperty СвойствоИмя = DependencyProperty.Register(
-            "Имя", typeof(string), typeof(СубъектПрава), new FrameworkPropertyMetadata(null));
+            "Имя", typeof(string), typeof(СубъектПрава), new PropertyMetadata(null));
 
         /// <summary>
         /// Возвращает или задает имя (наименование)
@@ -60,13 +60,13 @@ namespace БК.МодельДанных.Счета
         /// Представляет собой метаданные свойства ОрганизационноПравоваяФорма
         /// </summary>
         public static readonly DependencyProperty СвойствоОрганизационноПравоваяФорма = DependencyProperty.Register(
-            "ОрганизационноПравоваяФорма", typeof(string), typeof(ЮридическоеЛицо), new FrameworkPropertyMetadata(null));
+            "ОрганизационноПравоваяФорма", typeof(string), typeof(ЮридическоеЛицо), new PropertyMetadata(null));
 
         /// <summary>
         /// Представляет собой метаданные свойства ЮридическийАдрес
         /// </summary>
         public static readonly DependencyProperty СвойствоЮридическийАдрес = DependencyProperty.Register(
-            "ЮридическийАдрес", typeof(Адрес), typeof(ЮридическоеЛицо), new FrameworkPropertyMetadata(null));
+            "ЮридическийАдрес", typeof(Адрес), typeof(ЮридическоеЛицо), new PropertyMetadata(null));
 
         /// <summary>
         /// Возвращает или задает организационно-правовую форму

@@ -649,7 +649,7 @@ namespace БК
             }
             var описатели = GetProperties(null).Where(i => Атрибут<XmlIgnoreAttribute>(i) == null).ToList();
             // Вложенный объект, записанный своим элементом, не повторяется свойствами этого объекта
-            var записанные = описатели.Where(i => ReferenceEquals(GetPropertyOwner(this, i), this)).Select(i => i.GetValue(this)).OfType<SerializableObject>().ToList();
+            var записанные = описатели.Select(i => i.GetValue(GetPropertyOwner(this, i))).OfType<SerializableObject>().ToList();
             foreach (var описатель in описатели.OrderBy(i => Атрибут<XmlPriorityAttribute>(i) != null ? Атрибут<XmlPriorityAttribute>(i).Priority : int.MaxValue))
             {
                 var владелец = GetPropertyOwner(this, описатель);
@@ -830,51 +830,50 @@ namespace БК
         void ПрочитатьСвойство(XmlElement атрибут, PropertyDescriptor описатель, object владелец)
         {
             var тип = описатель.PropertyType;
-            var текущее = описатель.GetValue(владелец);
             var элементы = атрибут.ChildNodes.OfType<XmlElement>().ToList();
-            if (тип != typeof(string) && typeof(IEnumerable).IsAssignableFrom(тип) && !typeof(SerializableObject).IsAssignableFrom(тип))
+            if (ЧитаетсяВладельцем(описатель))
             {
-                var словарь = текущее as IDictionary;
-                if (ЧитаетсяВладельцем(описатель))
+                foreach (var элемент in элементы)
                 {
-                    foreach (var элемент in элементы)
-                    {
-                        var документ = new XmlDocument();
-                        документ.AppendChild(документ.ImportNode(элемент, true));
-                        ((владелец as SerializableObject) ?? this).LoadFromXml(документ);
-                    }
+                    var документ = new XmlDocument();
+                    документ.AppendChild(документ.ImportNode(элемент, true));
+                    ((владелец as SerializableObject) ?? this).LoadFromXml(документ);
                 }
-                else if (словарь != null)
+            }
+            else if (Коллекция(тип))
+            {
+                var текущее = описатель.GetValue(владелец);
+                var словарь = текущее as IDictionary;
+                if (словарь != null)
                 {
                     словарь.Clear();
                     foreach (var элемент in элементы)
                     {
                         словарь[элемент.GetAttribute("Ключ")] = элемент.IsEmpty ? null : ИзСтроки(элемент, typeof(object), null);
                     }
+                    return;
                 }
-                else
+                var список = текущее as IList ?? (IList)Activator.CreateInstance(тип);
+                список.Clear();
+                var типЭлемента = ТипЭлементов(тип);
+                var селекторы = TypeDescriptor.GetAttributes(типЭлемента).OfType<XmlElementTypeSelectorAttribute>().ToList();
+                foreach (var объект in элементы.Select(i => Создать(i, типЭлемента, селекторы)).Where(i => i != null))
                 {
-                    var список = текущее as IList ?? (IList)Activator.CreateInstance(тип);
-                    список.Clear();
-                    var типЭлемента = ТипЭлементов(тип);
-                    var селекторы = TypeDescriptor.GetAttributes(типЭлемента).OfType<XmlElementTypeSelectorAttribute>().ToList();
-                    foreach (var объект in элементы.Select(i => Создать(i, типЭлемента, селекторы)).Where(i => i != null))
-                    {
-                        список.Add(объект);
-                    }
-                    if (!ReferenceEquals(список, текущее))
-                    {
-                        описатель.SetValue(владелец, список);
-                    }
+                    список.Add(объект);
+                }
+                if (!ReferenceEquals(список, текущее))
+                {
+                    описатель.SetValue(владелец, список);
                 }
             }
             else if (элементы.Count > 0)
             {
+                var текущее = описатель.GetValue(владелец) as SerializableObject;
                 var селекторы = описатель.Attributes.OfType<XmlElementTypeSelectorAttribute>().ToList();
                 object[] аргументы;
                 if (текущее != null && текущее.GetType() == КлассОбъекта(элементы[0], тип, селекторы, out аргументы))
                 {
-                    ((SerializableObject)текущее).Прочитать(элементы[0]);
+                    текущее.Прочитать(элементы[0]);
                 }
                 else if (!описатель.IsReadOnly)
                 {
@@ -883,6 +882,7 @@ namespace БК
             }
             else if (!описатель.IsReadOnly && (!атрибут.IsEmpty || !тип.IsValueType || Nullable.GetUnderlyingType(тип) != null))
             {
+                // Пустой элемент <Атрибут … /> — значение null, <Атрибут …></Атрибут> — пустая строка
                 описатель.SetValue(владелец, атрибут.IsEmpty ? null : ИзСтроки(атрибут, тип, описатель));
             }
         }
@@ -940,9 +940,13 @@ namespace БК
         /// </summary>
         static bool ЧитаетсяВладельцем(PropertyDescriptor описатель)
         {
-            return описатель.PropertyType != typeof(string) && typeof(IEnumerable).IsAssignableFrom(описатель.PropertyType)
-                   && !typeof(IDictionary).IsAssignableFrom(описатель.PropertyType)
+            return Коллекция(описатель.PropertyType) && !typeof(IDictionary).IsAssignableFrom(описатель.PropertyType)
                    && (описатель.IsReadOnly || Атрибут<XmlSpecialReadAttribute>(описатель) != null);
+        }
+
+        static bool Коллекция(Type тип)
+        {
+            return тип != typeof(string) && typeof(IEnumerable).IsAssignableFrom(тип) && !typeof(SerializableObject).IsAssignableFrom(тип);
         }
 
         static Type ТипЭлементов(Type тип)
