@@ -81,7 +81,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         {
             QrCodeInfo info = CreateQrInfo(xml, (byte)partNumber, (byte)pageNumberAtPart, (byte)pagesCountAtPart, (byte)totalPagesCount,printigTime);
             
-            var qrGenerator = new OtherPageQrCodes(reserveData);
+            var qrGenerator = new OtherPageQrCodes((QRLib.Data.ReserveData)reserveData);
             return qrGenerator.GetQrCodes(info).ToList();
         }
 
@@ -154,32 +154,32 @@ namespace ZendaRen.SpravkaBK.Reporting
             doc.LoadXml(xml);
 
             QrCodeInfo info = CreateQrInfo(xml, 0, 1, 1, totalPagesCount, printingTime);
-            var firstPageQRGenerator = new FirstPageQrCodes(reserveData);
+            var firstPageQRGenerator = new FirstPageQrCodes((QRLib.Data.ReserveData)reserveData);
             firstPageQRGenerator.CheckIsInSize(info);
             return firstPageQRGenerator.GetQrCodes(info).ToList();
         }
 
         public List<BarCodeData> GetEAN13BarCode(int partNumber, int pageNumberAtPart, bool isLastPageAtPart, DateTime printingTime)
         {
-            DocDestination destination = DocDestination.DeclarantSelf;
+            DocDestination destination = DocDestination.MySelft;
             if (_declaration.Ownership == Ownership.Husband || _declaration.Ownership == Ownership.Wife)
             {
-                destination = DocDestination.DeclarantSpouse;
+                destination = DocDestination.WifeOrHusband;
             }
             if (_declaration.Ownership == Ownership.Child)
             {
-                destination = DocDestination.DeclarantChild;
+                destination = DocDestination.Child;
             }
-            DocScope scope = DocScope.SelfSubmit;
+            DocScope scope = DocScope.InCompany;
             if (_declaration.Reason == SubmitDeclarationReasons.Candidate)
             {
-                scope = DocScope.SbmitAsCandidate;
+                scope = DocScope.Candidate;
             }
             if (_declaration.Reason == SubmitDeclarationReasons.Other)
             {
-                scope = DocScope.NeedToFind;
+                scope = DocScope.Other;
             }
-            DocType type = _declaration.IsUpdating ? DocType.Completing : DocType.Primary;
+            DocType type = _declaration.IsUpdating ? DocType.Specify : DocType.Usually;
             
             Spravka4Ean13 barCodeData = new Spravka4Ean13(_declaration.Talker.Name.LastName, _declaration.Talker.Name.FirstName,_declaration.Talker.Name.Patronymic,
                 _declaration.Talker.BirthDay == DateTime.MinValue ? new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day) : _declaration.Talker.BirthDay, 

@@ -324,6 +324,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 
             //Создание и приготовление штрих-кодов      
             //Первый лист слева внизу
+            QRBarCodes.Clear();
             if (PartNumber == 0)
             {
                 var firstPageQRCodes = Owner.Barcode.GetFirstPageQRCodes(Part.XmlPages[0].InnerXml,
@@ -373,7 +374,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             }
             if (Notes != null && Notes.Count > 0)
             {
-                var notesList = Notes;
+                var notesList = Notes.ToList();
                 notesList.Reverse();
                 foreach (var n in notesList)
                     n.Draw(drawingContext);

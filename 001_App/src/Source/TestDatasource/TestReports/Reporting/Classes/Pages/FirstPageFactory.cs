@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
-using ZendaRen.SpravkaBK.Reporting.BarcodeGeneration;
 
 namespace ZendaRen.SpravkaBK.Reporting
 {
@@ -122,8 +121,8 @@ namespace ZendaRen.SpravkaBK.Reporting
 				((this.Padding.Right != 0) ? (this.Padding.Right * 2) : 76);
 			element.NeedSeparator = true;
 			element.FormattedTextSettings = new[]{
-				new FormattedTextSettings(0, 28,FontWeights.Normal,fontSize),
-				new FormattedTextSettings(28, PageData.Talker.Address.Length,FontWeights.Bold,fontSize)
+				new FormattedTextSettings(0, 30,FontWeights.Normal,fontSize),
+				new FormattedTextSettings(30, PageData.Talker.Address.Length,FontWeights.Bold,fontSize)
 			};
 			elements.Add(element);
 			p.Offset(0, element.Height + 10 + 5);

@@ -293,11 +293,11 @@ namespace ZendaRen.SpravkaBK.Reporting
 		/// <summary>
 		/// Фамилия.
 		/// </summary>
-		public string LastName { get { return _second; } }
+		public string LastName { get { return _last; } }
 		/// <summary>
 		/// Отчество.
 		/// </summary>
-		public string Patronymic { get { return _last; } }
+		public string Patronymic { get { return _second; } }
 		/// <summary>
 		/// Фамилия, имя и отчество одной строкой.
 		/// </summary>

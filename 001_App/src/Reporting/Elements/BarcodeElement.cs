@@ -1,0 +1,69 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace ZendaRen.SpravkaBK.Reporting
+{
+    /// <summary>
+    /// Изображение штрих-кода на странице.
+    /// </summary>
+    public abstract class BarcodeElement : PageElement
+    {
+        /// <summary>
+        /// Изображение штрих-кода (содержимое файла изображения).
+        /// </summary>
+        public byte[] BarCodeData { get; set; }
+
+        public override double Height
+        {
+            get { return BarCodeData == null ? 0 : GetImage().Height; }
+        }
+
+        /// <summary>
+        /// Возвращает изображение из <see cref="BarCodeData"/>.
+        /// </summary>
+        protected virtual BitmapSource GetImage()
+        {
+            return BitmapFrame.Create(new MemoryStream(BarCodeData), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+        }
+
+        public override void Draw(DrawingContext dc)
+        {
+            if (BarCodeData == null)
+            {
+                return;
+            }
+            var image = GetImage();
+            dc.DrawImage(image, new Rect(Location, new Size(image.Width, image.Height)));
+        }
+    }
+
+    /// <summary>
+    /// Штрих-код EAN-13 (изображение BMP, при необходимости повернутое).
+    /// </summary>
+    public class EAN13BarcodeElement : BarcodeElement
+    {
+        /// <summary>
+        /// Поворот изображения.
+        /// </summary>
+        public Rotation Rotation { get; set; }
+        /// <summary>
+        /// Цифры кода.
+        /// </summary>
+        public string Digits { get; set; }
+
+        protected override BitmapSource GetImage()
+        {
+            var image = base.GetImage();
+            return Rotation == Rotation.Rotate0 ? image : new TransformedBitmap(image, new RotateTransform(90 * (int)Rotation));
+        }
+    }
+
+    /// <summary>
+    /// QR-код.
+    /// </summary>
+    public class QRBarcodeElement : BarcodeElement
+    {
+    }
+}
