@@ -52,7 +52,7 @@ namespace Tests
         /// <summary>
         /// Читает коды ZXing и собирает страницу: заголовки, строки резервных данных и xml
         /// </summary>
-        private static string Read(IEnumerable<byte[]> codes, out List<string[]> heads, out List<string> reserves)
+        internal static string Read(IEnumerable<byte[]> codes, out List<string[]> heads, out List<string> reserves)
         {
             var reader = new BarcodeReader { Options = { PossibleFormats = new[] { BarcodeFormat.QR_CODE }, TryHarder = true } };
             var texts = codes.Select(c =>

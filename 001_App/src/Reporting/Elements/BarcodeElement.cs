@@ -17,7 +17,15 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         public override double Height
         {
-            get { return BarCodeData == null ? 0 : GetImage().Height; }
+            get { return GetSize(GetImage()).Height; }
+        }
+
+        /// <summary>
+        /// Размер изображения на странице.
+        /// </summary>
+        protected virtual Size GetSize(BitmapSource image)
+        {
+            return new Size(image.Width, image.Height);
         }
 
         /// <summary>
@@ -30,12 +38,8 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         public override void Draw(DrawingContext dc)
         {
-            if (BarCodeData == null)
-            {
-                return;
-            }
             var image = GetImage();
-            dc.DrawImage(image, new Rect(Location, new Size(image.Width, image.Height)));
+            dc.DrawImage(image, new Rect(Location, GetSize(image)));
         }
     }
 
@@ -61,9 +65,15 @@ namespace ZendaRen.SpravkaBK.Reporting
     }
 
     /// <summary>
-    /// QR-код.
+    /// QR-код: печатается квадратом со стороной 170 (1/96 дюйма) при любой версии кода.
     /// </summary>
     public class QRBarcodeElement : BarcodeElement
     {
+        private const double Side = 170;
+
+        protected override Size GetSize(BitmapSource image)
+        {
+            return new Size(Side, Side);
+        }
     }
 }
