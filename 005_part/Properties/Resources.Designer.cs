@@ -60,11 +60,380 @@ namespace БК.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Внимание.
+        /// </summary>
+        internal static string Внимание {
+            get {
+                return ResourceManager.GetString("Внимание", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Вопрос.
+        /// </summary>
+        internal static string Вопрос {
+            get {
+                return ResourceManager.GetString("Вопрос", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Имеются незаполненные обязательные поля.
+        ///Сохранить введённые сведения?.
+        /// </summary>
+        internal static string ИмеютсяНезаполненныеОбязательныеПоля {
+            get {
+                return ResourceManager.GetString("ИмеютсяНезаполненныеОбязательныеПоля", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Информация.
+        /// </summary>
+        internal static string Информация {
+            get {
+                return ResourceManager.GetString("Информация", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to На несовершеннолетнего ребёнка (дочь).
+        /// </summary>
+        internal static string НаНесовершеннолетнегоРебенкаДочь {
+            get {
+                return ResourceManager.GetString("НаНесовершеннолетнегоРебенкаДочь", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to На несовершеннолетнего ребёнка (сына).
+        /// </summary>
+        internal static string НаНесовершеннолетнегоРебенкаСын {
+            get {
+                return ResourceManager.GetString("НаНесовершеннолетнегоРебенкаСын", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to На супругу (супруга).
+        /// </summary>
+        internal static string НаСупругуИлиСупруга {
+            get {
+                return ResourceManager.GetString("НаСупругуИлиСупруга", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Справка подаётся в рамках декларационной кампании, а дата подписи не приходится на январь — апрель.
+        ///
+        ///Продолжить печать?.
+        /// </summary>
+        internal static string НекорректнаяДатаПодписиВРамкахДекларационнойКампании {
+            get {
+                return ResourceManager.GetString("НекорректнаяДатаПодписиВРамкахДекларационнойКампании", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Дата подписи справки раньше окончания отчётного периода.
+        ///
+        ///Продолжить печать?.
+        /// </summary>
+        internal static string НекорректнаяДатаПодписиКОтчетномуПериоду {
+            get {
+                return ResourceManager.GetString("НекорректнаяДатаПодписиКОтчетномуПериоду", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Справка подаётся в рамках декларационной кампании и не является уточнением, а дата подписи приходится на апрель: срок первоначального представления сведений — до 1 апреля, в апреле представляются уточнённые сведения.
+        ///
+        ///Продолжить печать?.
+        /// </summary>
+        internal static string НекорректнаяДатаПодписиУточненияВРамкахДекларационнойКампании {
+            get {
+                return ResourceManager.GetString("НекорректнаяДатаПодписиУточненияВРамкахДекларационнойКампании", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи гаража.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиГаража {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиГаража", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи доли в уставном капитале.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиДолиВУставномКапитале {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиДолиВУставномКапитале", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи жилого дома.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиЖилогоДома {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиЖилогоДома", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи жилого дома с земельным участком.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиЖилогоДомаСУчастком {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиЖилогоДомаСУчастком", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи земельного участка.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиЗемельногоУчастка {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиЗемельногоУчастка", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи иного имущества.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиИмущества {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиИмущества", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи квартиры.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиКвартиры {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиКвартиры", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи иного недвижимого имущества.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиНедвижимогоИмущества {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиНедвижимогоИмущества", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи транспортного средства.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиТранспортногоСредства {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиТранспортногоСредства", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от продажи ценных бумаг.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтПродажиЦенныхБумаг {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтПродажиЦенныхБумаг", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от сдачи иного имущества в аренду.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтСдачиИмуществаВАренду {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтСдачиИмуществаВАренду", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от сдачи квартиры в аренду.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтСдачиКвартирыВАренду {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтСдачиКвартирыВАренду", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от сдачи иного недвижимого имущества в аренду.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтСдачиНедвижимогоИмуществаВАренду {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтСдачиНедвижимогоИмуществаВАренду", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Добавить доход, полученный от сдачи транспортного средства в аренду.
+        /// </summary>
+        internal static string НовыйДоходПолученныйОтСдачиТранспортногоСредстваВАренду {
+            get {
+                return ResourceManager.GetString("НовыйДоходПолученныйОтСдачиТранспортногоСредстваВАренду", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Обнаружены незаполненные обязательные поля.
+        ///
+        ///Да — показать незаполненные поля,
+        ///Нет — продолжить печать,
+        ///Отмена — отменить печать..
+        /// </summary>
+        internal static string ОбнаруженыНезаполненныеОбязательныеПоля {
+            get {
+                return ResourceManager.GetString("ОбнаруженыНезаполненныеОбязательныеПоля", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ошибка.
+        /// </summary>
+        internal static string Ошибка {
+            get {
+                return ResourceManager.GetString("Ошибка", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Печать справки на принтере «{0}».
+        /// </summary>
+        internal static string ПечатьСправкиНаПринтере {
+            get {
+                return ResourceManager.GetString("ПечатьСправкиНаПринтере", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Дата в справке позже текущей даты на компьютере.
+        ///Проверьте дату, установленную на компьютере.
+        ///
+        ///Продолжить печать?.
+        /// </summary>
+        internal static string ПодтверждениеДатыНаКомпьютере {
+            get {
+                return ResourceManager.GetString("ПодтверждениеДатыНаКомпьютере", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Справка печатается на одной стороне листа.
+        ///Перед печатью выключите в настройках принтера двустороннюю печать..
+        /// </summary>
+        internal static string ПредложениеПоНастройкеОдностороннейПечати {
+            get {
+                return ResourceManager.GetString("ПредложениеПоНастройкеОдностороннейПечати", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проверка адресов пакета по КЛАДР.
+        /// </summary>
+        internal static string ПроверкаАдресовПакета {
+            get {
+                return ResourceManager.GetString("ПроверкаАдресовПакета", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to В справках пакета есть адреса, не найденные в КЛАДР.
+        ///
+        ///Да — показать эти адреса,
+        ///Нет — продолжить печать,
+        ///Отмена — отменить печать..
+        /// </summary>
+        internal static string ПроверкаАдресовПакетаВыявилаПроблемы {
+            get {
+                return ResourceManager.GetString("ПроверкаАдресовПакетаВыявилаПроблемы", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проверка адресов справки по КЛАДР.
+        /// </summary>
+        internal static string ПроверкаАдресовСправки {
+            get {
+                return ResourceManager.GetString("ПроверкаАдресовСправки", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to В справке есть адреса, не найденные в КЛАДР.
+        ///
+        ///Да — показать эти адреса,
+        ///Нет — продолжить печать,
+        ///Отмена — отменить печать..
+        /// </summary>
+        internal static string ПроверкаАдресовСправкиВыявилаПроблемы {
+            get {
+                return ResourceManager.GetString("ПроверкаАдресовСправкиВыявилаПроблемы", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проверка заполнения обязательных полей не выявила проблем..
+        /// </summary>
+        internal static string ПроверкаЗаполненияОбязательныхПолейНеВыявилаПроблем {
+            get {
+                return ResourceManager.GetString("ПроверкаЗаполненияОбязательныхПолейНеВыявилаПроблем", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проверка заполнения обязательных полей пакета.
+        /// </summary>
+        internal static string ПроверкаЗаполненияОбязательныхПолейПакета {
+            get {
+                return ResourceManager.GetString("ПроверкаЗаполненияОбязательныхПолейПакета", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Проверка заполнения обязательных полей текущей справки.
+        /// </summary>
+        internal static string ПроверкаЗаполненияОбязательныхПолейТекущейСправки {
+            get {
+                return ResourceManager.GetString("ПроверкаЗаполненияОбязательныхПолейТекущейСправки", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Раздел 4. Сведения о счетах в банках и иных кредитных организациях.
         /// </summary>
         internal static string СведенияОСчетахВБанкахИИныхКредитныхОрганизациях {
             get {
                 return ResourceManager.GetString("СведенияОСчетахВБанкахИИныхКредитныхОрганизациях", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Создать новую справку по образцу текущей?
+        ///
+        ///Да — перенести в новую справку сведения текущей справки,
+        ///Нет — создать пустую справку,
+        ///Отмена — не создавать справку..
+        /// </summary>
+        internal static string СоздатьНовуюСправкуПоОбразцуТекущей {
+            get {
+                return ResourceManager.GetString("СоздатьНовуюСправкуПоОбразцуТекущей", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Файл не найден: {0}.
+        /// </summary>
+        internal static string ФайлНеНайден {
+            get {
+                return ResourceManager.GetString("ФайлНеНайден", resourceCulture);
             }
         }
     }

@@ -81,5 +81,160 @@ namespace БК.Properties {
                 this["Страницы"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        public double FontSize {
+            get {
+                return ((double)(this["FontSize"]));
+            }
+            set {
+                this["FontSize"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ПринтерСервер {
+            get {
+                return ((string)(this["ПринтерСервер"]));
+            }
+            set {
+                this["ПринтерСервер"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ПринтерИмя {
+            get {
+                return ((string)(this["ПринтерИмя"]));
+            }
+            set {
+                this["ПринтерИмя"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public global::System.Collections.Specialized.StringCollection ПоследниеФайлы {
+            get {
+                return ((global::System.Collections.Specialized.StringCollection)(this["ПоследниеФайлы"]));
+            }
+            set {
+                this["ПоследниеФайлы"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool ПечатьДопРеквизитов {
+            get {
+                return ((bool)(this["ПечатьДопРеквизитов"]));
+            }
+            set {
+                this["ПечатьДопРеквизитов"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool РазрешитьАвтосохранение {
+            get {
+                return ((bool)(this["РазрешитьАвтосохранение"]));
+            }
+            set {
+                this["РазрешитьАвтосохранение"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("200")]
+        public double ШиринаПанелиПакета {
+            get {
+                return ((double)(this["ШиринаПанелиПакета"]));
+            }
+            set {
+                this["ШиринаПанелиПакета"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("250")]
+        public double ШиринаПанелиСпискаРазделов {
+            get {
+                return ((double)(this["ШиринаПанелиСпискаРазделов"]));
+            }
+            set {
+                this["ШиринаПанелиСпискаРазделов"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Black")]
+        public global::System.Windows.Media.Brush SignBrush {
+            get {
+                return ((global::System.Windows.Media.Brush)(this["SignBrush"]));
+            }
+            set {
+                this["SignBrush"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Black")]
+        public global::System.Windows.Media.Brush PageNumberBrush {
+            get {
+                return ((global::System.Windows.Media.Brush)(this["PageNumberBrush"]));
+            }
+            set {
+                this["PageNumberBrush"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Black")]
+        public global::System.Windows.Media.Brush Ean13DigitsBrush {
+            get {
+                return ((global::System.Windows.Media.Brush)(this["Ean13DigitsBrush"]));
+            }
+            set {
+                this["Ean13DigitsBrush"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("Black")]
+        public global::System.Windows.Media.Brush BoxBrush {
+            get {
+                return ((global::System.Windows.Media.Brush)(this["BoxBrush"]));
+            }
+            set {
+                this["BoxBrush"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string ComparerPath {
+            get {
+                return ((string)(this["ComparerPath"]));
+            }
+            set {
+                this["ComparerPath"] = value;
+            }
+        }
     }
 }
