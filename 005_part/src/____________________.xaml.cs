@@ -210,7 +210,7 @@ namespace БК.Страницы
                 Справка родительскаяСправка = p.Справки.FirstOrDefault(i => i.FillingFor == FillingFor.НаСебя);
                 if (родительскаяСправка != null)
                 {
-                    Раздел page = Справка.FindSectionByUri(new Uri(@"/БК;component/Страницы/ИнформацияОЗаявителе.xaml", UriKind.Relative));
+                    Раздел page = родительскаяСправка.FindSectionByUri(new Uri(@"/БК;component/Страницы/ИнформацияОЗаявителе.xaml", UriKind.Relative));
                     NavigationService.Navigate(page.Uri, родительскаяСправка);
                 }
             }

@@ -57,7 +57,7 @@ namespace БК.Страницы
           PART_View [row, 1].Tag = Tuple.Create <ICloneable, String> (item, String.Empty);
           PART_View [row, 1].VerticalTextAlignment = VerticalAlignment.Center;
 
-          PART_View [row, 2].SetBinding (DataGridCell.ValueProperty, item, "КоличествоЛистов", BindingMode.OneWay);
+          PART_View [row, 2].SetBinding (DataGridCell.ValueProperty, item, "КоличествоЛистов", BindingMode.TwoWay);
           PART_View [row, 2].HorizontalTextAlignment = TextAlignment.Right;
           PART_View [row, 2].VerticalTextAlignment = VerticalAlignment.Center;
 

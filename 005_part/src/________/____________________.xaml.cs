@@ -402,6 +402,7 @@ namespace БК.Страницы
 			base.OnPropertyChanged(e);
 			if (ReferenceEquals(e.Property, Page.DataContextProperty)) {
 				this.Справка = this.DataContext as Справка;
+				if (e.OldValue is Справка) ((Справка)e.OldValue).ТранспортныеСредства.CollectionChanged -= OnCollectionChanged;
 				if (this.Справка != null) {
 					this.Справка.ТранспортныеСредства.CollectionChanged += new NotifyCollectionChangedEventHandler(OnCollectionChanged);
 				}

@@ -120,7 +120,7 @@ namespace БК
 					var ts = targetType.GetGenericArguments();
 					if (ts.Length == 1 && ts[0].IsEnum)
 					{
-						if (value == null)
+						if (value == null || "".Equals(value))
 						{
 							return Activator.CreateInstance(targetType);
 						}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.ObjectModel.DataProcessing;
 using System.ObjectModel.DataProcessing.Converters;
 using System.Printing;
 using System.Windows;
@@ -30,6 +29,8 @@ using БК.МодельДанных;
 
 namespace БК.Страницы
 {
+	using System.ObjectModel.DataProcessing;
+
 	public partial class Доходы : Page, IProvideCustomContentState
 	{
 		protected override void OnPreviewKeyDown(KeyEventArgs e)
@@ -785,7 +786,7 @@ namespace БК.Страницы
 		{
 			if (NavigationService != null)
 			{
-				var раздел = Справка.FillingFor == FillingFor.Заявителя ?
+				var раздел = Справка.FillingFor == FillingFor.НаСебя ?
 					Справка.FindSectionByUri(new Uri("/БК;component/Страницы/ИнформацияОЗаявителе.xaml", System.UriKind.Relative)) :
 						Справка.FillingFor == FillingFor.НаСупругаИлиСупругу ?
 							Справка.FindSectionByUri(new Uri("/БК;component/Страницы/GeneralInformation_ForSpouse.xaml", System.UriKind.Relative)) :

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tuple = System.ObjectModel.DataProcessing.Tuple;
 using Type = System.Type;
 using Binding = System.Windows.Data.Binding;
 using ContextMenu=System.Windows.Controls.ContextMenu;
@@ -22,6 +21,8 @@ using System.Windows.Data;
 
 namespace БК.Страницы
 {
+    using System.ObjectModel.DataProcessing;
+
     /// <summary>
     /// Логика взаимодействия для НедвижимоеИмущество.xaml
     /// </summary>
@@ -512,7 +513,7 @@ namespace БК.Страницы
                 ДобавитьСобственность(ref index, ref number, i => (i.ВидНедвижимогоИмущества & ВидНедвижимогоИмущества.ЖилойДомИлиДача) == ВидНедвижимогоИмущества.ЖилойДомИлиДача, "Жилые дома, дачи:", new RoutedUICommand[] { ЖилойДомКоманда, ДачаКоманда, ЖилойДомИлиДачаКоманда }, ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click)));
                 ДобавитьСобственность(ref index, ref number, ВидНедвижимогоИмущества.Квартира, "Квартиры:", new RoutedUICommand[] { КвартираКоманда }, ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click)));
                 ДобавитьСобственность(ref index, ref number, ВидНедвижимогоИмущества.Гараж, "Гаражи:", new RoutedUICommand[] { ГаражКоманда }, ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click)));
-                ДобавитьСобственность(ref index, ref number, ВидНедвижимогоИмущества.НедвижимоеИмущество, "Иное недвижимое имущество:", new RoutedUICommand[] { НедвижимоеИмуществоКоманда }, ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click)));
+                ДобавитьСобственность(ref index, ref number, ВидНедвижимогоИмущества.Иное, "Иное недвижимое имущество:", new RoutedUICommand[] { НедвижимоеИмуществоКоманда }, ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click)));
             }
         }
 

@@ -33,6 +33,7 @@ namespace БК.Страницы {
             contextMenu.Items.Add(new MenuItem { CommandTarget = this, Command = ГаражКоманда });
             contextMenu.Items.Add(new MenuItem { CommandTarget = this, Command = ДачаКоманда });
             contextMenu.Items.Add(new MenuItem { CommandTarget = this, Command = ЖилойДомКоманда });
+            contextMenu.Items.Add(new MenuItem { CommandTarget = this, Command = ДачныйДомКоманда });
             contextMenu.Items.Add(new MenuItem { CommandTarget = this, Command = НедвижимоеИмуществоКоманда });
         }
 

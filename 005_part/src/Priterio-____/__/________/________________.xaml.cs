@@ -332,7 +332,7 @@ namespace БК.Страницы
                 UpdateView();
                 PART_View.Focus();
                 PART_View.Select(0, 0);
-                PART_View.Select(FindObjectRow(value), 1);
+                PART_View.Select(FindObjectRow((ICloneable)value), 1);
                 }
             }
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ObjectModel.DataProcessing;
-using System.ObjectModel.DataProcessing.UI;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -17,6 +15,9 @@ using ContextMenuTools = БК.Tools.ContextMenuTools;
 
 namespace БК.Страницы
 {
+    using System.ObjectModel.DataProcessing;
+    using System.ObjectModel.DataProcessing.UI;
+
     /// <summary>
     /// АкцииИИноеУчастиеВКоммерческихОрганизацияхИФондах
     /// </summary>
