@@ -172,6 +172,7 @@ namespace БК
             InitializeComponent();
             Instance = this;
             CladrBrowser.DbModel.DbEngine.Context = Dispatcher;
+            _ = CladrBrowser.DbModel.DbEngine.Singletone; // база адресов КЛАДР загружается в фоне с запуска программы
             Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("ru-RU");
             Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("ru-RU");
             Thread.CurrentThread.Name = "GUI";
@@ -1172,7 +1173,7 @@ namespace БК
                         return;
                     }
                 }
-                if (doc.ОснованиеПодачиСправки == ОснованиеПодачиСправки.ПодаетсяГражданином)
+                if (doc.ОснованиеПодачиСправки == ОснованиеПодачиСправки.ВРамкахДекларационнойКомпании)
                 {
                     var date = doc.ДатаПодписи;
                     if (date.Month > 4)//Если последующее декларирование, должно быть в январе-апреле.
@@ -1845,7 +1846,7 @@ namespace БК
                 if (!Раздел.Equals(e.Uri, ПредупреждениеОНеобходимостиЗаполнитьДанныеОЗаявителе))
                 {
                     var раздел = справкаНаСебя.FindSectionByUri(e.Uri);
-                    if (справкаНаСебя.Sections.IndexOf(раздел) != 0)
+                    if (Array.IndexOf(справкаНаСебя.Sections, раздел) != 0)
                     {
                         e.Cancel = true;
                         PART_NavigationFrame.NavigationService.Navigate(ПредупреждениеОНеобходимостиЗаполнитьДанныеОЗаявителе, справкаНаСебя);
@@ -2779,7 +2780,7 @@ namespace БК
             var документ = e.Parameter as Справка;
             if (документ != null)
             {
-                var index = Package.Справки.IndexOf(документ);
+                var index = Array.IndexOf(Package.Справки, документ);
                 if (index != -1)
                 {
                     var selectableDoc = Package.Справки.Length == index + 1
