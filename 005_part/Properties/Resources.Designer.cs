@@ -67,5 +67,32 @@ namespace БК.Properties {
                 return ResourceManager.GetString("СведенияОСчетахВБанкахИИныхКредитныхОрганизациях", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Внимание.
+        /// </summary>
+        internal static string Внимание {
+            get {
+                return ResourceManager.GetString("Внимание", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Имеются незаполненные обязательные поля. Сохранить изменения?.
+        /// </summary>
+        internal static string ИмеютсяНезаполненныеОбязательныеПоля {
+            get {
+                return ResourceManager.GetString("ИмеютсяНезаполненныеОбязательныеПоля", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ошибка.
+        /// </summary>
+        internal static string Ошибка {
+            get {
+                return ResourceManager.GetString("Ошибка", resourceCulture);
+            }
+        }
     }
 }

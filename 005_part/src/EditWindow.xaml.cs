@@ -18,7 +18,7 @@ namespace БК
     /// <summary>
     /// Окно, предназначенное для модального отображения данных.
     /// </summary>
-    public partial class EditWindow : Window
+    public partial class EditWindow : System.Windows.Window
     {
         private bool IsDragging = false; // Flag to determine if the mouse has been clicked on the resize grip
         private double StoredWidth = 0; // Store the starting Width for the resize
@@ -39,6 +39,7 @@ namespace БК
         {
             this.InitializeComponent();
             this.DataContext = context;
+            this.Title = context == null ? null : ((DescriptionAttribute)TypeDescriptor.GetAttributes(context)[typeof(DescriptionAttribute)]).Description;
             if (this.PART_WindowResizeGrip != null)
             {
                 this.PART_WindowResizeGrip.DragStarted += OnDragStarted;
@@ -155,7 +156,7 @@ namespace БК
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);
-            if (e.Property.Name == nameof(Window.IsActive) && (bool)e.NewValue)
+            if (e.Property.Name == nameof(System.Windows.Window.IsActive) && (bool)e.NewValue)
             {
                 if (Owner != null)
                 {

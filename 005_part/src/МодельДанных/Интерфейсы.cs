@@ -83,6 +83,7 @@ namespace БК.МодельДанных.Управление
 namespace БК.МодельДанных.Имущество
 {
     using БК.МодельДанных.Счета;
+    using БК.МодельДанных.Управление;
 
     /// <summary>
     /// Собственность, представляемая для печати
@@ -116,6 +117,7 @@ namespace БК.МодельДанных.Имущество
     public interface СовместнаяСобственность
     {
         [DisplayName("Иные лица")]
+        [ListItemType(typeof(ФизическоеЛицо), "Физическое лицо", 0, ListItemTypeCreationFlag.None)]
         IList<СубъектПрава> ИныеЛица { get; set; }
 
         void AddRange(IEnumerable<СубъектПрава> values);

@@ -12,6 +12,7 @@ namespace БК.МодельДанных.Счета
     /// <summary>
     /// Субъект права: физическое лицо, орган власти или организация
     /// </summary>
+    [DisplayMemberPath("DisplayName")]
     public abstract class СубъектПрава : SerializableObject
     {
         /// <summary>
