@@ -348,7 +348,7 @@ namespace БК
                 Converter = new ЛюбойНеверныйАдрес(),
                 ConverterParameter = цвета ?? new[] { Colors.Transparent, Адрес.InvalidAddressColor }
             };
-            привязка.Bindings.Add(new Binding("ShowInvalidAddresses") { Source = Application.Current.MainWindow });
+            привязка.Bindings.Add(new Binding(nameof(MainWindow.ShowInvalidAddresses)) { Source = MainWindow.Instance });
             if (проверяемый != null)
             {
                 привязка.Bindings.Add(new Binding("HasError") { Source = проверяемый });

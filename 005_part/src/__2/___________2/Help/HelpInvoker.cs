@@ -1,5 +1,4 @@
 using System;
-using System.ObjectModel.DataProcessing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -13,6 +12,8 @@ using System.Reflection;
 using System.Windows.Threading;
 namespace БК.Help
 {
+  using System.ObjectModel.DataProcessing;
+
   public class HelpInvoker
   {
     private static readonly ControlTemplate HelpImageControlTemplate = Application.Current.Resources["HelpImage"] as ControlTemplate;
