@@ -75,14 +75,6 @@ namespace БК
         }
 
         /// <summary>
-        /// Задает классификатор по имени (из файла классификаторов программы)
-        /// </summary>
-        public string Классификатор
-        {
-            set { Items = Classifier.Load(value, null); }
-        }
-
-        /// <summary>
         /// Возвращает или задает условие отбора значений списка
         /// </summary>
         public IFilter MatchFilter
