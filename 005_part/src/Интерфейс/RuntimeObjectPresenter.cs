@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Documents;
-using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using CladrBrowser;
@@ -159,10 +158,9 @@ namespace БК
         FrameworkElement СоздатьРедактор(PropertyDescriptor описатель)
         {
             var тип = Nullable.GetUnderlyingType(описатель.PropertyType) ?? описатель.PropertyType;
-            var значение = описатель.GetValue(Объект);
-            if (тип == typeof(object) && значение != null)
+            if (тип == typeof(object))
             {
-                тип = значение.GetType();
+                тип = (описатель.GetValue(Объект) ?? string.Empty).GetType();
             }
             var классификатор = Атрибут<КлассификаторAttribute>(описатель);
             if (классификатор != null)
