@@ -2936,7 +2936,8 @@ namespace БК
         private void TreeViewItem_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Logger.DebugFormat("TreeViewItem_MouseLeftButtonDown");
-            if (sender is TreeViewItem)
+            // Щелчок по подразделу выбирает только его, а не и раздел, в который он вложен
+            if (sender is TreeViewItem && ItemsControl.ContainerFromElement((TreeViewItem)sender, (DependencyObject)e.OriginalSource) == null)
             {
                 ((TreeViewItem)sender).IsSelected = true;
             }
