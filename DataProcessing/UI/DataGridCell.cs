@@ -24,6 +24,7 @@ namespace System.ObjectModel.DataProcessing.UI
         private readonly Border frame = new Border { BorderThickness = new Thickness(1) };
         private readonly TextBlock text = new TextBlock { Margin = new Thickness(2) };
         private readonly DataGridCellTextBox editor = new DataGridCellTextBox { BorderThickness = new Thickness(0), Background = Brushes.Transparent };
+        private readonly ContentPresenter view = new ContentPresenter { Margin = new Thickness(2) };
         private readonly ContentPresenter left = new ContentPresenter { VerticalAlignment = VerticalAlignment.Center };
         private readonly ContentPresenter bottom = new ContentPresenter();
         private readonly Button ellipsis;
@@ -59,6 +60,7 @@ namespace System.ObjectModel.DataProcessing.UI
             var content = new Grid();
             content.Children.Add(text);
             content.Children.Add(editor);
+            content.Children.Add(view);
             var dock = new DockPanel();
             DockPanel.SetDock(bottom, Dock.Bottom);
             DockPanel.SetDock(left, Dock.Left);
@@ -281,11 +283,14 @@ namespace System.ObjectModel.DataProcessing.UI
             {
                 editor.Text = display;
             }
-            text.Visibility = IsReadOnly ? Visibility.Visible : Visibility.Collapsed;
-            editor.Visibility = IsReadOnly ? Visibility.Collapsed : Visibility.Visible;
+            // Значение-элемент (например, TextBlock модели «…ДляОтображения») показывается как есть
+            var element = Value as UIElement;
+            view.Content = element;
+            text.Visibility = IsReadOnly && element == null ? Visibility.Visible : Visibility.Collapsed;
+            editor.Visibility = IsReadOnly || element != null ? Visibility.Collapsed : Visibility.Visible;
             text.TextWrapping = editor.TextWrapping = TextWrapping;
             text.TextAlignment = editor.TextAlignment = HorizontalTextAlignment;
-            text.VerticalAlignment = editor.VerticalAlignment = VerticalTextAlignment;
+            text.VerticalAlignment = editor.VerticalAlignment = view.VerticalAlignment = VerticalTextAlignment;
             text.FontWeight = editor.FontWeight = FontWeight;
             text.TextDecorations = TextDecorations;
             if (Foreground == null)
