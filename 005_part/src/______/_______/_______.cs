@@ -830,6 +830,7 @@ namespace БК
         /// </summary>
         [XmlElement("НазваниеПринтера")]
         [DisplayName("Название принтера")]
+        [Browsable(false)]
         public string НазваниеПринтера
         {
             get { return (String)GetValue(СвойствоНазваниеПринтера); }
