@@ -331,7 +331,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 				});
 			_internalPages = e.Pages;
 			PagesCount = _di.PagesCount;
-			if (CurrentPageNumber != -1)
+			if (CurrentPageNumber != -1 && CurrentPageNumber <= _internalPages.Count)
 			{
 				AddChild(_internalPages[CurrentPageNumber - 1]);
 			}
@@ -420,6 +420,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		public void PrintAll(PrintQueue printQueue, PrintTicket printTicket)
 		{
 			var pages = new List<PageVisual>();
+			var selected = SelectedDeclarationIndex;
 			var i = 0;
 			Declarations.ForEach(
 				x =>
@@ -428,6 +429,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 					_internalPages.ForEach(k => pages.Add((PageVisual)k.Clone()));
 					i++;
 				});
+			SelectedDeclarationIndex = selected;
 			SendToPrinter(pages, printQueue, printTicket);
 		}
 
