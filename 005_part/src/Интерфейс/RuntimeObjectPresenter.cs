@@ -80,7 +80,9 @@ namespace БК
 
         void ПриОбновленииОписателей(RefreshEventArgs e)
         {
-            if (Объект == null || !ReferenceEquals(e.ComponentChanged, Объект) || ПостроениеОжидается)
+            // Набор полей меняется и тогда, когда меняется набор свойств вложенного объекта, показанных как свойства этого объекта
+            if (Объект == null || ПостроениеОжидается || !ReferenceEquals(e.ComponentChanged, Объект)
+                && !LinkedElements.Keys.Any(i => ReferenceEquals(SerializableObject.GetPropertyOwner(Объект, i), e.ComponentChanged)))
             {
                 return;
             }

@@ -82,14 +82,7 @@ namespace БК.МодельДанных.Расходы
 						
 						if (ReferenceEquals(e.Property, СвойствоАктив))
 						{
-							NestedProperties =
-								e.NewValue is УчастиеВКоммерческихОрганизацияхИФондах
-									? ResolveNestedProperties(e.NewValue)
-										.Where(i => i.Name != УчастиеВКоммерческихОрганизацияхИФондах.СвойствоОснованиеУчастия.Name)
-										.ToList()
-									: ResolveNestedProperties(e.NewValue)
-										.Where(i => i.Name != "ОбщаяСтоимость")
-										.ToList();
+							NestedProperties = ResolveNestedProperties(e.NewValue);
 
 
 								if (e.OldValue is System.ComponentModel.INotifyPropertyChanged)
@@ -106,6 +99,8 @@ namespace БК.МодельДанных.Расходы
 
 				private void OnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 				{
+						// Набор свойств актива может зависеть от изменённого значения (например, от вида транспортного средства)
+						NestedProperties = ResolveNestedProperties(Актив);
 						OnPropertyChanged(e.PropertyName);
 				}
 
@@ -136,7 +131,9 @@ namespace БК.МодельДанных.Расходы
 
 				private IList<PropertyDescriptor> ResolveNestedProperties(object source)
 				{
-						var t = TypeDescriptor.GetProperties(source).Cast<PropertyDescriptor>().ToList();
+						var t = TypeDescriptor.GetProperties(source).Cast<PropertyDescriptor>()
+								.Where(i => i.Name != (source is УчастиеВКоммерческихОрганизацияхИФондах ? УчастиеВКоммерческихОрганизацияхИФондах.СвойствоОснованиеУчастия.Name : "ОбщаяСтоимость"))
+								.ToList();
 						RemoveDescriptor(t, "Наименование");
 						if (source is ТранспортноеСредство)
 						{
