@@ -835,8 +835,9 @@ namespace БК
             {
                 foreach (var элемент in элементы)
                 {
+                    // ImportNode делает пустыми (<Атрибут … />) элементы без содержимого: пустая строка прочиталась бы как null
                     var документ = new XmlDocument();
-                    документ.AppendChild(документ.ImportNode(элемент, true));
+                    документ.LoadXml(элемент.OuterXml);
                     ((владелец as SerializableObject) ?? this).LoadFromXml(документ);
                 }
             }
