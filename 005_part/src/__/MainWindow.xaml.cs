@@ -1859,6 +1859,12 @@ namespace БК
 
         private void NavigationService_Navigated(object sender, NavigationEventArgs e)
         {
+            // Frame не передаёт страницам наследуемые свойства окна: размер шрифта страницы берётся у окна
+            var страница = e.Content as Page;
+            if (страница != null)
+            {
+                System.Windows.Data.BindingOperations.SetBinding(страница, Page.FontSizeProperty, new System.Windows.Data.Binding("FontSize") { Source = this });
+            }
             if (e.ExtraData != null)
             {
                 var page = e.Content as Page;
