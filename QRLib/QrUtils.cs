@@ -45,11 +45,6 @@ namespace QRLib
         private static readonly ErrorCorrectionLevel[] Levels = { ErrorCorrectionLevel.L, ErrorCorrectionLevel.M, ErrorCorrectionLevel.Q, ErrorCorrectionLevel.H };
 
         /// <summary>
-        /// Архиваторы, из которых выбирается дающий самую короткую строку
-        /// </summary>
-        private static readonly ZipType[] ZipTypes = { ZipType.GZip, ZipType.Zip };
-
-        /// <summary>
         /// Ёмкость кода в байтах по уровню коррекции и версии
         /// </summary>
         private static readonly int[,] Capacity = GetCapacity();
@@ -104,23 +99,14 @@ namespace QRLib
         }
 
         /// <summary>
-        /// Составляет содержимое QR-кодов страницы (формат описан у PageQrCodes): выбирает архиватор с самой короткой
-        /// строкой, версию и уровень коррекции. Возвращает null, если данные не умещаются
+        /// Составляет содержимое QR-кодов страницы (формат описан у PageQrCodes): сжимает xml архиватором GZip,
+        /// выбирает версию и уровень коррекции. Возвращает null, если данные не умещаются
         /// </summary>
         internal static List<string> Compose(QrCodeInfo info, string reserveLine, int codesCount, out ErrorCorrectionLevelExternal level,
             out int version, out ZipType zipType)
         {
-            string payload = null;
-            zipType = ZipTypes[0];
-            foreach (var type in ZipTypes)
-            {
-                var zipped = GetArchiver(type).ZipString(info.Xml);
-                if (payload == null || zipped.Length < payload.Length)
-                {
-                    payload = zipped;
-                    zipType = type;
-                }
-            }
+            zipType = ZipType.GZip;
+            var payload = GetArchiver(zipType).ZipString(info.Xml);
             var heads = new List<string>();
             for (int i = 1; i <= codesCount; i++)
             {

@@ -64,9 +64,8 @@ namespace Tests
             }).ToList();
             heads = texts.Select(t => t[0].Split('|')).ToList();
             reserves = texts.Select(t => t[1]).ToList();
-            var zipType = (ZipType)Enum.Parse(typeof(ZipType), heads[0][9]);
-            var archiver = zipType == ZipType.Zip ? (iZipApi)new ZipArc(true) : new GZipArc(true);
-            return archiver.UnzipString(string.Concat(texts.Select(t => t[2])));
+            Assert.Equal("GZip", heads[0][9]);
+            return new GZipArc(true).UnzipString(string.Concat(texts.Select(t => t[2])));
         }
 
         [Fact]
@@ -118,9 +117,6 @@ namespace Tests
             ErrorCorrectionLevelExternal level;
             int size;
             ZipType zipType;
-            Assert.True(qr.IsInsizeLowerQrCodes(Info(Rows(10), 3, 1, 1), out level, out size, out zipType));
-            Assert.Equal(ZipType.GZip, zipType);
-
             var info = Info(Rows(400), 0, 1, 1);
             Assert.False(qr.IsInsizeLowerQrCodes(info, out level, out size, out zipType));
             Assert.Throws<InvalidOperationException>(() => new FirstPageQrCodes(Reserve()).CheckIsInSize(info));
