@@ -69,11 +69,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         public FormattedTextSettings()
         {
-            FontStyle = FontStyles.Normal;
         }
 
         public FormattedTextSettings(int start, int length, FontWeight fontWeight, double fontSize)
-            : this()
         {
             Start = start;
             Length = length;

@@ -12,7 +12,7 @@ namespace Common
         {
             const uint seed = 131;
             uint hash = 0;
-            for (var i = 0; i < length && i < str.Length; i++)
+            for (var i = 0; i < length; i++)
                 hash = unchecked(hash * seed + str[i]);
             return hash;
         }
