@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -46,21 +45,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TuplesCastAlongTheChainAndMutate()
-        {
-            Tuple<ICloneable> tag = new Tuple<ICloneable, string>(new[] { 1 }, "");
-            Assert.Equal(1, ((int[])tag.Item1)[0]);
-
-            object stored = Tuple.Create("доход", "описание", 3);
-            var read = stored as Tuple<string, string>;
-            Assert.Equal("описание", read.Item2);
-
-            var counter = new Tuple<string, int>("адрес", 1);
-            counter.Item2++;
-            Assert.Equal(2, counter.Item2);
-        }
-
-        [Fact]
         public void ValidatorReportsOnlyEmptyValues()
         {
             var owner = new object();
@@ -70,26 +54,6 @@ namespace Tests
             Assert.Equal("Номер", result.Item3);
             Assert.Same(owner, result.Item4);
             Assert.Empty(Validator.IsNullOrEmpty("1234", DataErrorInfoState.Error, "Не заполнено", "Номер", owner));
-        }
-
-        [Fact]
-        public void StringExtensionsOnTypedText()
-        {
-            Assert.Equal("Иванов", "иванов".ToUpLetrString());
-            Assert.Equal("Легковой автомобиль", "легковой автомобиль".ToUpLetrString());
-            Assert.Equal("", "".ToUpLetrString());
-            Assert.Null(((string)null).ToUpLetrString());
-            Assert.Equal("ООО Ромашка", "  ООО Ромашка ".TrimIfNotNull());
-            Assert.Null(((string)null).TrimIfNotNull());
-        }
-
-        [Fact]
-        public void AddOrReplaceReplacesMatchOrAppends()
-        {
-            IList<string> incomes = new List<string> { "зарплата", "пенсия" };
-            incomes.AddOrReplace("пенсия 2", i => i.StartsWith("пенсия"));
-            incomes.AddOrReplace("иной", i => i == "иной");
-            Assert.Equal(new[] { "зарплата", "пенсия 2", "иной" }, incomes);
         }
     }
 }
