@@ -15,7 +15,7 @@ namespace System.ObjectModel.DataProcessing
         /// <summary>
         /// Файл классификаторов по умолчанию.
         /// </summary>
-        public const string DefaultFile = "Classifiers.xml";
+        private const string DefaultFile = "Classifiers.xml";
 
         private Classifier(IEnumerable<ClassifierItem> items)
         {

@@ -122,14 +122,6 @@ namespace System.ObjectModel.DataProcessing
         }
 
         /// <summary>
-        /// Индекс элемента массива или -1.
-        /// </summary>
-        public static int IndexOf<T>(this T[] array, T item)
-        {
-            return Array.IndexOf(array, item);
-        }
-
-        /// <summary>
         /// Удаляет из списка описатели свойства с заданным именем.
         /// </summary>
         public static void RemoveDescriptor(this IList<PropertyDescriptor> descriptors, string name)
