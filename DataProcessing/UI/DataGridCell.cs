@@ -120,15 +120,6 @@ namespace System.ObjectModel.DataProcessing.UI
         }
 
         /// <summary>
-        /// Фон ячейки.
-        /// </summary>
-        public Brush Background
-        {
-            get { return (Brush)GetValue(BackgroundProperty); }
-            set { SetValue(BackgroundProperty, value); }
-        }
-
-        /// <summary>
         /// Связанные с ячейкой данные.
         /// </summary>
         public object Tag { get; set; }
@@ -333,11 +324,7 @@ namespace System.ObjectModel.DataProcessing.UI
             if (editor.Text != Raw())
             {
                 SetCurrentValue(ValueProperty, editor.Text);
-                var expression = BindingOperations.GetBindingExpressionBase(this, ValueProperty);
-                if (expression != null)
-                {
-                    expression.UpdateTarget();
-                }
+                this.UpdateTarget(ValueProperty);
             }
             Update();
         }
