@@ -55,5 +55,29 @@ namespace Tests
             Assert.Same(owner, result.Item4);
             Assert.Empty(Validator.IsNullOrEmpty("1234", DataErrorInfoState.Error, "Не заполнено", "Номер", owner));
         }
+    
+
+        [Fact]
+        public void TuplesCastAlongTheChainAndMutate()
+        {
+            Tuple<ICloneable> tag = new Tuple<ICloneable, string>(new[] { 1 }, "");
+            Assert.Equal(1, ((int[])tag.Item1)[0]);
+
+            object stored = Tuple.Create("доход", "описание", 3);
+            Assert.Equal("описание", ((Tuple<string, string>)stored).Item2);
+
+            var counter = new Tuple<string, int>("адрес", 1);
+            counter.Item2++;
+            Assert.Equal(2, counter.Item2);
+        }
+
+        [Fact]
+        public void StringExtensionsOnTypedText()
+        {
+            Assert.Equal("Иванов", "иванов".ToUpLetrString());
+            Assert.Equal("", "".ToUpLetrString());
+            Assert.Equal("ООО Ромашка", "  ООО Ромашка ".TrimIfNotNull());
+            Assert.Null(((string)null).TrimIfNotNull());
+        }
     }
 }
