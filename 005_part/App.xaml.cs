@@ -41,6 +41,16 @@ namespace БК
         /// </summary>
         public AppCommand Command { get; private set; }
 
+        /// <summary>
+        /// Возвращает признак сохранения пакета простым XML (а не в формате .xsb)
+        /// </summary>
+        public static bool IsXml { get; private set; }
+
+        /// <summary>
+        /// Возвращает признак загрузки образов страниц (*.tif) из папки открываемого пакета
+        /// </summary>
+        public bool RawImages { get; private set; }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             log4net.Config.XmlConfigurator.Configure();
