@@ -747,10 +747,6 @@ namespace БК
                 var формат = описатель == null ? null : Атрибут<XmlDateTimeAttribute>(описатель);
                 return ((DateTime)значение).ToString(формат != null ? формат.Format : "s", CultureInfo.InvariantCulture);
             }
-            if (значение is Date)
-            {
-                return ((Date)значение).Value.ToString("s", CultureInfo.InvariantCulture);
-            }
             if (значение is string || значение is Enum)
             {
                 return значение.ToString();
@@ -781,10 +777,6 @@ namespace БК
                 return формат != null
                     ? DateTime.ParseExact(текст, формат.Format, CultureInfo.InvariantCulture)
                     : DateTime.Parse(текст, CultureInfo.InvariantCulture);
-            }
-            if (t == typeof(Date))
-            {
-                return new Date(DateTime.Parse(текст, CultureInfo.InvariantCulture));
             }
             return TypeDescriptor.GetConverter(t).ConvertFromInvariantString(текст);
         }
@@ -941,8 +933,7 @@ namespace БК
         /// </summary>
         static bool ЧитаетсяВладельцем(PropertyDescriptor описатель)
         {
-            return Коллекция(описатель.PropertyType) && !typeof(IDictionary).IsAssignableFrom(описатель.PropertyType)
-                   && (описатель.IsReadOnly || Атрибут<XmlSpecialReadAttribute>(описатель) != null);
+            return Коллекция(описатель.PropertyType) && (описатель.IsReadOnly || Атрибут<XmlSpecialReadAttribute>(описатель) != null);
         }
 
         static bool Коллекция(Type тип)
