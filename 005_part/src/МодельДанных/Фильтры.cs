@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ObjectModel.DataProcessing;
-using System.Linq;
 using БК.МодельДанных.Управление;
 
 namespace БК.МодельДанных.Расходы
