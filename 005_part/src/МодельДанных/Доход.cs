@@ -94,16 +94,7 @@ namespace БК
         /// </summary>
         protected override IList<Attribute> FilterAttributes(IList<Attribute> attributes)
         {
-            var index = attributes.IndexOf(i => i is DescriptionAttribute);
-            var description = new DescriptionAttribute(СведениеОДоходе);
-            if (index != -1)
-            {
-                attributes[index] = description;
-            }
-            else
-            {
-                attributes.Add(description);
-            }
+            attributes.AddOrReplace(new DescriptionAttribute(СведениеОДоходе), i => i is DescriptionAttribute);
             return base.FilterAttributes(attributes);
         }
     }
