@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using System.Windows.Navigation;
 using System.ObjectModel.DataProcessing;
 using CladrBrowser;
+
 namespace БК
 {
     [Serializable]
