@@ -39,7 +39,7 @@ namespace БК
         {
             this.InitializeComponent();
             this.DataContext = context;
-            this.Title = context == null ? null : ((DescriptionAttribute)TypeDescriptor.GetAttributes(context)[typeof(DescriptionAttribute)]).Description;
+            this.Title = SerializableObject.GetDescriptionForObject(context);
             if (this.PART_WindowResizeGrip != null)
             {
                 this.PART_WindowResizeGrip.DragStarted += OnDragStarted;

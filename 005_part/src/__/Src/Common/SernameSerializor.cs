@@ -247,7 +247,7 @@ namespace БК
         /// <summary>
         /// Возвращает описание (DescriptionAttribute) объекта
         /// </summary>
-        protected static string GetDescriptionForObject(object o)
+        internal static string GetDescriptionForObject(object o)
         {
             return o == null ? null : ((DescriptionAttribute)TypeDescriptor.GetAttributes(o)[typeof(DescriptionAttribute)]).Description;
         }
