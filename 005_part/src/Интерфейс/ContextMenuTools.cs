@@ -70,10 +70,7 @@ namespace БК.Tools
                     continue;
                 }
                 var menuItem = new MenuItem { Header = item.Header, Tag = tag };
-                if (item.Click != null)
-                {
-                    menuItem.Click += item.Click;
-                }
+                menuItem.Click += item.Click;
                 var icon = item.IconResourceKey == null ? null : Application.Current.TryFindResource(item.IconResourceKey) as ImageSource;
                 if (icon != null)
                 {
