@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Threading;
+
 namespace БК.Help
 {
   using System.ObjectModel.DataProcessing;
