@@ -39,7 +39,7 @@ namespace БК
         {
             this.InitializeComponent();
             this.DataContext = context;
-            this.Title = SerializableObject.GetDescriptionForObject(context);
+            this.Title = SerializableObject.GetDescriptionForObject(context) ?? string.Empty;
             if (this.PART_WindowResizeGrip != null)
             {
                 this.PART_WindowResizeGrip.DragStarted += OnDragStarted;
