@@ -95,7 +95,15 @@ namespace БК
                 IInputElement поле;
                 if (фокус != null && LinkedElements.TryGetValue(фокус, out поле))
                 {
-                    поле.Focus();
+                    // В поле текста курсор ставится в конец, чтобы следующий символ не попал в начало
+                    if (поле is DataGridCellTextBox)
+                    {
+                        DataGridCellTextBox.Focus((DataGridCellTextBox)поле);
+                    }
+                    else
+                    {
+                        поле.Focus();
+                    }
                 }
             }));
         }

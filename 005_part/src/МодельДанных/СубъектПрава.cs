@@ -74,6 +74,8 @@ namespace БК.МодельДанных.Счета
         /// </summary>
         [DisplayName("Организационно-правовая форма")]
         [DispId(51)]
+        [RefreshProperties(RefreshProperties.All)]
+        [UpdateSourceTrigger(System.Windows.Data.UpdateSourceTrigger.LostFocus)]
         public string ОрганизационноПравоваяФорма
         {
             get { return (string)GetValue(СвойствоОрганизационноПравоваяФорма); }
