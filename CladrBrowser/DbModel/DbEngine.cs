@@ -112,7 +112,7 @@ namespace CladrBrowser.DbModel
             var узел = Корень;
             foreach (var имя in new[] { адрес.Регион, адрес.Район, адрес.Город, адрес.Улица }.Where(и => !string.IsNullOrWhiteSpace(и)))
             {
-                узел = узел.Все().FirstOrDefault(о => Совпадает(о.Наименование, имя));
+                узел = узел.Подчиненные.FirstOrDefault(о => Совпадает(о.Наименование, имя)) ?? узел.Все().FirstOrDefault(о => Совпадает(о.Наименование, имя));
                 if (узел == null)
                 {
                     return false;

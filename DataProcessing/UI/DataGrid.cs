@@ -183,7 +183,7 @@ namespace System.ObjectModel.DataProcessing.UI
 
         private void OnColumnsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            foreach (DataGridColumnDefinition definition in e.NewItems)
+            foreach (DataGridColumnDefinition definition in e.NewItems ?? new DataGridColumnDefinition[0])
             {
                 var column = new ColumnDefinition();
                 BindingOperations.SetBinding(column, ColumnDefinition.WidthProperty, new Binding { Source = definition, Path = new PropertyPath(DataGridColumnDefinition.WidthProperty), Mode = BindingMode.TwoWay });
