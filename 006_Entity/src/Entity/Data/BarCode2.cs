@@ -18,6 +18,8 @@ namespace EAN13Lib.Data
                 Int64 tmp = 0;
                 if (!Int64.TryParse(value, out tmp))
                     throw new InvalidOperationException("Поле \"Номер паспорта\" содержит недопустимые символы");
+                if (value.Length != 10)
+                    throw new InvalidOperationException("Длина поля \"Номер паспорта\" должно быть 10 символов");
 
                 _passportData = value;
             }
