@@ -852,7 +852,7 @@ namespace БК
                     }
                     return;
                 }
-                var список = текущее as IList ?? (IList)Activator.CreateInstance(тип);
+                var список = тип.IsArray ? new ArrayList() : текущее as IList ?? (IList)Activator.CreateInstance(тип);
                 список.Clear();
                 var типЭлемента = ТипЭлементов(тип);
                 var селекторы = TypeDescriptor.GetAttributes(типЭлемента).OfType<XmlElementTypeSelectorAttribute>().ToList();
@@ -862,7 +862,7 @@ namespace БК
                 }
                 if (!ReferenceEquals(список, текущее))
                 {
-                    описатель.SetValue(владелец, список);
+                    описатель.SetValue(владелец, тип.IsArray ? ((ArrayList)список).ToArray(тип.GetElementType()) : список);
                 }
             }
             else if (элементы.Count > 0)
