@@ -683,7 +683,7 @@ namespace БК
             {
                 if (Package.Справки.All(i => i.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю))
                 {
-                    DeclarationControl declaration;
+                    DeclarationControl declaration = null;
                     try
                     {
                         BeginWaitCursor();
@@ -740,6 +740,8 @@ namespace БК
                     finally
                     {
                         EndWaitCursor();
+                        // Проход, прерванный до печати, не повторяется
+                        printState.NeedRestart &= declaration != null;
                     }
 
                     if (printState.NeedRestart)
@@ -1254,6 +1256,8 @@ namespace БК
             finally
             {
                 EndWaitCursor();
+                // Проход, прерванный до просмотра, не повторяется
+                printState.NeedRestart &= reportPreview != null;
             }
             if (!bError && reportPreview != null)
             {
@@ -1821,13 +1825,16 @@ namespace БК
                 while (true)
                 {
                     Thread.Sleep(60000);
-                    lock (_saveSync)
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        if (Properties.Settings.Default.РазрешитьАвтосохранение)
+                        lock (_saveSync)
                         {
-                            Dispatcher.Invoke(new Func<bool, bool>(Save), true);
+                            if (Properties.Settings.Default.РазрешитьАвтосохранение)
+                            {
+                                Save(true);
+                            }
                         }
-                    }
+                    }));
                 }
             });
         }
