@@ -31,6 +31,12 @@ namespace БК
         [Хранение(false)]
         public string ДляПечати { get { return ТекстАдреса; } }
 
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            _text = null;
+            base.OnPropertyChanged(e);
+        }
+
         #region Изменяемые свойства
         /// <summary>Свойство "Страна".</summary> 
         public static readonly DependencyProperty СвойствоСтрана = DependencyProperty.Register("Страна", typeof(string), typeof(Адрес), new FrameworkPropertyMetadata(null));

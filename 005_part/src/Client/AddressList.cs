@@ -21,13 +21,23 @@ namespace БК
         public static readonly DependencyProperty AddressesChangedSubscribeProperty = DependencyProperty.RegisterAttached("AddressesChangedSubscriber", typeof(bool), typeof(AddressList), new PropertyMetadata(false, new PropertyChangedCallback((DependencyObject o, DependencyPropertyChangedEventArgs args) =>
         {
             Cladr.CladrBrowser cb = o as Cladr.CladrBrowser;
-            if (cb == null)
+            if (cb == null || !(bool)args.NewValue)
                 return;
             cb.Адреса = Addresses.Select(a => a.Item1).ToList();
-            AddressesChanged += () =>
+            // Обработчик не удерживает поле адреса и отписывается, когда поля нет или подписка снята
+            var ссылка = new WeakReference(cb);
+            Action handler = null;
+            handler = () =>
                 {
-                    cb.Адреса = Addresses.Select(a => a.Item1).ToList();
+                    var browser = ссылка.Target as Cladr.CladrBrowser;
+                    if (browser == null || !GetAddressesChangedSubscribe(browser))
+                    {
+                        AddressesChanged -= handler;
+                        return;
+                    }
+                    browser.Адреса = Addresses.Select(a => a.Item1).ToList();
                 };
+            AddressesChanged += handler;
         })));
 
         public static bool GetAddressesChangedSubscribe(UIElement element)

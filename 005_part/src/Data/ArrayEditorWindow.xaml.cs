@@ -439,13 +439,14 @@ namespace БК
             var arr = DataContext as IList;
             if (arr != null)
             {
+                var незаполненныеПодтверждены = false;
                 foreach (var item in arr)
                 {
                     var props = TypeDescriptor.GetProperties(item)
                         .OfType<System.ComponentModel.PropertyDescriptor>()
                         .Where((i) => i.IsBrowsable && !i.IsReadOnly && i.PropertyType != typeof(Boolean))
                         .ToArray();
-                    if (props.Any((i) =>
+                    if (!незаполненныеПодтверждены && props.Any((i) =>
                         {
                             var attr = i.Attributes.OfType<СноскаAttribute>().FirstOrDefault();
 
@@ -460,7 +461,7 @@ namespace БК
                         }
                         else
                         {
-                            break;
+                            незаполненныеПодтверждены = true;
                         }
                     }
                     var badProp = props.FirstOrDefault((i) =>

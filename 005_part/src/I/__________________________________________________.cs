@@ -235,7 +235,6 @@ namespace БК
                 результат.AddRange(собственность.Validate(context));
             }
 
-            результат.AddRange(base.Validate(context));
             return результат.ToArray();
         }
     }

@@ -36,6 +36,7 @@ namespace БК
             Документы.CollectionChanged += OnCollectionChanged;
             ЛичныеДанныеЗаявителя = new PersonalInfo();
             ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность = new ПаспортЗаявителя();
+            ИмяФайла = Path.Combine(GetTempPath(), Guid.NewGuid() + ".xsb");
         }
 
         internal System.Windows.IInputElement CommandTarget { get; set; } // Не могу задать это свойство через конструктор по причине сериализации
@@ -146,7 +147,7 @@ namespace БК
         }
 
         #region СвойствоИмяФайла
-        static readonly DependencyProperty СвойствоИмяФайла = DependencyProperty.Register("ИмяФайла", typeof(string), typeof(Пакет), new FrameworkPropertyMetadata(Path.Combine(GetTempPath(), Guid.NewGuid() + ".xsb")));
+        static readonly DependencyProperty СвойствоИмяФайла = DependencyProperty.Register("ИмяФайла", typeof(string), typeof(Пакет), new FrameworkPropertyMetadata(null));
         [DisplayName("Имя файла")]
         [XmlIgnore]
         internal string ИмяФайла

@@ -97,7 +97,7 @@ namespace БК
 						String.Equals(i.Item3, (string) value, comparisonType))
 					             ??
 					             filds.FirstOrDefault(i => приоритетПадежей.Select(падеж=>i.Item1.FirstOrDefault(o => o.Падеж == падеж)).Any(
-						             attribute => attribute != null && String.Equals(attribute.Описание, (string) value, comparisonType)))
+						             attribute => attribute != null && String.Equals(attribute.Описание.ToUpLetrString(), ((string) value).ToUpLetrString(), comparisonType)))
 					             ??
 					             filds.FirstOrDefault(i => i.Item4 != null && String.Equals(i.Item4.Name, (string) value, comparisonType));
 					if (result != null)

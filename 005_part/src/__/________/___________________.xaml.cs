@@ -282,7 +282,7 @@ namespace БК.Страницы
             PART_View[row, 3].IsReadOnly = true;
             PART_View[row, 3].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 3].SetBinding(DataGridCell.BackgroundProperty, RuntimeObjectPresenter.SetBinding_СубъектПрава(@new));
-            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, (object)@new, "МестонахождениеИмущества");
+            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, (object)@new.Имущество, "МестонахождениеИмущества");
             PART_View[row, 4].IsReadOnly = true;
             PART_View[row, 4].TextWrapping = TextWrapping.Wrap;
             if (@new.Имущество != null && @new.Имущество.МестонахождениеИмущества != null)
@@ -297,7 +297,7 @@ namespace БК.Страницы
                         new Binding("ShowInvalidAddresses") { Source = MainWindow.Instance }
                     });
             }
-            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, (object)@new, "ПлощадьДляПечати");
+            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, (object)@new.Имущество, "ПлощадьДляПечати");
             PART_View[row, 5].IsReadOnly = true;
             PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 6].SetBinding(DataGridCell.ValueProperty, (object)@new, "ОснованиеПриобретенияИИсточникСредств");

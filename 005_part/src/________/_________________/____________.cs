@@ -105,8 +105,8 @@ namespace БК
 
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (!ReferenceEquals(sender, ДокументУдостоверяющийЛичность)) return;
-            OnPropertyChanged(СвойствоДокументУдостоверяющийЛичность.Name);
+            if (!ReferenceEquals(sender, ДокументУдостоверяющийЛичность) && !ReferenceEquals(sender, Регистрация)) return;
+            OnPropertyChanged(ReferenceEquals(sender, Регистрация) ? СвойствоРегистрация.Name : СвойствоДокументУдостоверяющийЛичность.Name);
             OnPropertyChanged(sender, e.PropertyName);
             CheckForErrors();
         }

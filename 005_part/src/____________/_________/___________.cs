@@ -289,6 +289,8 @@ namespace БК.МодельДанных.Имущество
 
     public override string getFrendlyName()
     {
+      if (this.Имущество == null)
+        return base.getFrendlyName();
       if (this.Имущество.ВидИмущества == ВидИмущества.НедвижимоеИмущество)
         return string.Format("{0} ({1}, {2})", base.getFrendlyName(), ВидИСрокиПользованияДляПечати, this.Имущество.НаименованиеИмущества);
       else

@@ -456,6 +456,7 @@ namespace БК.Страницы {
         }
 
         private void AddButton_Click(object sender, RoutedEventArgs e) {
+            _pasteAs = false;
             contextMenu.PlacementTarget = sender as UIElement;
             contextMenu.Placement = PlacementMode.Bottom;
             contextMenu.PlacementRectangle = new Rect(0, 0, (sender as Button).ActualWidth, (sender as Button).ActualHeight);

@@ -158,7 +158,7 @@ namespace БК.МодельДанных.Имущество
                 return new TextBlock
                        {
                            Text = (НаименованиеНедвижимогоИмущества + " " + (Пояснения ?? string.Empty) + " " +
-                                   (Площадь.HasValue
+                                   (Площадь.HasValue && !НеПредусмотреноУказаниеПлощади
                                         ? Площадь.Value.ToString("#0.0 'кв.м.'").TrimIfNotNull()
                                         : string.Empty))
                                  .TrimIfNotNull(),

@@ -190,7 +190,7 @@ namespace БК
 		protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
 		{
 			base.OnPropertyChanged(e);
-			if (ReferenceEquals(e.Property, СвойствоМодельТранспортногоСредства) || ReferenceEquals(e.Property, СвойствоГодВыпуска))
+			if (ReferenceEquals(e.Property, СвойствоМодельТранспортногоСредства) || ReferenceEquals(e.Property, СвойствоМаркаТранспортногоСредства) || ReferenceEquals(e.Property, СвойствоГодВыпуска))
 			{
 				OnPropertyChanged("НаименованиеИмущества");
 				OnPropertyChanged("СведениеОДоходеДляОтображения");

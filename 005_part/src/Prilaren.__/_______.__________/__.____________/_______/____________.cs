@@ -173,7 +173,7 @@ namespace БК.МодельДанных.Расходы
 				{
 						var result = new List<Tuple<DataErrorInfoState, string, string, object>>();
 						result.AddRange(base.Validate(context));
-						NestedProperties
+						(NestedProperties ?? Enumerable.Empty<PropertyDescriptor>())
 								.Where(p => p.PropertyType == typeof(Адрес))
 								.Aggregate(result, (v, p) =>
 								{
@@ -183,7 +183,7 @@ namespace БК.МодельДанных.Расходы
 										{
 												v.AddRange(a.Validate(context));
 										}
-										return null;
+										return v;
 								});
 						return result.ToArray();
 				}

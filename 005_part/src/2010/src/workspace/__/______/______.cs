@@ -206,7 +206,7 @@ namespace БК {
         }
 
         internal Раздел FindSectionByUri(string uri) {
-            return FindSectionByUri(new Uri(uri));
+            return FindSectionByUri(new Uri(uri, UriKind.Relative));
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e) {

@@ -102,7 +102,8 @@ namespace БК.МодельДанных.Имущество
                 {
                     try
                     {
-                        var first = baseValue == null ? null : КлассификаторВидСобственности.FirstOrDefault(i=>i.Value.ToUpper().Contains(baseValue.ToString().ToUpper()));
+                        var first = string.IsNullOrEmpty((string)baseValue) ? null : КлассификаторВидСобственности
+.FirstOrDefault(i=>i.Value.ToUpper().Contains(baseValue.ToString().ToUpper()));
                         return first != null ? first.Value : baseValue;
                     } catch (Exception)
                     {
