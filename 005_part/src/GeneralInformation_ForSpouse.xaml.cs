@@ -120,6 +120,10 @@ namespace БК.Страницы
 			if (ReferenceEquals(e.Property, DataContextProperty))
 			{
 				Справка value = DataContext as Справка;
+				if (!ReferenceEquals(value, Справка) && Справка != null)
+				{
+					Справка.PropertyChanged -= OnPropertyChanged;
+				}
 				if (value != null)
 				{
 					if (!ReferenceEquals(value, Справка))

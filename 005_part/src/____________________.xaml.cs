@@ -149,6 +149,8 @@ namespace БК.Страницы
             if (ReferenceEquals(e.Property, FrameworkElement.DataContextProperty))
             {
                 var oldд = DataContext as Справка;
+                if (!ReferenceEquals(oldд, Справка) && Справка != null)
+                    Справка.PropertyChanged -= OnPropertyChanged;
                 if (!ReferenceEquals(oldд, Справка) && oldд != null)
                     oldд.PropertyChanged += OnPropertyChanged;
 

@@ -139,6 +139,10 @@ namespace БК.Страницы
 				if (!ReferenceEquals(e.OldValue, e.NewValue))
 				{
 					var справка = DataContext as Справка;
+					if (!ReferenceEquals(справка, Справка) && Справка != null)
+					{
+						Справка.PropertyChanged -= OnPropertyChanged;
+					}
 					if (справка != null)
 					{
 						if (!ReferenceEquals(справка, Справка))
