@@ -188,7 +188,7 @@ namespace БК.Страницы
 
         private void NextButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (NavigationService != null)
+            if (NavigationService != null && Справка != null)
             {
                 Раздел page = Справка.FindSectionByUri(new Uri(@"/БК;component/Страницы/Доходы.xaml", UriKind.Relative));
                 if (Справка != null)
