@@ -22,6 +22,7 @@ namespace БК
 					{
 						var doc = new XpsDocument(helpFilePath, FileAccess.Read);
 						DocumentViewer.Document = doc.GetFixedDocumentSequence();
+						Closed += (o, a) => doc.Close();
 					}
 					catch (Exception)
 					{
