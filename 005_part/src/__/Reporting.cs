@@ -205,6 +205,7 @@ namespace БК
                 {
                     PrintQueue selectedPrintQueue;
                     PrintTicket printTicket;
+                    PrintServer printServer = null;
                     if (_printState.Queue != null && _printState.Ticket != null)
                     {
                         selectedPrintQueue = _printState.Queue;
@@ -212,11 +213,16 @@ namespace БК
                     }
                     else
                     {
-                        var printServer = string.IsNullOrEmpty(Properties.Settings.Default.ПринтерСервер) ? new LocalPrintServer() : new PrintServer(Properties.Settings.Default.ПринтерСервер);
+                        printServer = string.IsNullOrEmpty(Properties.Settings.Default.ПринтерСервер) ? new LocalPrintServer() : new PrintServer(Properties.Settings.Default.ПринтерСервер);
                         selectedPrintQueue = printServer.GetPrintQueue(Properties.Settings.Default.ПринтерИмя);
                         printTicket = selectedPrintQueue.DefaultPrintTicket;
                     }
                     dc.Print(selectedPrintQueue, printTicket);
+                    if (printServer != null)
+                    {
+                        selectedPrintQueue.Dispose();
+                        printServer.Dispose();
+                    }
                 }
                 catch (Exception ex)
                 {

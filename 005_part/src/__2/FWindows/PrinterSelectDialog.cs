@@ -55,8 +55,13 @@ namespace БК
           MessageBox.Show(e.Message);
           return;
         }
-        foreach (var printQueue in server.GetPrintQueues())
-          boxPrinters.Items.Add(printQueue.FullName);
+        using (server)
+        using (var printQueues = server.GetPrintQueues())
+        {
+          foreach (var printQueue in printQueues)
+            using (printQueue)
+              boxPrinters.Items.Add(printQueue.FullName);
+        }
         boxPrinters.IsEnabled = true;
       }
       finally
