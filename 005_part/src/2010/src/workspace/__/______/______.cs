@@ -138,7 +138,7 @@ namespace БК {
                         Изображение32 = new ContentControl {Template = (ControlTemplate) r32, Focusable = false};
                     }
                     else if (r32 is System.Windows.Media.Imaging.BitmapImage) {
-                        Изображение32 = new ContentControl {Content = new Image {Source = (System.Windows.Media.Imaging.BitmapImage) r32, Focusable = false}};
+                        Изображение32 = new ContentControl {Content = new Image {Source = (System.Windows.Media.Imaging.BitmapImage) r32}, Focusable = false};
                     }
                 }
             }
