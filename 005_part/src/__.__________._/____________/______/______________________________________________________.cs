@@ -168,7 +168,7 @@ namespace БК.МодельДанных.Доходы
 				return String.Join(", ", 
                     new[] 
                     { 
-                        string.Format("{0}{1}", НаименованиеНедвижимогоИмущества, Пояснения.TrimIfNotNull()),
+                        string.Format("{0} {1}", НаименованиеНедвижимогоИмущества, Пояснения.TrimIfNotNull()).Trim(),
                         МестонахождениеИмуществаДляПечати,
                         ПлощадьДляПечати }
                         .Where(i => !String.IsNullOrEmpty(i))
