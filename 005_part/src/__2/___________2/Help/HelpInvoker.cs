@@ -144,7 +144,7 @@ namespace БК.Help
                                            var key = (string)e.NewValue;
 
                                            Tuple<string, string, string, string> triple;
-                                           if (_pageReferences.TryGetValue(key, out triple))
+                                           if (key != null && _pageReferences.TryGetValue(key, out triple))
                                              if (triple != null)
                                                MakeHelpKey(key, (FrameworkElement)o, triple);
                                          }));
@@ -156,7 +156,7 @@ namespace БК.Help
                                            var key = (string)e.NewValue;
 
                                            Tuple<string, string, string, string> triple;
-                                           if (_references.TryGetValue(key, out triple))
+                                           if (key != null && _references.TryGetValue(key, out triple))
                                             if (triple != null)
                                                MakeHelpKey(key, (FrameworkElement)o, triple);
                                          }));
