@@ -333,7 +333,7 @@ namespace БК
         {
             get
             {
-                if (Образы == null)
+                if (Образы == null || Образы.Count == 0)
                     return null;
                 return Образы[ОбразТекущийИндекс];
             }
