@@ -279,7 +279,7 @@ namespace БК.МодельДанных.Имущество
       DependencyPropertyChangedEventArgs e)
     {
       base.OnPropertyChanged(e);
-      if (ReferenceEquals(e.Property, СвойствоВидСобственности))
+      if (ReferenceEquals(e.Property, СвойствоВидСобственности) || ReferenceEquals(e.Property, СвойствоРазмерДоли))
       {
         this.OnPropertyChanged("ВидСобственностиДляПечати");
       }
