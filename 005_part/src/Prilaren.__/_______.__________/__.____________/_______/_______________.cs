@@ -95,7 +95,7 @@ namespace БК.МодельДанных.Расходы
 				{
 						get
 						{
-								if (Источник == null || !string.IsNullOrEmpty(Источник.ToString().TrimIfNotNull()))
+								if (Источник != null && !string.IsNullOrEmpty(Источник.ToString().TrimIfNotNull()))
 								{
 										if (!string.IsNullOrEmpty(СуммаСредствДляПечати))
 										{
