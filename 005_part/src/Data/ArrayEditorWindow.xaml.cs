@@ -244,8 +244,8 @@ namespace БК
                                     if (objectCreated)
                                     {
                                         var l = (IList)DataContext;
-                                        UpdateCanSave();
                                         l.Add(objNested);
+                                        UpdateCanSave();
                                         if (objNested is INotifyPropertyChanged)
                                         {
                                             (objNested as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
@@ -257,8 +257,8 @@ namespace БК
                                 {
                                     var objNested = Activator.CreateInstance(outerType, outerArgs);
                                     var l = (IList)DataContext;
-                                    UpdateCanSave();
                                     l.Add(objNested);
+                                    UpdateCanSave();
                                     if (objNested is INotifyPropertyChanged)
                                     {
                                         (objNested as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
