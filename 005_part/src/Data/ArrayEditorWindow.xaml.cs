@@ -124,6 +124,8 @@ namespace БК
 
                             var list = (IList)DataContext;
                             var idx = list.IndexOf(o);
+                            if (o is INotifyPropertyChanged)
+                                (o as INotifyPropertyChanged).PropertyChanged -= this.OnPropertyChanged;
                             list.Remove(o);
                             if (list.Count == 0)
                             {
@@ -134,6 +136,7 @@ namespace БК
                                 if (idx >= list.Count) idx--;
                                 PART_ListBox.SelectedItem = list[idx];
                             }
+                            UpdateCanSave();
                         }
                         );
                 }
@@ -409,6 +412,8 @@ namespace БК
                                 {
                                     var list = (IList)DataContext;
                                     int idx = list.IndexOf(PART_ListBox.SelectedItem);
+                                    if (PART_ListBox.SelectedItem is INotifyPropertyChanged)
+                                        (PART_ListBox.SelectedItem as INotifyPropertyChanged).PropertyChanged -= this.OnPropertyChanged;
                                     list.Remove(PART_ListBox.SelectedItem);
                                     if (list.Count == 0)
                                     {
