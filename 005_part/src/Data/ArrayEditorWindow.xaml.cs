@@ -501,6 +501,7 @@ namespace БК
             DialogResult = false;
             this.Close();
             e.Handled = true;
+            this.DataContext = null;
         }
         #endregion
         #endregion
