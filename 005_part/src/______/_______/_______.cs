@@ -1711,7 +1711,7 @@ namespace БК
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
-                            if (reader.Read())
+                            if (o != null && reader.Read())
                             {
                                 ((IXmlSerializable)o).ReadXml(reader);
                             }
@@ -1806,7 +1806,7 @@ namespace БК
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
-                            if (reader.Read())
+                            if (s != null && reader.Read())
                             {
                                 ((IXmlSerializable)s).ReadXml(reader);
                             }
