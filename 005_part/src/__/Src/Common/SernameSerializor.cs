@@ -412,7 +412,9 @@ namespace БК
             var обработчик = DescriptorFilter;
             if (обработчик != null)
             {
-                обработчик(this, new DescriptorFilterEventArgs { Descriptors = список });
+                var аргументы = new DescriptorFilterEventArgs { Descriptors = список };
+                обработчик(this, аргументы);
+                список = аргументы.Descriptors;
             }
             var описатели = список
                 .Select(i => ReferenceEquals(GetPropertyOwner(i), this) ? i : new ОписательСвойства(i, i.Attributes.Cast<Attribute>().ToArray()))
