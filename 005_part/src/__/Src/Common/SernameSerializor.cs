@@ -456,7 +456,7 @@ namespace БК
         /// </summary>
         public void ValidateAsync()
         {
-            ValidateAsync((объект, результаты) => HasError |= результаты.Any());
+            ValidateAsync((объект, результаты) => HasError |= результаты.Any(i => i.Item1 != DataErrorInfoState.Attention));
         }
 
         /// <summary>
