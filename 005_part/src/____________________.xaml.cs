@@ -149,6 +149,8 @@ namespace БК.Страницы
             if (ReferenceEquals(e.Property, FrameworkElement.DataContextProperty))
             {
                 var oldд = DataContext as Справка;
+                if (!ReferenceEquals(oldд, Справка) && Справка != null)
+                    Справка.PropertyChanged -= OnPropertyChanged;
                 if (!ReferenceEquals(oldд, Справка) && oldд != null)
                     oldд.PropertyChanged += OnPropertyChanged;
 
@@ -186,7 +188,7 @@ namespace БК.Страницы
 
         private void NextButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (NavigationService != null)
+            if (NavigationService != null && Справка != null)
             {
                 Раздел page = Справка.FindSectionByUri(new Uri(@"/БК;component/Страницы/Доходы.xaml", UriKind.Relative));
                 if (Справка != null)

@@ -1725,7 +1725,7 @@ namespace БК
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
-                            if (reader.Read())
+                            if (o != null && reader.Read())
                             {
                                 ((IXmlSerializable)o).ReadXml(reader);
                             }
@@ -1820,7 +1820,7 @@ namespace БК
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
-                            if (reader.Read())
+                            if (s != null && reader.Read())
                             {
                                 ((IXmlSerializable)s).ReadXml(reader);
                             }

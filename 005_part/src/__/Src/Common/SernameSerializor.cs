@@ -412,7 +412,9 @@ namespace БК
             var обработчик = DescriptorFilter;
             if (обработчик != null)
             {
-                обработчик(this, new DescriptorFilterEventArgs { Descriptors = список });
+                var аргументы = new DescriptorFilterEventArgs { Descriptors = список };
+                обработчик(this, аргументы);
+                список = аргументы.Descriptors;
             }
             var описатели = список
                 .Select(i => ReferenceEquals(GetPropertyOwner(i), this) ? i : new ОписательСвойства(i, i.Attributes.Cast<Attribute>().ToArray()))
@@ -454,7 +456,7 @@ namespace БК
         /// </summary>
         public void ValidateAsync()
         {
-            ValidateAsync((объект, результаты) => HasError |= результаты.Any());
+            ValidateAsync((объект, результаты) => HasError |= результаты.Any(i => i.Item1 != DataErrorInfoState.Attention));
         }
 
         /// <summary>
