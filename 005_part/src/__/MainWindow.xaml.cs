@@ -1158,9 +1158,12 @@ namespace БК
                 var doc = Package.ТекущаяСправка;
                 if (string.IsNullOrEmpty(БК.Properties.Settings.Default.ПринтерИмя))
                 {
-                    var server = new LocalPrintServer();
-                    БК.Properties.Settings.Default.ПринтерСервер = string.Empty;
-                    БК.Properties.Settings.Default.ПринтерИмя = server.DefaultPrintQueue.FullName;
+                    using (var server = new LocalPrintServer())
+                    using (var queue = server.DefaultPrintQueue)
+                    {
+                        БК.Properties.Settings.Default.ПринтерСервер = string.Empty;
+                        БК.Properties.Settings.Default.ПринтерИмя = queue.FullName;
+                    }
                     БК.Properties.Settings.Default.Save();
                 }
                 foreach (var inqyryForm in Package.Справки)
