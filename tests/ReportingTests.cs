@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using EAN13Lib;
 using EAN13Lib.Data;
@@ -403,6 +405,19 @@ namespace Tests
             var obligation = r.FinancialObligation.Single();
             Assert.Equal(new object[] { "Кредит на ремонт дачного дома", "ЗАО \"Банк\", г. Москва, ул. Троицкая, д. 17", "Договор № 425 от 05.08.2020", 1500000.0, 1000000.0, "19% (дачный дом в залоге)" },
                 new object[] { obligation.Content, obligation.CredirorOrDebtor, obligation.Grounds, obligation.Sum, obligation.Size, obligation.Conditions });
+        }
+
+        [Fact]
+        public void ReportSurvivesBinarySerialization()
+        {
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, Load());
+            stream.Position = 0;
+            var r = (Report)formatter.Deserialize(stream);
+
+            Assert.Equal("Иванов Петр Сергеевич", r.Talker.Name.FullName);
+            Assert.Equal("4510654321", r.Relation.Identity.FullNumber);
         }
 
         [Theory]

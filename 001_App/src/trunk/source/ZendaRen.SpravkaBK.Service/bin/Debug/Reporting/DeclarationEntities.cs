@@ -281,6 +281,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 	/// <summary>
 	/// Структура, отображающая имя и фамилию лица.
 	/// </summary>
+	[Serializable]
 	public struct PersonName
 	{
 		private readonly string _first;
@@ -322,6 +323,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 	/// <summary>
 	/// Структура, отображающая удостоверение личности.
 	/// </summary>
+	[Serializable]
 	public struct Identity
 	{
 		private readonly IdentityTypes _type;
