@@ -67,7 +67,7 @@ namespace Reporting
                     warnings.Add(string.Format("проверьте качество печати справки (текущая установка: {0}).", ticket.OutputQuality.Value));
             }
 
-            if (ticket.PageScalingFactor != null && ticket.PageScalingFactor != 1)
+            if (ticket.PageScalingFactor != null && ticket.PageScalingFactor != 100)
                 warnings.Add("установлен режим масштабирования. Напоминаем, что масштабирование при печати недопустимо.");
 
             if (ticket.PagesPerSheet != null && ticket.PagesPerSheet != 1)
