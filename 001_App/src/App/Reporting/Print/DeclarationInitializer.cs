@@ -117,6 +117,8 @@ namespace ZendaRen.SpravkaBK.Reporting
                 _declaration = value;
 
                 _bs.Declaration = _declaration;
+                _pages.Clear();
+                InitializeFactories();
 
                 try
                 {
