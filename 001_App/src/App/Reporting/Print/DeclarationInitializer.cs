@@ -460,6 +460,8 @@ namespace ZendaRen.SpravkaBK.Reporting
         public object Clone()
         {
             var clone = (DeclarationInitializer)this.MemberwiseClone();
+            clone._pages = new List<PageVisual>();
+            clone._bs = new BarcodeService { Declaration = _declaration };
             return clone;
         }
         #endregion
