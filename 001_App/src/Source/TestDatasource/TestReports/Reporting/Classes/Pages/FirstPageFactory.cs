@@ -257,7 +257,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			element.FontWeight = FontWeights.Bold;
 
 			elements.Add(element);
-			p.Offset(element.TextWidth, 0);
+			p.Offset(element.Width, 0);
 
 			element = new TextElement(string.Empty, ", об имуществе,", string.Empty);
 			element.FontSize = fontSize;
