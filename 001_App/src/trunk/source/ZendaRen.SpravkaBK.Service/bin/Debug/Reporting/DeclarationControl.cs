@@ -385,7 +385,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		protected override Size MeasureOverride(Size availableSize)
 		{
 			Size desiredSize = new Size(0, 0);
-			if (CurrentPageNumber > 0)
+			if (CurrentPageNumber > 0 && _pages.Count > 0)
 			{
 				UIElement child = _pages[0];
 				child.Measure(availableSize);
@@ -400,7 +400,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		/// <returns>Конечный размер.</returns>
 		protected override Size ArrangeOverride(Size finalSize)
 		{
-			if (CurrentPageNumber > 0)
+			if (CurrentPageNumber > 0 && _pages.Count > 0)
 			{
 				UIElement child = _pages[0];
 				child.Arrange(new Rect(new Point(0, 0), child.DesiredSize));
