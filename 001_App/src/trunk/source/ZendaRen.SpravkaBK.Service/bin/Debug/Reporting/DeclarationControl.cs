@@ -127,11 +127,14 @@ namespace ZendaRen.SpravkaBK.Reporting
 				declarationControl.Height = declarationControl.PageHeight * (double)e.NewValue + DeclarationControl.margin * 2;
 				declarationControl.Width = declarationControl.PageWidth * (double)e.NewValue;
 				declarationControl._internalPages.ForEach(x => x.Scale = (double)e.NewValue);
-				var currentPage = declarationControl._internalPages[declarationControl.CurrentPageNumber - 1];
-				var pageVisual = (PageVisual)declarationControl.Pages[0];
-				declarationControl.RemoveChild(pageVisual);
-				declarationControl.Pages.Clear();
-				declarationControl.AddChild(currentPage);
+				if (declarationControl.Pages.Count > 0)
+				{
+					var currentPage = declarationControl._internalPages[declarationControl.CurrentPageNumber - 1];
+					var pageVisual = (PageVisual)declarationControl.Pages[0];
+					declarationControl.RemoveChild(pageVisual);
+					declarationControl.Pages.Clear();
+					declarationControl.AddChild(currentPage);
+				}
 			}
 		}
 
