@@ -150,7 +150,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			{
 				var page1 = dc._internalPages[(int)e.NewValue - 1];
 
-				if ((int)e.OldValue > 0)
+				if ((int)e.OldValue > 0 && dc.Pages.Count > 0)
 				{
 					var pageVisual = (PageVisual)dc.Pages[0];
 					dc.RemoveChild(pageVisual);
