@@ -198,10 +198,10 @@ namespace ZendaRen.SpravkaBK.Reporting
                     SignRect.Bottom - talkerSign.Height - 4);
             if (talkerSign.TextWidth > SignRect.Width && !IsLastPage)
             {
-                talkerSign.Text = string.Format("{0} {1}.{2}.",
+                talkerSign.Text = string.Format("{0} {1}{2}",
                     Owner.Declaration.Talker.Name.LastName,
-                    Owner.Declaration.Talker.Name.FirstName[0],
-                    Owner.Declaration.Talker.Name.Patronymic[0]);
+                    Owner.Declaration.Talker.Name.FirstName.Length > 0 ? Owner.Declaration.Talker.Name.FirstName[0] + "." : string.Empty,
+                    Owner.Declaration.Talker.Name.Patronymic.Length > 0 ? Owner.Declaration.Talker.Name.Patronymic[0] + "." : string.Empty);
                 talkerSign.Location = new Point(SignRect.Left + SignRect.Width / 2 - talkerSign.TextWidth / 2,
                     SignRect.Bottom - talkerSign.Height - 4);
             }
