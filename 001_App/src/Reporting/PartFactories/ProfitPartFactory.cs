@@ -256,8 +256,6 @@ namespace ZendaRen.SpravkaBK.Reporting
                 }
             }
 
-            result.Elements.Add(incomeTable);
-
             //Сноска к разделу
             NoteElement note = new NoteElement((TextElement)result.Elements[0], result);
 			note.Index = 1;
