@@ -207,7 +207,10 @@ namespace ZendaRen.SpravkaBK.Reporting
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     PreparePageData();
                     _startIndex = i;
-                    _currentNumInPrincipal--;
+                    if (!source.IsPrincipalSource)
+                    {
+                        _currentNumInPrincipal--;
+                    }
                     _pageBreak = true;
                     break;
                 }
@@ -218,7 +221,10 @@ namespace ZendaRen.SpravkaBK.Reporting
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     PreparePageData();
                     _startIndex = i;
-                    _currentNumInPrincipal--;
+                    if (!source.IsPrincipalSource)
+                    {
+                        _currentNumInPrincipal--;
+                    }
                     _pageBreak = true;
                     break;
                 }
