@@ -75,7 +75,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                                      "<НазваниеПринтера>{0}</НазваниеПринтера>" +
                                      "</СлужебнаяИнформация>" +
                                      "<{1}",
-                                     PageData.PrinterName, Description);
+                                     System.Security.SecurityElement.Escape(PageData.PrinterName), Description);
                 _xml += String.Format("{0}>", PageData.PrintAddress ? " ПечататьДополнительныеРеквизиты=\"1\"" : String.Empty);
             }
             else
