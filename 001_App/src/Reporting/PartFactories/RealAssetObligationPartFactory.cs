@@ -171,7 +171,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             table.AddCell(row, 4, real_asset.RealAsset.Address, TextAlignment.Left, FontWeights.Bold, false);
             double result = 0;
             double.TryParse(real_asset.RealAsset.Area, out result);
-            table.AddCell(row, 5, string.Format("{0:F1}", real_asset.RealAsset.Area), result == 0 ? TextAlignment.Left : TextAlignment.Right, FontWeights.Bold, false);
+            table.AddCell(row, 5, result == 0 ? real_asset.RealAsset.Area : string.Format("{0:F1}", result), result == 0 ? TextAlignment.Left : TextAlignment.Right, FontWeights.Bold, false);
         }
         
         protected override void CreatePage()

@@ -172,7 +172,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             {
                 fontSize = 6;
             }
-            table.AddCell(row, 4, string.Format("{0:F1}", real_asset.Area), TextAlignment.Left, FontWeights.Bold, fontSize, false);
+            table.AddCell(row, 4, fontSize == 10 ? string.Format("{0:F1}", result) : real_asset.Area, TextAlignment.Left, FontWeights.Bold, fontSize, false);
             table.AddCell(row, 5, real_asset.Ground, TextAlignment.Left, FontWeights.Bold, false);
         }
 
