@@ -437,6 +437,10 @@ namespace ZendaRen.SpravkaBK.Reporting
 					{
 						nav.DeleteSelf();
 					}
+					if (nav.MoveToAttribute("Печать", string.Empty))
+					{
+						nav.DeleteSelf();
+					}
 				}
 			}
 
