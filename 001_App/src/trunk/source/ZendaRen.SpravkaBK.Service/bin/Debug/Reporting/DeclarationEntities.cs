@@ -381,13 +381,13 @@ namespace ZendaRen.SpravkaBK.Reporting
 			return
 				string.Format("{0}{1}{2}{5}{3}{4}",
 								identityTypeStr,
-								_range != string.Empty ? " " + _range : string.Empty,
-								_number != string.Empty ? " " + _number : string.Empty,
+								!string.IsNullOrEmpty(_range) ? " " + _range : string.Empty,
+								!string.IsNullOrEmpty(_number) ? " " + _number : string.Empty,
 								_dateOfIssue == DateTime.MinValue ? string.Empty : _dateOfIssue.ToString("dd.MM.yyyy г."),
-								_stateStructure != string.Empty
+								!string.IsNullOrEmpty(_stateStructure)
 									? string.Format("{0}{1}", _dateOfIssue != DateTime.MinValue ? ", " : string.Empty, _stateStructure)
 									: string.Empty,
-								_stateStructure != string.Empty || _dateOfIssue != DateTime.MinValue
+								!string.IsNullOrEmpty(_stateStructure) || _dateOfIssue != DateTime.MinValue
 									? _type == IdentityTypes.BirthCertificate ? ", выдано " : ", выдан "
 									: string.Empty
 				);
