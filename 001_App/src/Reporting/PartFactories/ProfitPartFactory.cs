@@ -75,7 +75,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                                      "<НазваниеПринтера>{0}</НазваниеПринтера>" +
                                      "</СлужебнаяИнформация>" +
                                      "<{1}",
-                                     PageData.PrinterName, Description);
+                                     System.Security.SecurityElement.Escape(PageData.PrinterName), Description);
                 _xml += String.Format("{0}>", PageData.PrintAddress ? " ПечататьДополнительныеРеквизиты=\"1\"" : String.Empty);
             }
             else
@@ -207,7 +207,10 @@ namespace ZendaRen.SpravkaBK.Reporting
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     PreparePageData();
                     _startIndex = i;
-                    _currentNumInPrincipal--;
+                    if (!source.IsPrincipalSource)
+                    {
+                        _currentNumInPrincipal--;
+                    }
                     _pageBreak = true;
                     break;
                 }
@@ -218,7 +221,10 @@ namespace ZendaRen.SpravkaBK.Reporting
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     PreparePageData();
                     _startIndex = i;
-                    _currentNumInPrincipal--;
+                    if (!source.IsPrincipalSource)
+                    {
+                        _currentNumInPrincipal--;
+                    }
                     _pageBreak = true;
                     break;
                 }
@@ -255,8 +261,6 @@ namespace ZendaRen.SpravkaBK.Reporting
                                           _currentPageNumber == 2 ? "</Страница>" : string.Empty);
                 }
             }
-
-            result.Elements.Add(incomeTable);
 
             //Сноска к разделу
             NoteElement note = new NoteElement((TextElement)result.Elements[0], result);

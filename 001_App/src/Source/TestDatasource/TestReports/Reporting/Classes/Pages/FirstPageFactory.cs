@@ -257,7 +257,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			element.FontWeight = FontWeights.Bold;
 
 			elements.Add(element);
-			p.Offset(element.TextWidth, 0);
+			p.Offset(element.Width, 0);
 
 			element = new TextElement(string.Empty, ", об имуществе,", string.Empty);
 			element.FontSize = fontSize;
@@ -434,6 +434,10 @@ namespace ZendaRen.SpravkaBK.Reporting
 				foreach (var nav in test.OfType<System.Xml.XPath.XPathNavigator>().ToList())
 				{
                     if (nav.GetAttribute("Хранение", string.Empty) == "Нет" || nav.MoveToAttribute("Хранение", string.Empty) || nav.MoveToAttribute("Печать", string.Empty))
+					{
+						nav.DeleteSelf();
+					}
+					if (nav.MoveToAttribute("Печать", string.Empty))
 					{
 						nav.DeleteSelf();
 					}

@@ -127,11 +127,14 @@ namespace ZendaRen.SpravkaBK.Reporting
 				declarationControl.Height = declarationControl.PageHeight * (double)e.NewValue + DeclarationControl.margin * 2;
 				declarationControl.Width = declarationControl.PageWidth * (double)e.NewValue;
 				declarationControl._internalPages.ForEach(x => x.Scale = (double)e.NewValue);
-				var currentPage = declarationControl._internalPages[declarationControl.CurrentPageNumber - 1];
-				var pageVisual = (PageVisual)declarationControl.Pages[0];
-				declarationControl.RemoveChild(pageVisual);
-				declarationControl.Pages.Clear();
-				declarationControl.AddChild(currentPage);
+				if (declarationControl.Pages.Count > 0)
+				{
+					var currentPage = declarationControl._internalPages[declarationControl.CurrentPageNumber - 1];
+					var pageVisual = (PageVisual)declarationControl.Pages[0];
+					declarationControl.RemoveChild(pageVisual);
+					declarationControl.Pages.Clear();
+					declarationControl.AddChild(currentPage);
+				}
 			}
 		}
 
@@ -147,7 +150,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			{
 				var page1 = dc._internalPages[(int)e.NewValue - 1];
 
-				if ((int)e.OldValue > 0)
+				if ((int)e.OldValue > 0 && dc.Pages.Count > 0)
 				{
 					var pageVisual = (PageVisual)dc.Pages[0];
 					dc.RemoveChild(pageVisual);
@@ -385,7 +388,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		protected override Size MeasureOverride(Size availableSize)
 		{
 			Size desiredSize = new Size(0, 0);
-			if (CurrentPageNumber > 0)
+			if (CurrentPageNumber > 0 && _pages.Count > 0)
 			{
 				UIElement child = _pages[0];
 				child.Measure(availableSize);
@@ -400,7 +403,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		/// <returns>Конечный размер.</returns>
 		protected override Size ArrangeOverride(Size finalSize)
 		{
-			if (CurrentPageNumber > 0)
+			if (CurrentPageNumber > 0 && _pages.Count > 0)
 			{
 				UIElement child = _pages[0];
 				child.Arrange(new Rect(new Point(0, 0), child.DesiredSize));
