@@ -83,16 +83,16 @@ namespace EAN13Lib.Data
 
             var dtStart = new DateTime(DocumentDate.Year, 1, 1);
             var diff = TimeSpan.FromTicks(DocumentDate.Ticks - dtStart.Ticks);
-            var DaysCountInCurrentYear = ((uint)diff.TotalDays).ToString();
-            DaysCountInCurrentYear = "0".Replicate(3 - DaysCountInCurrentYear.Length) + DaysCountInCurrentYear;
-            sb.Append(DaysCountInCurrentYear);
+            var daysCount = ((uint)diff.TotalDays).ToString();
+            daysCount = "0".Replicate(3 - daysCount.Length) + daysCount;
+            sb.Append(daysCount);
 
-            sb.Append(((DocumentDate.Year - 2014) % 10).ToString());
+            sb.Append(((DocumentDate.Year - Spravka4Ean13.SPRAVKA_START_DATE) % 10).ToString());
 
             sb.Append(SectionNumber);
 
-            if (PageNumberInSection > 50)
-                PageNumberInSection = 50;
+            if (PageNumberInSection > Spravka4Ean13.MAX_PAGES_IN_SECTION)
+                PageNumberInSection = Spravka4Ean13.MAX_PAGES_IN_SECTION;
             var pageNumber = (PageNumberInSection - 1) * 2;
             if (IsLastPageInSection)
                 pageNumber++;
@@ -114,7 +114,7 @@ namespace EAN13Lib.Data
             barCode3.IsRecentlyPassport = Byte.Parse(data.Substring(4, 1)) == 1;
             barCode3.DaysCountInCurrentYear = UInt32.Parse(data.Substring(5, 3));
             var yearOfDoc = Int32.Parse(data.Substring(8, 1));
-            barCode3.DocumentDate = new DateTime(2014 + yearOfDoc + (DateTime.Today.Year - 2014 - yearOfDoc) / 10 * 10, 1, 1).AddDays(barCode3.DaysCountInCurrentYear);
+            barCode3.DocumentDate = new DateTime(Spravka4Ean13.SPRAVKA_START_DATE + yearOfDoc + (DateTime.Today.Year - Spravka4Ean13.SPRAVKA_START_DATE - yearOfDoc) / 10 * 10, 1, 1).AddDays(barCode3.DaysCountInCurrentYear);
             barCode3.SectionNumber = Byte.Parse(data.Substring(9, 1));
             var pageNumber = Byte.Parse(data.Substring(10, 2));
             barCode3.IsLastPageInSection = false;            
