@@ -112,7 +112,7 @@ namespace EAN13Lib.Data
             this.CreationDate = creationDate;
             this.IsLastPageInSection = isLastPageInSection;
 
-            var d = new DateTime(1900, 1, 1);
+            var d = new DateTime(BarCode1.BIRTHDAY_START, 1, 1);
             if (this.Birthday < d)
                 throw new ArgumentException(string.Format("Дата рождения не может быть меньше чем {0}", d));
             
@@ -153,7 +153,6 @@ namespace EAN13Lib.Data
 
                 res.PassportData = string.Format("{0}{1}", b2.PassportSeries, b0.PassportNumber);
 
-                res.DocumentDate = b3.DocumentDate;
                 res.SpravkaComplex = b3.SpravkaComplex;
                 res.IsRecentlyPassport = b3.IsRecentlyPassport;
                 res.DocumentDate = b3.DocumentDate;
