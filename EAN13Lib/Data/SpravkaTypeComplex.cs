@@ -21,37 +21,37 @@ namespace EAN13Lib.Data
         internal Byte GetData()
         {            
             var docDestAndType = (Int32)DocDestination;
-            var docTypeBits = (Int32)(Byte)DocType;
+            var docTypeBits = (Int32)DocType;
             docTypeBits <<= 2;
             docDestAndType |= docTypeBits;
-            var ResultStr = string.Format(
+            var resultStr = string.Format(
                 "{0}{1}",
                 docDestAndType.ToString(),
                 ((Int32)DocScope).ToString());
-            return Byte.Parse(ResultStr);
+            return Byte.Parse(resultStr);
         }
 
         internal static SpravkaTypeComplex Parse(Byte data)
         {
-            var dateComplex = new SpravkaTypeComplex();
+            var spravkaComplex = new SpravkaTypeComplex();
 
             var complexStr = data.ToString();
             complexStr = "0".Replicate(2 - complexStr.Length) + complexStr;
 
             Byte docDestAndType = Byte.Parse(complexStr[0].ToString());
-            dateComplex.DocDestination = (DocDestination)(docDestAndType & 0b00000011);
-            dateComplex.DocType = (DocType)((docDestAndType & 0b00000100) >> 2);
+            spravkaComplex.DocDestination = (DocDestination)(docDestAndType & 0b00000011);
+            spravkaComplex.DocType = (DocType)((docDestAndType & 0b00000100) >> 2);
 
             Byte docScopeNumber = Byte.Parse(complexStr[1].ToString());
-            dateComplex.DocScope = DocScope.None;
+            spravkaComplex.DocScope = DocScope.None;
             if ((docScopeNumber & 0b00000001) > 0) // 1
-                dateComplex.DocScope |= DocScope.InCompany;
+                spravkaComplex.DocScope |= DocScope.InCompany;
             if ((docScopeNumber & 0b00000010) > 0)
-                dateComplex.DocScope |= DocScope.Candidate;
+                spravkaComplex.DocScope |= DocScope.Candidate;
             if ((docScopeNumber & 0b00000100) > 0)
-                dateComplex.DocScope |= DocScope.Other;
+                spravkaComplex.DocScope |= DocScope.Other;
 
-            return dateComplex;
+            return spravkaComplex;
         }
 
         public override bool Equals(object obj)
