@@ -52,8 +52,7 @@ namespace EAN13Lib.Data
 			sb.Append(passportId);
 
 			//оффсет
-			var datetime = CreationDate;
-			var startOfDay = new DateTime(datetime.Year, CreationDate.Month, CreationDate.Day);
+			var startOfDay = new DateTime(CreationDate.Year, CreationDate.Month, CreationDate.Day);
 			var diff = TimeSpan.FromTicks(CreationDate.Ticks - startOfDay.Ticks);
 			var secondsCount = ((uint)diff.TotalSeconds).ToString();
 			secondsCount = "0".Replicate(5 - secondsCount.Length) + secondsCount;

@@ -58,7 +58,7 @@ namespace EAN13Lib.Data
             var barCode2 = new BarCode2();
 			var som = PASSPORT_SERIES_D - UInt32.Parse(data.Substring(0, 4));
 			var s = som.ToString();
-			s = ("0").Replicate(4 - s.Length) + s;
+			s = "0".Replicate(4 - s.Length) + s;
 			barCode2.PassportSeries = s;
             barCode2.MiddleNameHash = UInt32.Parse(data.Substring(4, 8));
 
