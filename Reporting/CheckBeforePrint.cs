@@ -1,10 +1,9 @@
-using ZendaRen.SpravkaBK.Reporting;
 using System.Collections.Generic;
 using System.Linq;
 using System.Printing;
 using System.Windows;
 
-namespace Reporting
+namespace ZendaRen.SpravkaBK.Reporting
 {
     public static class CheckBeforePrint
     {

@@ -11,7 +11,6 @@ using System.Windows.Xps;
 using System.Printing;
 using ZendaRen.SpravkaBK.Reporting.DataAccess;
 using log4net;
-using Reporting;
 using System.Xml;
 
 namespace ZendaRen.SpravkaBK.Reporting

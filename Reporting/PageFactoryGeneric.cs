@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using System.Xml.XPath;
-using Reporting;
 
 namespace ZendaRen.SpravkaBK.Reporting
 {

@@ -376,7 +376,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 				CreatePageElements(8);
 				if (elements[elements.Count - 1].Location.Y + elements[elements.Count - 1].Height > page.BottomBoundOfData)
 				{
-					throw new global::Reporting.DeclarationPrintingException("Данные на титульном листе выходят за пределы допустимого диапазона.\nИспользуйте общепринятые сокращения, что сократить данные.", null, null);
+					throw new DeclarationPrintingException("Данные на титульном листе выходят за пределы допустимого диапазона.\nИспользуйте общепринятые сокращения, что сократить данные.", null, null);
 				}
 			}
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace Reporting
+namespace ZendaRen.SpravkaBK.Reporting
 {
     /// <summary>
     /// Исключение возникающее при ошибке заполнения или печати декларации
