@@ -34,11 +34,11 @@ namespace ZendaRen.SpravkaBK.Reporting
         [NonSerialized]
         private Thickness _padding;
 
-        private FirstPageFactory _firtPage;
+        private FirstPageFactory _firstPage;
         private ProfitPartFactory _profitPart;
         private ExpensesPartFactory _expenses;
         private RealAssetPartFactory _realAsset;
-        private MovablePartFactory _movalbe;
+        private MovablePartFactory _movable;
         private AccountsPartFactory _accounts;
         private ShareInBusinessPartFactory _shareInBusiness;
         private NegotiablePaperPartFactory _negotiablePaper;
@@ -159,9 +159,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         private void InitializeFactories()
         {
-            _firtPage = new FirstPageFactory(PageSize, Padding, _bs);
-            _firtPage.PageCreated += OnPageCreated;
-            _firtPage.PartCreated += OnPartCreated;
+            _firstPage = new FirstPageFactory(PageSize, Padding, _bs);
+            _firstPage.PageCreated += OnPageCreated;
+            _firstPage.PartCreated += OnPartCreated;
             _profitPart = new ProfitPartFactory(PageSize, Padding, 2, _bs);
             _profitPart.PageCreated += OnPageCreated;
             _profitPart.PartCreated += OnPartCreated;
@@ -171,9 +171,9 @@ namespace ZendaRen.SpravkaBK.Reporting
             _realAsset = new RealAssetPartFactory(PageSize, Padding, 4, _bs);
             _realAsset.PageCreated += OnPageCreated;
             _realAsset.PartCreated += OnPartCreated;
-            _movalbe = new MovablePartFactory(PageSize, Padding, 5, _bs);
-            _movalbe.PageCreated += OnPageCreated;
-            _movalbe.PartCreated += OnPartCreated;
+            _movable = new MovablePartFactory(PageSize, Padding, 5, _bs);
+            _movable.PageCreated += OnPageCreated;
+            _movable.PartCreated += OnPartCreated;
             _accounts = new AccountsPartFactory(PageSize, Padding, 6, _bs);
             _accounts.PageCreated += OnPageCreated;
             _accounts.PartCreated += OnPartCreated;
@@ -205,7 +205,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         {
             var reserveData = new ReserveData
             {
-                ТипСправки = (SpravkaType)(_declaration.IsUpdating ? 1 : 0),
+                ТипСправки = _declaration.IsUpdating ? SpravkaType.Уточняющая : SpravkaType.Основная,
                 Фио = _declaration.Talker.Name.FullName,
                 ДатаРождения = _declaration.Talker.BirthDay,
                 ОтчетныйПериодНачало = _declaration.ReportingPeriod.Begin,
@@ -231,21 +231,21 @@ namespace ZendaRen.SpravkaBK.Reporting
                 reserveData.РодственникДатаРождения = _declaration.Relation.BirthDay;
             }
 
-            var firtPageData = new FirtsPageDto { ReserveData = reserveData };
-            firtPageData.Addressee = _declaration.Addressee;
-            firtPageData.Ownership = _declaration.Ownership;
-            firtPageData.Talker = _declaration.Talker;
-            firtPageData.Relation = _declaration.Relation;
-            firtPageData.Xml = _declaration.Xml;
-            firtPageData.ReportingPeriod = _declaration.ReportingPeriod;
-            firtPageData.PrintingTime = _printingTime;
-            firtPageData.IsUpdating = _declaration.IsUpdating;
-            firtPageData.Reason = _declaration.Reason;
-            firtPageData.ReportDate = _declaration.ReportDate;
+            var firstPageData = new FirtsPageDto { ReserveData = reserveData };
+            firstPageData.Addressee = _declaration.Addressee;
+            firstPageData.Ownership = _declaration.Ownership;
+            firstPageData.Talker = _declaration.Talker;
+            firstPageData.Relation = _declaration.Relation;
+            firstPageData.Xml = _declaration.Xml;
+            firstPageData.ReportingPeriod = _declaration.ReportingPeriod;
+            firstPageData.PrintingTime = _printingTime;
+            firstPageData.IsUpdating = _declaration.IsUpdating;
+            firstPageData.Reason = _declaration.Reason;
+            firstPageData.ReportDate = _declaration.ReportDate;
 
 
-            _firtPage.StartPage = 1;
-            _firtPage.PageData = firtPageData;
+            _firstPage.StartPage = 1;
+            _firstPage.PageData = firstPageData;
 
             var profitPageData = new ProfitDto { ReserveData = reserveData };
             profitPageData.Profit = _declaration.Profit;
@@ -288,8 +288,8 @@ namespace ZendaRen.SpravkaBK.Reporting
             movableData.Xml = _declaration.Xml;
             movableData.Ownership = _declaration.Ownership;
             movableData.PrintingTime = _printingTime;
-            _movalbe.StartPage = _realAsset.EndPage + 1;
-            _movalbe.PageData = movableData;
+            _movable.StartPage = _realAsset.EndPage + 1;
+            _movable.PageData = movableData;
 
             var accountsData = new AccountsDto { ReserveData = reserveData };
             if (_declaration.Accounts != null)
@@ -299,33 +299,33 @@ namespace ZendaRen.SpravkaBK.Reporting
             accountsData.Xml = _declaration.Xml;
             accountsData.Ownership = _declaration.Ownership;
             accountsData.PrintingTime = _printingTime;
-            _accounts.StartPage = _movalbe.EndPage + 1;
+            _accounts.StartPage = _movable.EndPage + 1;
             _accounts.PageData = accountsData;
 
-            var shareInBysinessData = new ShareInBusinessDto { ReserveData = reserveData };
+            var shareInBusinessData = new ShareInBusinessDto { ReserveData = reserveData };
             if (_declaration.ShareInBusiness != null) {
-                shareInBysinessData.ShareInBusiness = _declaration.ShareInBusiness;
+                shareInBusinessData.ShareInBusiness = _declaration.ShareInBusiness;
             }
-            shareInBysinessData.Xml = _declaration.Xml;
-            shareInBysinessData.Ownership = _declaration.Ownership;
-            shareInBysinessData.PrintingTime = _printingTime;
+            shareInBusinessData.Xml = _declaration.Xml;
+            shareInBusinessData.Ownership = _declaration.Ownership;
+            shareInBusinessData.PrintingTime = _printingTime;
 
             _shareInBusiness.StartPage = _accounts.EndPage + 1;
-            _shareInBusiness.PageData = shareInBysinessData;
+            _shareInBusiness.PageData = shareInBusinessData;
 
-            var negotiablePaperDate = new NegotiablePaperDto { ReserveData = reserveData };
+            var negotiablePaperData = new NegotiablePaperDto { ReserveData = reserveData };
             if (_declaration.OtherNegotiablePaper != null)
             {
-                negotiablePaperDate.NegotiablePaper = _declaration.OtherNegotiablePaper;
-                negotiablePaperDate.ShareInBusiness = _declaration.ShareInBusiness;
+                negotiablePaperData.NegotiablePaper = _declaration.OtherNegotiablePaper;
+                negotiablePaperData.ShareInBusiness = _declaration.ShareInBusiness;
             }
-            negotiablePaperDate.Ownership = _declaration.Ownership;
-            negotiablePaperDate.TotalCost = _declaration.TotalCost;
-            negotiablePaperDate.Xml = _declaration.Xml;
-            negotiablePaperDate.PrintingTime = _printingTime;
+            negotiablePaperData.Ownership = _declaration.Ownership;
+            negotiablePaperData.TotalCost = _declaration.TotalCost;
+            negotiablePaperData.Xml = _declaration.Xml;
+            negotiablePaperData.PrintingTime = _printingTime;
 
             _negotiablePaper.StartPage = _shareInBusiness.EndPage + 1;
-            _negotiablePaper.PageData = negotiablePaperDate;
+            _negotiablePaper.PageData = negotiablePaperData;
 
             var realAssetObligationData = new RealAssetObligationDto { ReserveData = reserveData };
             if (_declaration.RealAssetObligation != null)
@@ -384,7 +384,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         {
             var state = (State)obj;
 
-            _realAssetObligation.PageData = (RealAssetObligationDto)((State)obj).PageData;
+            _realAssetObligation.PageData = (RealAssetObligationDto)state.PageData;
 
             state.AutoEvent.WaitOne();
         }
@@ -394,7 +394,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         void CreatePartCallback7(object obj)
         {
             var state = (State)obj;
-            _negotiablePaper.PageData = (NegotiablePaperDto)((State)obj).PageData;
+            _negotiablePaper.PageData = (NegotiablePaperDto)state.PageData;
             state.AutoEvent.WaitOne();
         }
         #endregion
@@ -403,7 +403,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         void CreatePartCallback6(object obj)
         {
             var state = (State)obj;
-            _shareInBusiness.PageData = (ShareInBusinessDto)((State)obj).PageData;
+            _shareInBusiness.PageData = (ShareInBusinessDto)state.PageData;
             state.AutoEvent.WaitOne();
         }
         #endregion
@@ -412,7 +412,7 @@ namespace ZendaRen.SpravkaBK.Reporting
         void CreatePartCallback5(object obj)
         {
             var state = (State)obj;
-            _accounts.PageData = (AccountsDto)((State)obj).PageData;
+            _accounts.PageData = (AccountsDto)state.PageData;
             state.AutoEvent.WaitOne();
             _are1.Set();
         }
@@ -422,35 +422,35 @@ namespace ZendaRen.SpravkaBK.Reporting
         void CreatePartCallback4(object obj)
         {
             var state = (State)obj;
-            _movalbe.PageData = (MovableDto)((State)obj).PageData;
+            _movable.PageData = (MovableDto)state.PageData;
         }
         #endregion
         #region RealAsset
         void CreatePartCallback3(object obj)
         {
             var state = (State)obj;
-            _realAsset.PageData = (RealAssetDto)((State)obj).PageData;
+            _realAsset.PageData = (RealAssetDto)state.PageData;
         }
         #endregion
         #region Expenses
         void CreatePartCallback2(object obj)
         {
             var state = (State)obj;
-            _expenses.PageData = (ExpensesDto)((State)obj).PageData;
+            _expenses.PageData = (ExpensesDto)state.PageData;
         }
         #endregion
         #region Profit
-        void CreatePartCallback1(object state)
+        void CreatePartCallback1(object obj)
         {
-            var state2 = (State)state;
-            _profitPart.PageData = (ProfitDto)state2.PageData;
+            var state = (State)obj;
+            _profitPart.PageData = (ProfitDto)state.PageData;
         }
         #endregion
-        #region Firts
-        void CreatePartCallback(object state)
+        #region First
+        void CreatePartCallback(object obj)
         {
-            var state2 = (State)state;
-            _firtPage.PageData = (FirtsPageDto)state2.PageData;
+            var state = (State)obj;
+            _firstPage.PageData = (FirtsPageDto)state.PageData;
         }
         #endregion
 
