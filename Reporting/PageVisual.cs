@@ -88,9 +88,8 @@ namespace ZendaRen.SpravkaBK.Reporting
             {
                 if (IsLastPage)
                 {
-                    var table = Elements.OfType<TableElement>().ToList()[1] as TableElement;
-                    var point = table.Location;
-                    return new Rect(point.X, table.Location.Y, table.Width, table.Height);
+                    var table = Elements.OfType<TableElement>().ToList()[1];
+                    return new Rect(table.Location.X, table.Location.Y, table.Width, table.Height);
                 }
                 return new Rect(600, 943, 160, 100);
             }
@@ -168,7 +167,6 @@ namespace ZendaRen.SpravkaBK.Reporting
                         SignRect.Width - 4, SignRect.Height - 4);
                 dc.DrawRectangle(null, p, rect);
             }
-            sign = null;
             var text = Owner.Declaration.IsUpdating ? "Уточняющая справка" :
                 Owner.Declaration.Ownership != Ownership.Owner ? "Справка" : string.Empty;
             if (Owner.Declaration.Ownership == Ownership.Wife)
@@ -222,29 +220,28 @@ namespace ZendaRen.SpravkaBK.Reporting
 		            };
             sign.Draw(dc);
             //Печать даты печати
-            var pt = new TextElement(string.Empty, string.Format("Дата печати: {0}\nверсия СПО \"Справки БК\" 2.1.0.0",
+            var printDate = new TextElement(string.Empty, string.Format("Дата печати: {0}\nверсия СПО \"Справки БК\" 2.1.0.0",
                 _printingTime.ToString("dd.MM.yyyy HH:mm:ss")), string.Empty);
-            pt.Location = new Point(600, IsLastPage ? 1036 : 1046);
-            pt.Width = 160;
-            pt.TextAlignment = TextAlignment.Center;
-            pt.FontWeight = FontWeights.Normal;
-            pt.Brush = Brushes.Gray;
-            pt.FontSize = 6;
-            pt.Draw(dc);
+            printDate.Location = new Point(600, IsLastPage ? 1036 : 1046);
+            printDate.Width = 160;
+            printDate.TextAlignment = TextAlignment.Center;
+            printDate.FontWeight = FontWeights.Normal;
+            printDate.Brush = Brushes.Gray;
+            printDate.FontSize = 6;
+            printDate.Draw(dc);
             TextElement appendixSheets = null;
             if (IsLastPage && Owner.Declaration.SheetOfAppendixCount != null
                 && Owner.Declaration.SheetOfAppendixCount > 0)
             {
-                var at = string.Empty;
-                var att = string.Format("Приложение на {0} лист{1}",
+                var appendixText = string.Format("Приложение на {0} лист{1}",
                     Owner.Declaration.SheetOfAppendixCount != null ?
                     Owner.Declaration.SheetOfAppendixCount.Value.ToString() : "___",
                     Owner.Declaration.SheetOfAppendixCount == null || 
                     (Owner.Declaration.SheetOfAppendixCount.Value % 100 != 11 &&
                     Owner.Declaration.SheetOfAppendixCount.Value % 10 == 1) ? 
                     "е" : "ах");
-                appendixSheets = new TextElement(at, att, string.Empty);
-                appendixSheets.Location = new Point(600, pt.Location.Y + pt.Height);
+                appendixSheets = new TextElement(string.Empty, appendixText, string.Empty);
+                appendixSheets.Location = new Point(600, printDate.Location.Y + printDate.Height);
                 appendixSheets.Width = 160;
                 appendixSheets.FontWeight = FontWeights.Normal;
                 appendixSheets.Brush = Brushes.Gray;
@@ -261,9 +258,9 @@ namespace ZendaRen.SpravkaBK.Reporting
                 ean.Width = 160;
                 ean.Brush = this.EAN13DigitsBrush;
                 ean.FontSize = 5; 
-                ean.Location = new Point(pt.Location.X + 22 + 70 * j,
+                ean.Location = new Point(printDate.Location.X + 22 + 70 * j,
                     (IsLastPage && appendixSheets != null ? appendixSheets.Location.Y + appendixSheets.Height :
-                    pt.Location.Y + pt.Height) + (i > 1 ? ean.Height + 7 : 5));
+                    printDate.Location.Y + printDate.Height) + (i > 1 ? ean.Height + 7 : 5));
                 ean.Draw(dc);
                 ++i;
                 ++j;
@@ -280,16 +277,16 @@ namespace ZendaRen.SpravkaBK.Reporting
         {
             try
             {
-                var eANBarCode = Owner.Barcode.GetEAN13BarCode(Part.PartNumber,
+                var eanBarCodes = Owner.Barcode.GetEAN13BarCode(Part.PartNumber,
                     PageNumberAtPart, PageNumberAtPart == Part.PagesCount, Owner.PrintingTime);
-                EAN13BarCodes[0].BarCodeData = eANBarCode[0].BarCode;
-                EAN13BarCodes[1].BarCodeData = eANBarCode[1].BarCode;
-                EAN13BarCodes[2].BarCodeData = eANBarCode[2].BarCode;
-                EAN13BarCodes[3].BarCodeData = eANBarCode[3].BarCode;
-                EAN13BarCodes[0].Digits = eANBarCode[0].Digits;
-                EAN13BarCodes[1].Digits = eANBarCode[1].Digits;
-                EAN13BarCodes[2].Digits = eANBarCode[2].Digits;
-                EAN13BarCodes[3].Digits = eANBarCode[3].Digits;
+                EAN13BarCodes[0].BarCodeData = eanBarCodes[0].BarCode;
+                EAN13BarCodes[1].BarCodeData = eanBarCodes[1].BarCode;
+                EAN13BarCodes[2].BarCodeData = eanBarCodes[2].BarCode;
+                EAN13BarCodes[3].BarCodeData = eanBarCodes[3].BarCode;
+                EAN13BarCodes[0].Digits = eanBarCodes[0].Digits;
+                EAN13BarCodes[1].Digits = eanBarCodes[1].Digits;
+                EAN13BarCodes[2].Digits = eanBarCodes[2].Digits;
+                EAN13BarCodes[3].Digits = eanBarCodes[3].Digits;
                 EAN13BarCodes[0].Draw(dc);
                 EAN13BarCodes[1].Draw(dc);
                 EAN13BarCodes[2].Draw(dc);
@@ -314,8 +311,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             gs.GuidelinesY.Add((int)rect.Bottom + 0.5);
             drawingContext.PushGuidelineSet(gs);
 
-            var m = new ScaleTransform(Scale, Scale);
-            drawingContext.PushTransform(m);
+            drawingContext.PushTransform(new ScaleTransform(Scale, Scale));
             drawingContext.DrawRectangle(Brushes.White, null, rect);
             
             //Печать всех объектов
@@ -367,9 +363,9 @@ namespace ZendaRen.SpravkaBK.Reporting
                 var nextPageMessage = new TextElement(string.Empty, "Продолжение на\nследующей странице",
                     string.Empty);
                 nextPageMessage.Location = new Point(PageSize.Width - 38 - nextPageMessage.TextWidth, 745);
-                var fts2 = new FormattedTextSettings(0, nextPageMessage.Text.Length, FontWeights.Normal, 10);
-                fts2.FontStyle = FontStyles.Italic;
-                nextPageMessage.FormattedTextSettings = new FormattedTextSettings[] { fts2 };
+                var italic = new FormattedTextSettings(0, nextPageMessage.Text.Length, FontWeights.Normal, 10);
+                italic.FontStyle = FontStyles.Italic;
+                nextPageMessage.FormattedTextSettings = new FormattedTextSettings[] { italic };
                 nextPageMessage.Draw(drawingContext);
             }
             if (Notes != null && Notes.Count > 0)
