@@ -42,9 +42,9 @@ namespace ZendaRen.SpravkaBK.Reporting
         private int _next;
         private List<byte[]> _qrCodes;
 
-        private QrCodeInfo CreateQrInfo(string xml, byte partNumber, byte pageNumberAtPart, byte pagesCountAtPart,byte totalPagesCount,DateTime printigTime)
+        private QrCodeInfo CreateQrInfo(string xml, byte partNumber, byte pageNumberAtPart, byte pagesCountAtPart,byte totalPagesCount,DateTime printingTime)
         {
-            QrCodeInfo info = new QrCodeInfo(xml,
+            return new QrCodeInfo(xml,
                                                 partNumber,
                                                 pageNumberAtPart,
                                                 pagesCountAtPart,
@@ -52,8 +52,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                                                 string.IsNullOrEmpty(_declaration.Talker.Identity.FullNumber) ? "0000000000" : _declaration.Talker.Identity.FullNumber,
                                                 _declaration.Ownership == Ownership.Declared ? string.Empty : _declaration.Relation.Identity.FullNumber,
                                                 _declaration.IsUpdating,
-                                                printigTime);
-            return info;
+                                                printingTime);
         }
 
         /// <summary>
@@ -61,12 +60,12 @@ namespace ZendaRen.SpravkaBK.Reporting
         /// </summary>
         /// <param name="xml">Xml c данными</param>
         /// <returns>true, если уместится, иначе false</returns>
-        public bool IsInSizeBottomQRCodes(string xml, int partNumber, DateTime printigTime)
+        public bool IsInSizeBottomQRCodes(string xml, int partNumber, DateTime printingTime)
         {
             ErrorCorrectionLevelExternal el;
             int qrCodeSize;
             Contracts.ZipType zt;
-            QrCodeInfo info = CreateQrInfo(xml, (byte)partNumber, 0xff, 0xff, 0xff, printigTime);
+            QrCodeInfo info = CreateQrInfo(xml, (byte)partNumber, 0xff, 0xff, 0xff, printingTime);
             return _qr.IsInsizeLowerQrCodes(info, out el, out qrCodeSize, out zt);
         }
 
@@ -77,9 +76,9 @@ namespace ZendaRen.SpravkaBK.Reporting
         /// <param name="pageNumberAtPart">Порядковый номер страницы в данном разделе</param>
         /// <param name="pagesCountAtPart">Количество страниц в данном разделе</param>
         /// <returns>Список QR-кодов</returns>
-        public List<byte[]> GenerateBottomQRCodes(string xml,int partNumber,int pageNumberAtPart,int pagesCountAtPart,int totalPagesCount,DateTime printigTime,ReserveData reserveData)
+        public List<byte[]> GenerateBottomQRCodes(string xml,int partNumber,int pageNumberAtPart,int pagesCountAtPart,int totalPagesCount,DateTime printingTime,ReserveData reserveData)
         {
-            QrCodeInfo info = CreateQrInfo(xml, (byte)partNumber, (byte)pageNumberAtPart, (byte)pagesCountAtPart, (byte)totalPagesCount,printigTime);
+            QrCodeInfo info = CreateQrInfo(xml, (byte)partNumber, (byte)pageNumberAtPart, (byte)pagesCountAtPart, (byte)totalPagesCount,printingTime);
             
             var qrGenerator = new OtherPageQrCodes((QRLib.Data.ReserveData)reserveData);
             return qrGenerator.GetQrCodes(info).ToList();
@@ -187,8 +186,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                 (byte)partNumber, (byte)pageNumberAtPart, printingTime,isLastPageAtPart);
 
 
-            List<BarCodeData> codes = _ean13.Get4Codes(barCodeData, 180, 25, false).ToList();
-            return codes;
+            return _ean13.Get4Codes(barCodeData, 180, 25, false).ToList();
         }
     }
 }
