@@ -147,7 +147,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			var dc = d as DeclarationControl;
 			if (dc != null && (int)e.NewValue >= 1 && dc._internalPages.Count > 0)
 			{
-				var page1 = dc._internalPages[(int)e.NewValue - 1];
+				var page = dc._internalPages[(int)e.NewValue - 1];
 
 				if ((int)e.OldValue > 0 && dc.Pages.Count > 0)
 				{
@@ -155,7 +155,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 					dc.RemoveChild(pageVisual);
 					dc.Pages.Clear();
 				}
-				dc.AddChild(page1);
+				dc.AddChild(page);
 			}
 		}
 

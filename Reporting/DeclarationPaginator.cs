@@ -14,8 +14,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             UIElement page = _pages[pageNumber];
             page.Measure(PageSize);
             page.Arrange(new Rect(new Point(0, 0), PageSize));
-            DocumentPage anotherPage = new DocumentPage(page);
-            return anotherPage;
+            return new DocumentPage(page);
         }
 
         public override bool IsPageCountValid
