@@ -163,7 +163,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         /// <summary>
         /// Событие, свидетельствующее о создании раздела. Срабатывает после окончательного формирования xml.
-        /// Подписывается фабрика, реализующая погенерацию и потокослой для QR и EAN - кодов
+        /// Подписывается фабрика, реализующая генерацию QR и EAN - кодов
         /// </summary>
         public event EventHandler<PartCreatedEventArgs> PartCreated;
 
