@@ -291,8 +291,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 				string.Format("на праве собственности, о вкладах в банках, ценных бумагах, об обязательствах имущественного характера по состоянию на {0}", PageData.ReportDate.ToString("dd MMMM yyyy г.")),
 				string.Empty);
 			element.Location = p;
-			TextElement p1 = element;
-			p1.FormattedTextSettings = new FormattedTextSettings[] {
+			element.FormattedTextSettings = new FormattedTextSettings[] {
 				new FormattedTextSettings(0, 119, FontWeights.Normal,fontSize)
 			};
 			element.Width = PageSize.Width -
@@ -300,8 +299,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 					(Padding.Right) * 2;
 
 			element.FontSize = fontSize;
-			TextElement p2 = element;
-			elements.Add(p2);
+			elements.Add(element);
 		}
 
 		protected override void CreatePage()
@@ -310,14 +308,14 @@ namespace ZendaRen.SpravkaBK.Reporting
 			elements = new List<PageElement>();
 
 			//titul service marks
-			string updatingStr = string.Empty;
-			string commaStr = PageData.Reason == SubmitDeclarationReasons.Other ? " Уточняющая" : " (уточняющая)";
+			string reasonStr = string.Empty;
+			string updatingStr = PageData.Reason == SubmitDeclarationReasons.Other ? " Уточняющая" : " (уточняющая)";
 			if (PageData.Reason != SubmitDeclarationReasons.Other)
-				updatingStr = PageData.Reason == SubmitDeclarationReasons.RegularYearly ? "В рамках декларационной кампании" : "Кандидат";
+				reasonStr = PageData.Reason == SubmitDeclarationReasons.RegularYearly ? "В рамках декларационной кампании" : "Кандидат";
 
 			_updating = new TextElement(
 				string.Empty,
-				string.Format("{0}{1}", updatingStr, PageData.IsUpdating ? commaStr : string.Empty),
+				string.Format("{0}{1}", reasonStr, PageData.IsUpdating ? updatingStr : string.Empty),
 				string.Empty);
 			_updating.Location = new Point(Padding.Left, 38);
 			_updating.Brush = Brushes.Gray;
@@ -393,12 +391,12 @@ namespace ZendaRen.SpravkaBK.Reporting
 
 		protected override XmlDocument GetXml()
 		{
-			XmlDocument Doc = new XmlDocument();
+			XmlDocument doc = new XmlDocument();
 			XmlNode node = PageData.Xml.SelectSingleNode("//Справка");
 			if (node != null)
 			{
 				node = node.CloneNode(true);
-				Doc.LoadXml(node.OuterXml);
+				doc.LoadXml(node.OuterXml);
 			}
 			string[] deleteChapters =
 			{
@@ -416,7 +414,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			if (node != null)
 			{
 				
-				System.Xml.XPath.XPathNavigator navigator = Doc.CreateNavigator();
+				System.Xml.XPath.XPathNavigator navigator = doc.CreateNavigator();
 				System.Xml.XPath.XPathNodeIterator iter;
 
 				foreach (string s in deleteChapters)
@@ -428,10 +426,10 @@ namespace ZendaRen.SpravkaBK.Reporting
 					}
 				}
 
-				navigator = Doc.CreateNavigator();
-				System.Xml.XPath.XPathNodeIterator test = navigator.Select("//Атрибут");
+				navigator = doc.CreateNavigator();
+				System.Xml.XPath.XPathNodeIterator attributes = navigator.Select("//Атрибут");
 
-				foreach (var nav in test.OfType<System.Xml.XPath.XPathNavigator>().ToList())
+				foreach (var nav in attributes.OfType<System.Xml.XPath.XPathNavigator>().ToList())
 				{
                     if (nav.GetAttribute("Хранение", string.Empty) == "Нет" || nav.MoveToAttribute("Хранение", string.Empty) || nav.MoveToAttribute("Печать", string.Empty))
 					{
@@ -445,7 +443,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			}
 
 
-			return Doc;
+			return doc;
 		}
 
 		#endregion
