@@ -14,7 +14,7 @@ namespace ZendaRen.SpravkaBK.Reporting
     {
         private int _startIndex;
         private int _currentNumber;
-        private int _currentNumInPrincipal;
+        private int _currentOtherNumber;
         private PageVisual _page;
 
 
@@ -143,7 +143,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             FontWeight weight = (source.Value > 0) ? FontWeights.Bold : FontWeights.Normal;
             table.AddCell(row, 0, source.IsPrincipalSource ? (index + 1).ToString() : string.Empty, TextAlignment.Center, weight, !source.IsPrincipalSource);
             table.AddCell(row, 1, string.Format("{0}{1}",
-                                                !source.IsPrincipalSource ? _currentNumInPrincipal.ToString() + ") " : string.Empty,
+                                                !source.IsPrincipalSource ? _currentOtherNumber.ToString() + ") " : string.Empty,
                                                 PageData.PrintAddress || source.IsPrincipalSource || source.ShortName == string.Empty
                                                 ? source.Name
                                                 : source.ShortName), TextAlignment.Left, weight, false);
@@ -156,10 +156,10 @@ namespace ZendaRen.SpravkaBK.Reporting
         /// <param name="table">Таблица, где будет добавлена строка</param>
         protected override void CreateSubHeaderRow(Object type, TableElement table)
         {
-            int findRow = table.RowCount + 1;
-            table.AddCell(findRow, 0, _currentNumber.ToString(), TextAlignment.Center, PageData.Profit.IsOtherSources ? FontWeights.Bold : FontWeights.Normal, false);
-            table.AddCell(findRow, 1, String.Format("Иные доходы (указать вид дохода):"), TextAlignment.Left, FontWeights.Normal, false);
-            table.AddCell(findRow, 2, PageData.Profit.IsOtherSources ? String.Empty : "0,00", TextAlignment.Right, FontWeights.Normal, false);
+            int row = table.RowCount + 1;
+            table.AddCell(row, 0, _currentNumber.ToString(), TextAlignment.Center, PageData.Profit.IsOtherSources ? FontWeights.Bold : FontWeights.Normal, false);
+            table.AddCell(row, 1, "Иные доходы (указать вид дохода):", TextAlignment.Left, FontWeights.Normal, false);
+            table.AddCell(row, 2, PageData.Profit.IsOtherSources ? String.Empty : "0,00", TextAlignment.Right, FontWeights.Normal, false);
         }
 
         protected void CreatePage(int pageNumber)
@@ -196,7 +196,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                 CreateDataRow(source, i - _startIndex + startRow, i, incomeTable);
                 if (!source.IsPrincipalSource)
                 {
-                    _currentNumInPrincipal++;
+                    _currentOtherNumber++;
                 }
 
                 bool isOk = Barcode.IsInSizeBottomQRCodes(String.Format("{0}{1}{2}", _xml, "</Доходы>",
@@ -209,21 +209,20 @@ namespace ZendaRen.SpravkaBK.Reporting
                     _startIndex = i;
                     if (!source.IsPrincipalSource)
                     {
-                        _currentNumInPrincipal--;
+                        _currentOtherNumber--;
                     }
                     _pageBreak = true;
                     break;
                 }
 
-                Point rowPos = incomeTable.Location;
-                if (rowPos.Y + incomeTable.Height >= result.BottomBoundOfData)
+                if (incomeTable.Location.Y + incomeTable.Height >= result.BottomBoundOfData)
                 {
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     PreparePageData();
                     _startIndex = i;
                     if (!source.IsPrincipalSource)
                     {
-                        _currentNumInPrincipal--;
+                        _currentOtherNumber--;
                     }
                     _pageBreak = true;
                     break;
@@ -251,7 +250,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     incomeTable.RemoveRow(incomeTable.RowCount);
                     _startIndex = PageData.Profit.Source.Count - 1; // перезапуск итерации со страницы, на которой отсутствует самый последний источник доходов, но присутствует предпоследний и итоговая строчка
-                    _currentNumInPrincipal--;
+                    _currentOtherNumber--;
                     PreparePageData();
                     _pageBreak = true;
                 }
@@ -284,7 +283,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             {
                 _startIndex = 0;
                 _currentNumber = PageData.Profit.Source.Count - PageData.Profit.Source.Where(x => !x.IsPrincipalSource).Count() + 1;
-                _currentNumInPrincipal = 1;
+                _currentOtherNumber = 1;
                 while (_startIndex < PageData.Profit.Source.Count)
                 {
                     CreatePage(_currentPageNumber);
@@ -299,8 +298,8 @@ namespace ZendaRen.SpravkaBK.Reporting
                                                                 _currentPageNumber == 2 ? "</Страница>" : string.Empty));
             XmlDocument xmlPage = new XmlDocument();
             xmlPage.LoadXml(_xml);
-            var xmlDoc = xmlPage.CreateNavigator();
-            var nodes = xmlDoc.Select(String.Format("{0}/{1}/*[last()]",_currentPageNumber == 2 ? "//Страница" : string.Empty, Description));
+            var nav = xmlPage.CreateNavigator();
+            var nodes = nav.Select(String.Format("{0}/{1}/*[last()]",_currentPageNumber == 2 ? "//Страница" : string.Empty, Description));
             foreach (XPathNavigator node in nodes)
             {
                 node.DeleteSelf();
