@@ -215,8 +215,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                     CreateEmptyRow(table);
                 }
 
-                var location = table.Location;
-                if (location.Y + table.Height >= page.BottomBoundOfData)
+                if (table.Location.Y + table.Height >= page.BottomBoundOfData)
                 {
                     if (NeedPrintEmptyRow && content.Count == 0)
                     {
