@@ -163,15 +163,15 @@ namespace ZendaRen.SpravkaBK.Reporting
         /// <param name="table">таблица, в которую добавляются данные</param>
         protected override void CreateDataRow(object asset, int row, int index, TableElement table)
         {
-            RealAssetObligation real_asset = (RealAssetObligation)asset;
+            RealAssetObligation obligation = (RealAssetObligation)asset;
             table.AddCell(row, 0, index.ToString(), TextAlignment.Center, FontWeights.Bold, false);
-            table.AddCell(row, 1, real_asset.RealAsset.Description, TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 2, real_asset.TypeAndPeriod, TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 3, real_asset.Grounds, TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 4, real_asset.RealAsset.Address, TextAlignment.Left, FontWeights.Bold, false);
-            double result = 0;
-            double.TryParse(real_asset.RealAsset.Area, out result);
-            table.AddCell(row, 5, result == 0 ? real_asset.RealAsset.Area : string.Format("{0:F1}", result), result == 0 ? TextAlignment.Left : TextAlignment.Right, FontWeights.Bold, false);
+            table.AddCell(row, 1, obligation.RealAsset.Description, TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 2, obligation.TypeAndPeriod, TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 3, obligation.Grounds, TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 4, obligation.RealAsset.Address, TextAlignment.Left, FontWeights.Bold, false);
+            double area = 0;
+            double.TryParse(obligation.RealAsset.Area, out area);
+            table.AddCell(row, 5, area == 0 ? obligation.RealAsset.Area : string.Format("{0:F1}", area), area == 0 ? TextAlignment.Left : TextAlignment.Right, FontWeights.Bold, false);
         }
         
         protected override void CreatePage()

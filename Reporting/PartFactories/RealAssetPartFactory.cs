@@ -161,19 +161,19 @@ namespace ZendaRen.SpravkaBK.Reporting
         /// <param name="table">таблица, в которую добавляются данные</param>
         protected override void CreateDataRow(object asset, int row, int index, TableElement table)
         {
-            RealAsset real_asset = (RealAsset)asset;
+            RealAsset realAsset = (RealAsset)asset;
             table.AddCell(row, 0, string.Empty, TextAlignment.Left, FontWeights.Bold, true);
-            table.AddCell(row, 1, string.Format("{0}) {1}", index, real_asset.Description), TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 2, real_asset.FormOfOwnership, TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 3, real_asset.Address, TextAlignment.Left, FontWeights.Bold, false);
-            double result = 0;
+            table.AddCell(row, 1, string.Format("{0}) {1}", index, realAsset.Description), TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 2, realAsset.FormOfOwnership, TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 3, realAsset.Address, TextAlignment.Left, FontWeights.Bold, false);
+            double area = 0;
             double fontSize = 10;
-            if (!double.TryParse(real_asset.Area, out result))
+            if (!double.TryParse(realAsset.Area, out area))
             {
                 fontSize = 6;
             }
-            table.AddCell(row, 4, fontSize == 10 ? string.Format("{0:F1}", result) : real_asset.Area, TextAlignment.Left, FontWeights.Bold, fontSize, false);
-            table.AddCell(row, 5, real_asset.Ground, TextAlignment.Left, FontWeights.Bold, false);
+            table.AddCell(row, 4, fontSize == 10 ? string.Format("{0:F1}", area) : realAsset.Area, TextAlignment.Left, FontWeights.Bold, fontSize, false);
+            table.AddCell(row, 5, realAsset.Ground, TextAlignment.Left, FontWeights.Bold, false);
         }
 
         protected override void CreateEmptyRow(TableElement table)
@@ -233,22 +233,22 @@ namespace ZendaRen.SpravkaBK.Reporting
         {
             base.GetPrintableDescription(value);
             int intVal = ((IConvertible)value).ToInt32(CultureInfo.CurrentCulture.NumberFormat);
-            if (intVal == 0)
+            if (intVal == (int)RealAssetTypes.GroundArea)
             {
                 return "Земельные\nучастки";
             }
 
-            if (intVal == 1)
+            if (intVal == (int)RealAssetTypes.House)
             {
                 return "Жилые дома, дачи";
             }
 
-            if (intVal == 2)
+            if (intVal == (int)RealAssetTypes.Flat)
             {
                 return "Квартиры";
             }
 
-            if (intVal == 3)
+            if (intVal == (int)RealAssetTypes.Garage)
             {
                 return "Гаражи";
             }
