@@ -100,19 +100,19 @@ namespace ZendaRen.SpravkaBK.Reporting
 
         protected override void CreateSubHeaderRow(object type, TableElement table)
         {
-            int minRow = table.Cells.Max(x => x.Row);
-            table.AddCell(minRow + 1, 0, ((int)this._type + 1).ToString(), System.Windows.TextAlignment.Center, FontWeights.Bold, false);
-            table.AddCell(minRow + 1, 1, string.Format("{0}:", this.GetPrintableDescription<MovableTypes>(this._type)), System.Windows.TextAlignment.Left, FontWeights.Normal, false);
-            table.AddCell(minRow + 1, 2, string.Empty, System.Windows.TextAlignment.Center, FontWeights.Normal, false);
-            table.AddCell(minRow + 1, 3, string.Empty, System.Windows.TextAlignment.Center, FontWeights.Normal, false);
+            int lastRow = table.Cells.Max(x => x.Row);
+            table.AddCell(lastRow + 1, 0, ((int)this._type + 1).ToString(), System.Windows.TextAlignment.Center, FontWeights.Bold, false);
+            table.AddCell(lastRow + 1, 1, string.Format("{0}:", this.GetPrintableDescription<MovableTypes>(this._type)), System.Windows.TextAlignment.Left, FontWeights.Normal, false);
+            table.AddCell(lastRow + 1, 2, string.Empty, System.Windows.TextAlignment.Center, FontWeights.Normal, false);
+            table.AddCell(lastRow + 1, 3, string.Empty, System.Windows.TextAlignment.Center, FontWeights.Normal, false);
         }
 
         protected override void CreateEmptyRow(TableElement table)
         {
-            int minRow = table.Cells.Max(x => x.Row) + 1;
+            int row = table.Cells.Max(x => x.Row) + 1;
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                table.AddCell(minRow, i, i == 1 ? this.EmptyRow : string.Empty, System.Windows.TextAlignment.Left, FontWeights.Normal, i == 0);
+                table.AddCell(row, i, i == 1 ? this.EmptyRow : string.Empty, System.Windows.TextAlignment.Left, FontWeights.Normal, i == 0);
             }
         }
 
@@ -122,22 +122,22 @@ namespace ZendaRen.SpravkaBK.Reporting
             int type = ((IConvertible)value).ToInt32(CultureInfo.CurrentCulture.NumberFormat);
             switch (type)
             {
-                case 0:
+                case (int)MovableTypes.Car:
                     return "Автомобили легковые";
 
-                case 1:
+                case (int)MovableTypes.Truck:
                     return "Автомобили грузовые";
 
-                case 2:
+                case (int)MovableTypes.MotoVehicle:
                     return "Мототранспортные средства";
 
-                case 3:
+                case (int)MovableTypes.AgriculturalVehicle:
                     return "Сельскохозяйственная техника";
 
-                case 4:
+                case (int)MovableTypes.WaterTransport:
                     return "Водный транспорт";
 
-                case 5:
+                case (int)MovableTypes.AirTransport:
                     return "Воздушный транспорт";
 
                 default:
