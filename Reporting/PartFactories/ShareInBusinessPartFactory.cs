@@ -119,7 +119,7 @@ namespace ZendaRen.SpravkaBK.Reporting
             table.AddCell(row, 0, index.ToString(), System.Windows.TextAlignment.Center, FontWeights.Bold, false);
             table.AddCell(row, 1, businessShare.OrganizationName, System.Windows.TextAlignment.Left, FontWeights.Bold, false);
             table.AddCell(row, 2, businessShare.OrganizationAddress, System.Windows.TextAlignment.Left, FontWeights.Bold, false);
-            table.AddCell(row, 3, businessShare.OrganizationCapital.HasValue ? ((double)businessShare.OrganizationCapital.Value).ToString("### ### ### ##0.00") : string.Empty, System.Windows.TextAlignment.Right, FontWeights.Bold, false);
+            table.AddCell(row, 3, businessShare.OrganizationCapital.HasValue ? businessShare.OrganizationCapital.Value.ToString("### ### ### ##0.00") : string.Empty, System.Windows.TextAlignment.Right, FontWeights.Bold, false);
             table.AddCell(row, 4, businessShare.MarketShare, System.Windows.TextAlignment.Left, FontWeights.Bold, false);
             table.AddCell(row, 5, businessShare.Grounds, System.Windows.TextAlignment.Left, FontWeights.Bold, false);
         }
