@@ -113,10 +113,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 
 		protected override XmlNode GetXmlNode(object value)
 		{
-			Purchasing standOnWork = (Purchasing)value;
-			int position = PageData.Expenses.IndexOf(standOnWork) + 1;
-			XmlNode node = Xml.SelectSingleNode(string.Format("//Расход[position()={0}]", position));
-			return node;
+			Purchasing purchasing = (Purchasing)value;
+			int position = PageData.Expenses.IndexOf(purchasing) + 1;
+			return Xml.SelectSingleNode(string.Format("//Расход[position()={0}]", position));
 		}
 
 		protected override void CreatePage()
