@@ -9,11 +9,11 @@ namespace ZendaRen.SpravkaBK.Reporting
 	[Serializable]
 	public class FinancialObligationPartFactory: PageFactoryGeneric<FinancialObligationDto>
 	{
-		TextElement _text1;
+		TextElement _confirmation;
 		TextElement _date;
 		TableElement _table;
-		TextElement _text2;
-		TextElement _text3;
+		TextElement _signCaption;
+		TextElement _receiverSign;
 		bool _lastRow;
 
 		public override int PartNumber
@@ -38,17 +38,17 @@ namespace ZendaRen.SpravkaBK.Reporting
 
 		public FinancialObligationPartFactory(Size pageSize, Thickness padding, int startPage, BarcodeService bs): base(pageSize, padding, startPage, bs)
 		{
-			_text1 = new TextElement(string.Empty, "Достоверность и полноту настоящих сведений подтверждаю.", string.Empty);
+			_confirmation = new TextElement(string.Empty, "Достоверность и полноту настоящих сведений подтверждаю.", string.Empty);
 			_date = new TextElement(string.Empty, DateTime.Now.ToString("d MMMM yyyy г."), string.Empty);
 			_date.FontWeight = FontWeights.Bold;
-			_text2 = new TextElement(string.Empty, "(подпись лица, представляющего сведения)", string.Empty);
-			_text2.FontSize = 6;
+			_signCaption = new TextElement(string.Empty, "(подпись лица, представляющего сведения)", string.Empty);
+			_signCaption.FontSize = 6;
 			_table = new TableElement(508);
 			_table.AddColumn(new TableColumn(string.Empty, (int)_table.Width));
 			_table.Cells[0].SetCellHeight(60);
-			_text3 = new TextElement(string.Empty, string.Empty, "(Ф.И.О. и подпись лица, принявшего справку)");
-			_text3.NeedSeparator = true;
-			_text3.Width = PageSize.Width - Padding.Left - 40;
+			_receiverSign = new TextElement(string.Empty, string.Empty, "(Ф.И.О. и подпись лица, принявшего справку)");
+			_receiverSign.NeedSeparator = true;
+			_receiverSign.Width = PageSize.Width - Padding.Left - 40;
 		}
 
 		protected override PageVisual InitNewPage(bool isNextPage, int pageNumber)
@@ -105,10 +105,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 
 		protected override XmlNode GetXmlNode(object value)
 		{
-			FinancialObligation standOnWork = (FinancialObligation)value;
-			int position = PageData.FinancialObligation.IndexOf(standOnWork) + 1;
-			XmlNode node = Xml.SelectSingleNode(string.Format("//СрочноеОбязательство[position()={0}]", position));
-			return node;
+			FinancialObligation obligation = (FinancialObligation)value;
+			int position = PageData.FinancialObligation.IndexOf(obligation) + 1;
+			return Xml.SelectSingleNode(string.Format("//СрочноеОбязательство[position()={0}]", position));
 		}
 
 		protected override void CreateDataRow(object asset, int row, int index, TableElement table, double fontSize)
@@ -125,18 +124,18 @@ namespace ZendaRen.SpravkaBK.Reporting
 		void AddSign(PageVisual page)
 		{
 			TableElement table = page.Elements.OfType<TableElement>().ToList()[0];
-			_text1.Location = new Point(Padding.Left + 10, table.Location.Y + table.Height + 30);
-			page.Elements.Add(_text1);
+			_confirmation.Location = new Point(Padding.Left + 10, table.Location.Y + table.Height + 30);
+			page.Elements.Add(_confirmation);
 			_date.Text = PageData.SignDate.ToString("d MMMM yyyy г.");
-			_date.Location = new Point(Padding.Left + 10, table.Location.Y + table.Height + 30 + 10 + _text1.Height + _table.Cells[0].Height - _table.Cells[0].Height / 2 - _date.Height / 2);
+			_date.Location = new Point(Padding.Left + 10, table.Location.Y + table.Height + 30 + 10 + _confirmation.Height + _table.Cells[0].Height - _table.Cells[0].Height / 2 - _date.Height / 2);
 			page.Elements.Add(_date);
-			_table.Location = new Point(Padding.Left + 150, table.Location.Y + table.Height + 30 + 10 + _text1.Height);
+			_table.Location = new Point(Padding.Left + 150, table.Location.Y + table.Height + 30 + 10 + _confirmation.Height);
 			_table.Cells[0].Location = _table.Location;
 			page.Elements.Add(_table);
-			_text2.Location = new Point(_table.Location.X + _table.Width / 2 - _text2.TextWidth / 2, _table.Location.Y + _table.Height + 2);
-			page.Elements.Add(_text2);
-			_text3.Location = new Point(Padding.Left, _text2.Location.Y + _text2.Height + 15);
-			page.Elements.Add(_text3);
+			_signCaption.Location = new Point(_table.Location.X + _table.Width / 2 - _signCaption.TextWidth / 2, _table.Location.Y + _table.Height + 2);
+			page.Elements.Add(_signCaption);
+			_receiverSign.Location = new Point(Padding.Left, _signCaption.Location.Y + _signCaption.Height + 15);
+			page.Elements.Add(_receiverSign);
 		}
 
 		protected override void CreatePage()
@@ -146,9 +145,8 @@ namespace ZendaRen.SpravkaBK.Reporting
 				PageVisual page = InitNewPage(false, StartPage);
 				AddContentToTable(PageData.FinancialObligation, ref page);
 				TableElement table = page.Elements.OfType<TableElement>().ToList()[0];
-				if (table.Location.Y + table.Height > page.BottomBoundOfData - 20 - _text1.Height - _table.Height - _text3.Height - 40)
+				if (table.Location.Y + table.Height > page.BottomBoundOfData - 20 - _confirmation.Height - _table.Height - _receiverSign.Height - 40)
 				{
-					table = page.Elements.OfType<TableElement>().ToList()[0];
 					table.RemoveRow(table.RowCount);
 					_xml = string.Format("{0}</{1}>", _xml, Description);
 					_pageBreak = true;
@@ -159,10 +157,10 @@ namespace ZendaRen.SpravkaBK.Reporting
 					_pageBreak = false;
 					_lastRow = true;
 					page = InitNewPage(true, ++_currentPageNumber);
-					page.BottomBoundOfData -= 20 + _text1.Height + _table.Height + _text3.Height + 40;
-					List<FinancialObligation> standsOnWork = new List<FinancialObligation>();
-					standsOnWork.Add(PageData.FinancialObligation[PageData.FinancialObligation.Count - 1]);
-					AddContentToTable(standsOnWork, ref page);
+					page.BottomBoundOfData -= 20 + _confirmation.Height + _table.Height + _receiverSign.Height + 40;
+					List<FinancialObligation> lastObligation = new List<FinancialObligation>();
+					lastObligation.Add(PageData.FinancialObligation[PageData.FinancialObligation.Count - 1]);
+					AddContentToTable(lastObligation, ref page);
 				}
 				page.IsLastPage = true;
 				AddSign(page);
