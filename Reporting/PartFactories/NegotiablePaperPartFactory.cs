@@ -12,7 +12,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 		bool _lastRow { get; set; }
 		TextElement _subHeader;
 		TextElement _total;
-		TextElement _total1;
+		TextElement _totalValue;
 
 		public override int PartNumber
 		{
@@ -38,9 +38,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 		{
 			_total = new TextElement(string.Empty, "Итого по разделу 5 \"Сведения о ценных бумагах\" суммарная декларированная стоимость ценных бумаг, включая доли участия в коммерческих организациях (руб.),", string.Empty);
 			_total.Width = 425;
-			_total1 = new TextElement(string.Empty, "0.00", string.Empty);
-			_total1.NeedSeparator = true;
-			_total1.Width = 280;
+			_totalValue = new TextElement(string.Empty, "0.00", string.Empty);
+			_totalValue.NeedSeparator = true;
+			_totalValue.Width = 280;
 		}
 
 		protected override PageVisual InitNewPage(bool isNextPage, int pageNumber)
@@ -81,10 +81,9 @@ namespace ZendaRen.SpravkaBK.Reporting
 
 		protected override XmlNode GetXmlNode(object value)
 		{
-			NegotiablePaper standOnWork = (NegotiablePaper)value;
-			int position = PageData.NegotiablePaper.IndexOf(standOnWork) + 1;
-			XmlNode node = Xml.SelectSingleNode(string.Format("//ЦеннаяБумага[position()={0}]", position));
-			return node;
+			NegotiablePaper paper = (NegotiablePaper)value;
+			int position = PageData.NegotiablePaper.IndexOf(paper) + 1;
+			return Xml.SelectSingleNode(string.Format("//ЦеннаяБумага[position()={0}]", position));
 		}
 
 		protected override void CreatePage()
@@ -94,9 +93,8 @@ namespace ZendaRen.SpravkaBK.Reporting
 				PageVisual page = InitNewPage(false, StartPage);
 				AddContentToTable(PageData.NegotiablePaper, ref page);
 				TableElement table = page.Elements.OfType<TableElement>().ToList()[0];
-				if (table.Location.Y + table.Height + _total.Height + _total1.Height + 15 >= page.BottomBoundOfData)
+				if (table.Location.Y + table.Height + _total.Height + _totalValue.Height + 15 >= page.BottomBoundOfData)
 				{
-					table = page.Elements.OfType<TableElement>().ToList()[0];
 					table.RemoveRow(table.RowCount);
 					_xml = string.Format("{0}</{1}>", _xml, Description);
 					_pageBreak = true;
@@ -107,12 +105,12 @@ namespace ZendaRen.SpravkaBK.Reporting
 					_pageBreak = false;
 					_lastRow = true;
 					page = InitNewPage(true, ++_currentPageNumber);
-					page.BottomBoundOfData -= _total.Height + _total1.Height + 15;
+					page.BottomBoundOfData -= _total.Height + _totalValue.Height + 15;
 					table = page.Elements.OfType<TableElement>().ToList()[0];
-					table.MaxRowHeigth -= _total.Height + _total1.Height + 15;
-					List<NegotiablePaper> standsOnWork = new List<NegotiablePaper>();
-					standsOnWork.Add(PageData.NegotiablePaper[PageData.NegotiablePaper.Count - 1]);
-					AddContentToTable(standsOnWork, ref page);
+					table.MaxRowHeigth -= _total.Height + _totalValue.Height + 15;
+					List<NegotiablePaper> lastPaper = new List<NegotiablePaper>();
+					lastPaper.Add(PageData.NegotiablePaper[PageData.NegotiablePaper.Count - 1]);
+					AddContentToTable(lastPaper, ref page);
 				}
 				table = page.Elements.OfType<TableElement>().ToList()[0];
 				AddTotal(page, table);
@@ -125,13 +123,13 @@ namespace ZendaRen.SpravkaBK.Reporting
 		{
 			_total.Location = new Point(page.Padding.Left, table.Location.Y + table.Height + 10);
 			page.Elements.Add(_total);
-			_total1.Text = PageData.TotalCost.ToString("### ### ### ##0.00");
+			_totalValue.Text = PageData.TotalCost.ToString("### ### ### ##0.00");
 			if (PageData.TotalCost > 0)
 			{
-				_total1.FontWeight = FontWeights.Bold;
+				_totalValue.FontWeight = FontWeights.Bold;
 			}
-			_total1.Location = new Point(page.Padding.Left, _total.Location.Y + _total.Height + 5);
-			page.Elements.Add(_total1);
+			_totalValue.Location = new Point(page.Padding.Left, _total.Location.Y + _total.Height + 5);
+			page.Elements.Add(_totalValue);
 		}
 
 		protected override void CreateDataRow(object asset, int row, int index, TableElement table)
