@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using System.Xml.XPath;
-using Reporting;
 
 namespace ZendaRen.SpravkaBK.Reporting
 {
@@ -216,8 +215,7 @@ namespace ZendaRen.SpravkaBK.Reporting
                     CreateEmptyRow(table);
                 }
 
-                var location = table.Location;
-                if (location.Y + table.Height >= page.BottomBoundOfData)
+                if (table.Location.Y + table.Height >= page.BottomBoundOfData)
                 {
                     if (NeedPrintEmptyRow && content.Count == 0)
                     {

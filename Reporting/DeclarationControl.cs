@@ -11,7 +11,6 @@ using System.Windows.Xps;
 using System.Printing;
 using ZendaRen.SpravkaBK.Reporting.DataAccess;
 using log4net;
-using Reporting;
 using System.Xml;
 
 namespace ZendaRen.SpravkaBK.Reporting
@@ -148,7 +147,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 			var dc = d as DeclarationControl;
 			if (dc != null && (int)e.NewValue >= 1 && dc._internalPages.Count > 0)
 			{
-				var page1 = dc._internalPages[(int)e.NewValue - 1];
+				var page = dc._internalPages[(int)e.NewValue - 1];
 
 				if ((int)e.OldValue > 0 && dc.Pages.Count > 0)
 				{
@@ -156,7 +155,7 @@ namespace ZendaRen.SpravkaBK.Reporting
 					dc.RemoveChild(pageVisual);
 					dc.Pages.Clear();
 				}
-				dc.AddChild(page1);
+				dc.AddChild(page);
 			}
 		}
 
