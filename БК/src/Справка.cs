@@ -310,28 +310,28 @@ namespace БК
                     false,
                     (d, e) =>
                         {
-                            var f =
+                            var справка =
                                 d as Справка;
-                            if (f != null &&
-                                f.ВРамкахРассмотренияКандидатаНаГосударственнуюДолжность)
+                            if (справка != null &&
+                                справка.ВРамкахРассмотренияКандидатаНаГосударственнуюДолжность)
                             {
-                                f.SetValue(СвойствоОснованиеПодачиСправки, 
+                                справка.SetValue(СвойствоОснованиеПодачиСправки, 
                                            ОснованиеПодачиСправки.ВРамкахРассмотренияКандидатаНаГосударственнуюДолжность);
-                                f.SetValue(СвойствоВРамкахИногоОснованияПодачиСправки, false);
-                                f.SetValue(IsAwardingCauseProperty, false);
-                                f.SetValue(IsConfermentRankCauseProperty, false);
-                                f.SetValue(IsConfermentMilitaryRankCauseProperty, false);
-                                f.SetValue(СвойствоВРамкахДекларационнойКомпании, false);
-                                f.SetValue(IsCandidateForGovermentAppointmentProperty, true);
-                                f.SetValue(IsJudgeProperty, false);
-                                f.ОтчетныйПериодНачало = new DateTime(
+                                справка.SetValue(СвойствоВРамкахИногоОснованияПодачиСправки, false);
+                                справка.SetValue(IsAwardingCauseProperty, false);
+                                справка.SetValue(IsConfermentRankCauseProperty, false);
+                                справка.SetValue(IsConfermentMilitaryRankCauseProperty, false);
+                                справка.SetValue(СвойствоВРамкахДекларационнойКомпании, false);
+                                справка.SetValue(IsCandidateForGovermentAppointmentProperty, true);
+                                справка.SetValue(IsJudgeProperty, false);
+                                справка.ОтчетныйПериодНачало = new DateTime(
                                     DateTime.Today.Year - 1,
                                     1, 1);
-                                f.ОтчетныйПериодКонец = new DateTime(
+                                справка.ОтчетныйПериодКонец = new DateTime(
                                     DateTime.Today.Year - 1,
                                     12, 31);
                                 var date = DateTime.Today.AddMonths(-1);
-                                f.ДатаОтчета = new DateTime(
+                                справка.ДатаОтчета = new DateTime(
                                     date.Year, date.Month, 1);
                             }
                         }));
@@ -712,13 +712,13 @@ namespace БК
                                      DateTime.Today.Year - 1, 1, 1),
                                  (o, args) =>
                                      {
-                                         var f = (Справка)o;
-                                         if (f.Inited == false)
+                                         var справка = (Справка)o;
+                                         if (справка.Inited == false)
                                          {
                                              return;
                                          }
-                                         f.ДатаПодписи = DateTime.Now.Date;
-                                         f.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
+                                         справка.ДатаПодписи = DateTime.Now.Date;
+                                         справка.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
                                      }));
 
         /// <summary>
@@ -745,13 +745,13 @@ namespace БК
                                          DateTime.Today.Year - 1, 12, 31),
                                      (o, args) =>
                                          {
-                                             var f = (Справка)o;
-                                             if (f.Inited == false)
+                                             var справка = (Справка)o;
+                                             if (справка.Inited == false)
                                              {
                                                  return;
                                              }
-                                             f.ДатаПодписи = DateTime.Now.Date;
-                                             f.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
+                                             справка.ДатаПодписи = DateTime.Now.Date;
+                                             справка.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
                                          })
                 );
 
@@ -797,13 +797,13 @@ namespace БК
             new PropertyMetadata(DateTime.Today,
                                  (o, args) =>
                                      {
-                                         var f = (Справка)o;
-                                         if (f.Inited == false)
+                                         var справка = (Справка)o;
+                                         if (справка.Inited == false)
                                          {
                                              return;
                                          }
-                                         f.КоличествоЛистовПриложения =
-                                             (uint?)f.Приложения.Sum(s => s.КоличествоЛистов);
+                                         справка.КоличествоЛистовПриложения =
+                                             (uint?)справка.Приложения.Sum(s => s.КоличествоЛистов);
                                      }));
 
         /// <summary>
@@ -849,13 +849,13 @@ namespace БК
             "Уточнение", typeof (bool), typeof (Справка),
             new FrameworkPropertyMetadata(false,(o, args) =>
                                                     {
-                                                        var f = (Справка)o;
-                                                        if (f.Inited == false)
+                                                        var справка = (Справка)o;
+                                                        if (справка.Inited == false)
                                                         {
                                                             return;
                                                         }
-                                                        f.ДатаПодписи = DateTime.Now.Date;
-                                                        f.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
+                                                        справка.ДатаПодписи = DateTime.Now.Date;
+                                                        справка.ДостоверностьИПолнотуНастоящихСведенийПодтверждаю = false;
                                                     }));
 
         /// <summary>
@@ -1105,18 +1105,18 @@ namespace БК
         {
             get
             {
-                decimal r = new decimal(0, 0, 0, false, 2);
+                decimal сумма = new decimal(0, 0, 0, false, 2);
                 // ReSharper disable LoopCanBeConvertedToQuery
                 foreach (УчастиеВКоммерческихОрганизацияхИФондах item in ЦенныеБумаги)
                 {
-                    r += item.ОбщаяСтоимость ?? 0;
+                    сумма += item.ОбщаяСтоимость ?? 0;
                 }
                 foreach (ЦеннаяБумага item in ИныеЦенныеБумаги)
                 {
-                    r += item.ОбщаяСтоимость ?? 0;
+                    сумма += item.ОбщаяСтоимость ?? 0;
                     // ReSharper restore LoopCanBeConvertedToQuery
                 }
-                return r;
+                return сумма;
             }
         }
 
@@ -1351,10 +1351,10 @@ namespace БК
             {
                 for (int i = 0; i < Sections.Length; i++)
                 {
-                    Раздел Раздел = Sections[i].FindSectionByUri(uri);
-                    if (Раздел != null)
+                    Раздел раздел = Sections[i].FindSectionByUri(uri);
+                    if (раздел != null)
                     {
-                        return Раздел;
+                        return раздел;
                     }
                 }
             }
@@ -1428,7 +1428,7 @@ namespace БК
             {
                 if (string.Equals(xmlElement.LocalName, "Расход"))
                 {
-                    БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> r = null;
+                    БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> expense = null;
                     var node = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидНедвижимогоИмущества\"]");
                     if (node != null)
                     {
@@ -1436,26 +1436,26 @@ namespace БК
                         switch (type)
                         {
                             case ВидНедвижимогоИмущества.Гараж:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Гараж() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Гараж() };
                                 break;
                             case ВидНедвижимогоИмущества.Иное:
                             default:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new НедвижимоеИмущество() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new НедвижимоеИмущество() };
                                 break;
                             case ВидНедвижимогоИмущества.ЗемельныйУчасток:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЗемельныйУчасток() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЗемельныйУчасток() };
                                 break;
                             case ВидНедвижимогоИмущества.Квартира:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Квартира() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Квартира() };
                                 break;
                             case ВидНедвижимогоИмущества.Дача:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Дача() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.Дача() };
                                 break;
                             case ВидНедвижимогоИмущества.ЖилойДом:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЖилойДом() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЖилойДом() };
                                 break;
                             case ВидНедвижимогоИмущества.ЖилойДомИлиДача:
-                                r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЖилойДомИлиДача() };
+                                expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> { Актив = new БК.МодельДанных.Имущество.ЖилойДомИлиДача() };
                                 break;
                         }
                     }
@@ -1464,13 +1464,13 @@ namespace БК
                         var nodeKindOfProperty = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидИмущества\"]");
                         if (nodeKindOfProperty != null)
                         {
-                            var examinedProperty =
+                            var kindOfProperty =
                                 (ВидИмущества)
                                 EnumConverter.Convert(nodeKindOfProperty.InnerText.Trim(), typeof(ВидИмущества), null);
-                            switch (examinedProperty)
+                            switch (kindOfProperty)
                             {
                                 case ВидИмущества.ТранспортноеСредство:
-                                    r = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив>
+                                    expense = new БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив>
                                         {
                                             Актив = new ТранспортноеСредство()
                                         };
@@ -1481,7 +1481,7 @@ namespace БК
                                         xmlElement.LocalName, nodeKindOfProperty.InnerText);
                                     if (nodeKindOfProperty.InnerText == "ЦенныеБумаги")
                                     {
-                                        r = new Приобретение<Актив>
+                                        expense = new Приобретение<Актив>
                                             {
                                                 Актив = new ЦеннаяБумага()
                                             };
@@ -1494,19 +1494,19 @@ namespace БК
                             var nodeKindOfAsset = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидАктива\"]");
                             if (nodeKindOfAsset != null)
                             {
-                                var KindOfOfAsset =
+                                var kindOfAsset =
                                     (ВидАктива)EnumConverter.Convert(nodeKindOfAsset.InnerText.Trim(), typeof(ВидАктива),
                                                                      null);
-                                switch (KindOfOfAsset)
+                                switch (kindOfAsset)
                                 {
                                     case ВидАктива.ЦенныеБумаги:
-                                        r = new Приобретение<Актив>
+                                        expense = new Приобретение<Актив>
                                         {
                                             Актив = new ЦеннаяБумага()
                                         };
                                         break;
                                     case ВидАктива.УчастиеВКоммерческихОрганизацияхИФондах:
-                                        r = new Приобретение<Актив>
+                                        expense = new Приобретение<Актив>
                                             {
                                                 Актив =
                                                     new УчастиеВКоммерческихОрганизацияхИФондах(
@@ -1517,18 +1517,18 @@ namespace БК
                             }
                         }
                     }
-                    if (r == null)
+                    if (expense == null)
                     {
-                        r = new Приобретение<Актив> { Актив = new БК.МодельДанных.Имущество.Имущество() };
+                        expense = new Приобретение<Актив> { Актив = new БК.МодельДанных.Имущество.Имущество() };
                     }
-                    Расходы.Add(r);
+                    Расходы.Add(expense);
                     using (var sr = new StringReader(xmlElement.OuterXml))
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
                             if (reader.Read())
                             {
-                                ((IXmlSerializable)r).ReadXml(reader);
+                                ((IXmlSerializable)expense).ReadXml(reader);
                             }
                         }
                     }
@@ -1540,16 +1540,16 @@ namespace БК
                     var node = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидДохода\"]");
                     if (node != null)
                     {
-                        var nodeKindOfIncome = (ВидДохода)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидДохода), null);
-                        if (nodeKindOfIncome == ВидДохода.ИнойДоход)
+                        var kindOfIncome = (ВидДохода)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидДохода), null);
+                        if (kindOfIncome == ВидДохода.ИнойДоход)
                         {
                             var nodeKindOfOtherIncome = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидИногоДохода\"]");
                             if (nodeKindOfOtherIncome != null)
                             {
-                                var olthernKindOfIncome =
+                                var kindOfOtherIncome =
                                     (ВидИногоДохода)
                                     EnumConverter.Convert(nodeKindOfOtherIncome.InnerText.Trim(), typeof(ВидИногоДохода), null);
-                                switch (olthernKindOfIncome)
+                                switch (kindOfOtherIncome)
                                 {
                                     case ВидИногоДохода.ДоходПолученныйОтПродажиГаража:
                                         income = new ДоходПолученныйОтПродажиГаража();
@@ -1628,7 +1628,7 @@ namespace БК
                                 income = new БК.МодельДанных.Доходы.ИнойДоходПрочее();
                             }
                         }
-                        else if (nodeKindOfIncome == ВидДохода.СлужебныйНазваниеПринтера)
+                        else if (kindOfIncome == ВидДохода.СлужебныйНазваниеПринтера)
                         {
                             income = new СлужебныйНазваниеПринтера();
                         }
@@ -1667,15 +1667,15 @@ namespace БК
                 if (string.Equals(xmlElement.LocalName, "Собственность"))
                 {
                     var node = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидИмущества\"]");
-                    object o = null;
+                    object ownership = null;
                     if (node != null)
                     {
-                        var type2 = (ВидИмущества)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидИмущества), null);
-                        if (type2 == ВидИмущества.ТранспортноеСредство)
+                        var kindOfProperty = (ВидИмущества)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидИмущества), null);
+                        if (kindOfProperty == ВидИмущества.ТранспортноеСредство)
                         {
                             var s =
                                 new Собственность<ТранспортноеСредство> { Имущество = new ТранспортноеСредство() };
-                            o = s;
+                            ownership = s;
                             ТранспортныеСредства.Add(s);
                         }
                         else
@@ -1716,7 +1716,7 @@ namespace БК
                                 }
                                 s.FilterObject = Activator.CreateInstance(
                                     typeof(ФильтрСвойствНедвижимогоИмущества));
-                                o = s;
+                                ownership = s;
                                 НедвижимоеИмущество.Add(s);
                             }
                         }
@@ -1725,9 +1725,9 @@ namespace БК
                     {
                         using (var reader = XmlReader.Create(sr))
                         {
-                            if (o != null && reader.Read())
+                            if (ownership != null && reader.Read())
                             {
-                                ((IXmlSerializable)o).ReadXml(reader);
+                                ((IXmlSerializable)ownership).ReadXml(reader);
                             }
                         }
                     }
@@ -1789,8 +1789,8 @@ namespace БК
                     var node = xmlElement.SelectSingleNode("Атрибут[@Имя=\"ВидНедвижимогоИмущества\"]");
                     if (node != null)
                     {
-                        var r = (ВидНедвижимогоИмущества)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидНедвижимогоИмущества), null);
-                        switch (r)
+                        var type = (ВидНедвижимогоИмущества)EnumConverter.Convert(node.InnerText.Trim(), typeof(ВидНедвижимогоИмущества), null);
+                        switch (type)
                         {
                             case ВидНедвижимогоИмущества.ЗемельныйУчасток:
                                 s = new Пользование<НедвижимоеИмущество> { Имущество = new ЗемельныйУчасток() };
@@ -1941,9 +1941,9 @@ namespace БК
                 }
             }
 
-            uint e = КоличествоЛистовПриложенияПоРазделуСведенияОСчетахВБанкахИИныхКредитныхОрганизациях;
+            uint листовВыписок = КоличествоЛистовПриложенияПоРазделуСведенияОСчетахВБанкахИИныхКредитныхОрганизациях;
             // Validation Количество листов приложения
-            if ((КоличествоЛистовПриложения ?? 0) < e)
+            if ((КоличествоЛистовПриложения ?? 0) < листовВыписок)
             {
                 errors.Add(Tuple.Create(DataErrorInfoState.Attention,
                                          string.Format(
@@ -2009,9 +2009,9 @@ namespace БК
                     i => (Приложение)i.Clone()));
         }
 
-        bool isEmpty(string _s)
+        bool isEmpty(string value)
         {
-            return _s == null || _s.Trim().Length == 0;
+            return value == null || value.Trim().Length == 0;
         }
 
         internal IEnumerable<Раздел> РазделыВПлоскомВиде
@@ -2166,27 +2166,27 @@ namespace БК
                                                                 Счета, "Раздел 4. Сведения о счетах в банках и иных кредитных организациях"));
                     {
                         // ЦенныеБумаги
-                        var state2 = new СтатусПолей
+                        var securitiesState = new СтатусПолей
                          {
                              Источник = "Раздел 5. Сведения о ценных бумагах",
                              FontWeight = FontWeights.Bold
                          };
-                        state2.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(
+                        securitiesState.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(
                                                                         ЦенныеБумаги, "5.1. Акции и иное участие в коммерческих организациях и фондах"));
-                        state2.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(
+                        securitiesState.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(
                                                                                                 ИныеЦенныеБумаги, "5.2. Иные ценные бумаги"));
-                        if (state2.Count > 0)
+                        if (securitiesState.Count > 0)
                         {
-                            statusFilled.Add(state2);
+                            statusFilled.Add(securitiesState);
                         }
                         {
                             //Обязательства
-                            var state3 = new СтатусПолей { Источник = "Раздел 6. Сведения об обязательствах имущественного характера", FontWeight = FontWeights.Bold };
-                            state3.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(НедвижимоеИмуществоВПользовании, "6.1. Объекты недвижимого имущества, находящиеся в пользовании"));
-                            state3.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(СрочныеОбязательства, "6.2. Срочные обязательства финансового характера"));
-                            if (state3.Count > 0)
+                            var obligationsState = new СтатусПолей { Источник = "Раздел 6. Сведения об обязательствах имущественного характера", FontWeight = FontWeights.Bold };
+                            obligationsState.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(НедвижимоеИмуществоВПользовании, "6.1. Объекты недвижимого имущества, находящиеся в пользовании"));
+                            obligationsState.AddIfNotNull(ПолучитьСтатусЗаполненностиОбязательныхПолей(СрочныеОбязательства, "6.2. Срочные обязательства финансового характера"));
+                            if (obligationsState.Count > 0)
                             {
-                                statusFilled.Add(state3);
+                                statusFilled.Add(obligationsState);
                             }
                             return statusFilled.Count != 0 ? statusFilled : null;
                         }
@@ -2264,35 +2264,35 @@ namespace БК
                                                                 Счета, "Раздел 4. Сведения о счетах в банках и иных кредитных организациях",
                                                                 "/БК;component/Страницы/СведенияОСчетахВБанкахИИныхКредитныхОрганизациях.xaml"));
                     {
-                        var state2 = new СтатусПолей { Источник = "Раздел 5. Сведения о ценных бумагах", FontWeight = FontWeights.Bold };
-                        state2.AddIfNotNull(ПолучитьКлассифицированныеАдреса(
+                        var securitiesState = new СтатусПолей { Источник = "Раздел 5. Сведения о ценных бумагах", FontWeight = FontWeights.Bold };
+                        securitiesState.AddIfNotNull(ПолучитьКлассифицированныеАдреса(
                                                                         ЦенныеБумаги, "5.1. Акции и иное участие в коммерческих организациях и фондах",
                                                                         "/БК;component/Страницы/АкцииИИноеУчастиеВКоммерческихОрганизацияхИФондах.xaml"));
 
-                        state2.AddIfNotNull(ПолучитьКлассифицированныеАдреса(ИныеЦенныеБумаги,
+                        securitiesState.AddIfNotNull(ПолучитьКлассифицированныеАдреса(ИныеЦенныеБумаги,
                                                                           "5.2. Иные ценные бумаги",
                                                                           "/БК;component/Страницы/ИныеЦенныеБумаги.xaml"));
-                        if (state2.Count > 0)
+                        if (securitiesState.Count > 0)
                         {
-                            statusFilled.Add(state2);
+                            statusFilled.Add(securitiesState);
                         }
                         {
-                            var state3 = new СтатусПолей
+                            var obligationsState = new СтатусПолей
                             {
                                 Источник =
                                     "Раздел 6. Сведения об обязательствах имущественного характера",
                                 FontWeight = FontWeights.Bold
                             };
-                            state3.AddIfNotNull(ПолучитьКлассифицированныеАдреса(
+                            obligationsState.AddIfNotNull(ПолучитьКлассифицированныеАдреса(
                                                                                 НедвижимоеИмуществоВПользовании,
                                                                                 "6.1. Объекты недвижимого имущества, находящиеся в пользовании",
                                                                                 "/БК;component/Страницы/Пользование.xaml"));
-                            state3.AddIfNotNull(ПолучитьКлассифицированныеАдреса(СрочныеОбязательства,
+                            obligationsState.AddIfNotNull(ПолучитьКлассифицированныеАдреса(СрочныеОбязательства,
                                                                                 "6.2. Срочные обязательства финансового характера",
                                                                                 "/БК;component/Страницы/СрочныеОбязательстваФинансовогоХарактера.xaml"));
-                            if (state3.Count > 0)
+                            if (obligationsState.Count > 0)
                             {
-                                statusFilled.Add(state3);
+                                statusFilled.Add(obligationsState);
                             }
                             return statusFilled.Count != 0 ? statusFilled : null;
                         }
