@@ -223,11 +223,11 @@ namespace БК
         /// </summary>
         static readonly DependencyPropertyKey СвойствоСправкаНаСебяТолькоДляЧтения = DependencyProperty.RegisterReadOnly("СправкаНаСебя", typeof(Справка), typeof(Пакет), new PropertyMetadata(null, (d, e) =>
         {
-            var t = (Пакет)d;
+            var пакет = (Пакет)d;
             if (e.OldValue is INotifyPropertyChanged)
-                ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= t.OnPropertyChanged;
+                ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= пакет.OnPropertyChanged;
             if (e.NewValue is INotifyPropertyChanged)
-                ((INotifyPropertyChanged)e.NewValue).PropertyChanged += t.OnPropertyChanged;
+                ((INotifyPropertyChanged)e.NewValue).PropertyChanged += пакет.OnPropertyChanged;
         }));
         static readonly DependencyProperty СвойствоСправкаНаСебя = СвойствоСправкаНаСебяТолькоДляЧтения.DependencyProperty;
         /// <summary>
@@ -273,12 +273,12 @@ namespace БК
         /// </summary>
         static readonly DependencyProperty СвойствоТекущаяСправка = DependencyProperty.Register("ТекущаяСправка", typeof(Справка), typeof(Пакет), new PropertyMetadata(null, (d, e) =>
         {
-            var d1 = d as Пакет;
-            if (d1 != null)
+            var пакет = d as Пакет;
+            if (пакет != null)
             {
-                if (d1.InquiryFormSelected != null)
-                    d1.InquiryFormSelected(d1, new ItemSelectedEventArgs<Справка>((Справка)e.NewValue));
-                d1.OnPropertyChanged(d1, "Заголовок");
+                if (пакет.InquiryFormSelected != null)
+                    пакет.InquiryFormSelected(пакет, new ItemSelectedEventArgs<Справка>((Справка)e.NewValue));
+                пакет.OnPropertyChanged(пакет, "Заголовок");
             }
         }));
         [XmlIgnore]
@@ -429,39 +429,39 @@ namespace БК
             var documentElement = xml.DocumentElement;
             if (documentElement != null && string.Equals(documentElement.LocalName, "Справка"))
             {
-                var fillOrgOrNA = documentElement.SelectSingleNode(@"Атрибут[@Имя=""ЗаполняетсяНа""]");
-                if (fillOrgOrNA != null)
+                var fillingForNode = documentElement.SelectSingleNode(@"Атрибут[@Имя=""ЗаполняетсяНа""]");
+                if (fillingForNode != null)
                 {
-                    var value = fillOrgOrNA.InnerText.Trim();
+                    var value = fillingForNode.InnerText.Trim();
                     if (!string.IsNullOrEmpty(value))
                     {
-                        Справка j = null;
+                        Справка справка = null;
                         if (value == @"НаСебя")
                         {
-                           j = Справка.Create(FillingFor.НаСебя, this);
+                           справка = Справка.Create(FillingFor.НаСебя, this);
                         }
                         if (value == @"НаСупругаИлиСупругу")
                         {
-                            j = Справка.Create(FillingFor.НаСупругаИлиСупругу, this);
+                            справка = Справка.Create(FillingFor.НаСупругаИлиСупругу, this);
                         }
                         if (value == @"НаНесовершеннолетнегоРебенка")
                         {
-                            j = Справка.Create(FillingFor.НаНесовершеннолетнегоРебенка, this);
+                            справка = Справка.Create(FillingFor.НаНесовершеннолетнегоРебенка, this);
                         }
-                        this.Add(j);
+                        this.Add(справка);
                         using (var s = new StringReader(documentElement.OuterXml))
                         {
                             using (var xr = XmlReader.Create(s))
                             {
                                 if (xr.Read())
                                 {
-                                    ((IXmlSerializable)j).ReadXml(xr);
+                                    ((IXmlSerializable)справка).ReadXml(xr);
                                 }
                             }
                         }
                         if (value == @"НаСебя")
                         {
-                            j.ЛичныеДанные = j.ЛичныеДанныеЗаявителя;
+                            справка.ЛичныеДанные = справка.ЛичныеДанныеЗаявителя;
                         }
                     }
                 }
@@ -473,7 +473,7 @@ namespace БК
         /// Сохранить в строку согласно текущим установкам
         /// </summary>
         /// <returns>Строка представления</returns>
-        string ToStreamedString(bool flag)
+        string ToStreamedString(bool xsb)
         {
             using (var s = ToStream())
             {
@@ -481,7 +481,7 @@ namespace БК
                 using (var r = new StreamReader(s))
                 {
                     var xml = r.ReadToEnd();
-                    if (flag)
+                    if (xsb)
                     {
                         var encoding = Encoding.UTF32;
                         var b = encoding.GetBytes(xml);
@@ -496,8 +496,8 @@ namespace БК
         /// Внутренее действие сохранения
         /// </summary>
         /// <param name="filename">Имя файла</param>
-        /// <param name="flag">Флаг типа файла, если <c>true</c> - тоо файл является xsb, если <c>false</c> - xml.</param>
-        void InternalSave(string filename, bool flag)
+        /// <param name="xsb">Флаг типа файла, если <c>true</c> - тоо файл является xsb, если <c>false</c> - xml.</param>
+        void InternalSave(string filename, bool xsb)
         {
             lock (this)
             {
@@ -507,7 +507,7 @@ namespace БК
                     using (var r = new StreamReader(s))
                     {
                         var xml = r.ReadToEnd();
-                        if (flag)
+                        if (xsb)
                         {
                             var encoding = Encoding.UTF32;
                             var b = encoding.GetBytes(xml);
@@ -594,10 +594,10 @@ namespace БК
         /// Сохранить в файл
         /// </summary>
         /// <param name="filename">Имя файла</param>
-        /// <param name="flag">Флаг сохранения XSB</param>
-        public void SaveAs(string filename, bool flag)
+        /// <param name="xsb">Флаг сохранения XSB</param>
+        public void SaveAs(string filename, bool xsb)
         {
-            InternalSave(filename, flag);
+            InternalSave(filename, xsb);
             МеткаВремени = Date.Now;
             ИмяФайла = filename;
             IsTemporalFileName = false;
@@ -670,10 +670,10 @@ namespace БК
                 {
                     byte[] b = Convert.FromBase64String(source);
                     Encoding encoding = Encoding.UTF32;
-                    string s1 = encoding.GetString(b);
+                    string decoded = encoding.GetString(b);
                     var x = new XmlDocument();
-                    x.LoadXml(s1);
-                    source = s1;
+                    x.LoadXml(decoded);
+                    source = decoded;
                 }
                 catch (Exception e)
                 {
@@ -778,12 +778,12 @@ namespace БК
         {
             get
             {
-                var t = new БК.МодельДанных.Управление.СтатусПолей() { Источник = this };
+                var статус = new БК.МодельДанных.Управление.СтатусПолей() { Источник = this };
                 foreach (var i in Справки)
                 {
-                    t.AddIfNotNull(i.СтатусЗаполненностиОбязательныхПолей);
+                    статус.AddIfNotNull(i.СтатусЗаполненностиОбязательныхПолей);
                 }
-                return t.Count > 0 ? t : null;
+                return статус.Count > 0 ? статус : null;
             }
         }
 
@@ -796,34 +796,34 @@ namespace БК
         {
             get
             {
-                var t = new БК.МодельДанных.Управление.СтатусПолей() { Источник = this };
+                var статус = new БК.МодельДанных.Управление.СтатусПолей() { Источник = this };
                 foreach (var i in Справки)
-                    t.AddIfNotNull(i.КлассифицированныйАдрес);
-                return t.Count > 0 ? t : null;
+                    статус.AddIfNotNull(i.КлассифицированныйАдрес);
+                return статус.Count > 0 ? статус : null;
             }
         }
 
         public static string GetTempPath()
         {
-            string a;
+            string путь;
             if (Settings.Default.TempPath.Contains(@":"))
-                a = Settings.Default.TempPath;
+                путь = Settings.Default.TempPath;
             else
-                a = Path.Combine(Path.GetTempPath(), Settings.Default.TempPath);
-            if (!Directory.Exists(a))
+                путь = Path.Combine(Path.GetTempPath(), Settings.Default.TempPath);
+            if (!Directory.Exists(путь))
             {
                 try
                 {
-                    Directory.CreateDirectory(a);
+                    Directory.CreateDirectory(путь);
                 }
                 catch (Exception e)
                 {
-                    Logger.ErrorFormat(@"Ошибка создания временного каталога ""{0}""", a);
+                    Logger.ErrorFormat(@"Ошибка создания временного каталога ""{0}""", путь);
                     Logger.ErrorFormat(e.ToString((IFormatProvider)null));
-                    MessageBox.Show(string.Format(@"Ошибка создания временного каталога ""{0}"". Проверьте правильность указания пути.", a), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(string.Format(@"Ошибка создания временного каталога ""{0}"". Проверьте правильность указания пути.", путь), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
-            return a;
+            return путь;
         }
     }
 }
