@@ -601,7 +601,6 @@ namespace БК
             МеткаВремени = Date.Now;
             ИмяФайла = filename;
             IsTemporalFileName = false;
-            МеткаВремени = Date.Now;
         }
 
         internal void SaveAs(string filePath)
@@ -619,8 +618,7 @@ namespace БК
         {
             if (ЛичныеДанныеЗаявителя != null && !string.IsNullOrEmpty(ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия))
             {
-                var t = string.Join(" ", new[] { ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Имя, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Отчество, DateTime.Today.ToString("yyyy-MM-dd") }.Where(i => !string.IsNullOrEmpty(i)).ToArray());
-                return t;
+                return string.Join(" ", new[] { ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Имя, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Отчество, DateTime.Today.ToString("yyyy-MM-dd") }.Where(i => !string.IsNullOrEmpty(i)).ToArray());
 
             }
             return null;
@@ -634,8 +632,7 @@ namespace БК
         {
             if (ЛичныеДанныеЗаявителя != null && !string.IsNullOrEmpty(ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия))
             {
-                var t = string.Join(" ", new[] { ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Имя, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Отчество, DateTime.Now.ToString(@"yyyy-MM-dd-HH-mm") }.Where(i => !string.IsNullOrEmpty(i)).ToArray());
-                return t;
+                return string.Join(" ", new[] { ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Фамилия, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Имя, ЛичныеДанныеЗаявителя.ДокументУдостоверяющийЛичность.Отчество, DateTime.Now.ToString(@"yyyy-MM-dd-HH-mm") }.Where(i => !string.IsNullOrEmpty(i)).ToArray());
             }
             return null;
         }
