@@ -76,17 +76,17 @@ namespace БК
             DependencyProperty.Register("Пол", typeof(Пол?), typeof(ДокументУдостоверяющийЛичность),
             new FrameworkPropertyMetadata(default(Пол?)));
 
-        public String FirstLetterToUpperCase(String _s)
+        public String FirstLetterToUpperCase(String value)
         {
-            if (_s == null || _s.Trim().Length == 0)
+            if (value == null || value.Trim().Length == 0)
             {
-                return _s;
+                return value;
             }
 
 
-            _s = _s.Trim();
-            _s = _s[0].ToString().ToUpper() + _s.Substring(1);
-            return _s;
+            value = value.Trim();
+            value = value[0].ToString().ToUpper() + value.Substring(1);
+            return value;
         }
 
         /// <summary>

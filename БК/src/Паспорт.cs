@@ -51,8 +51,8 @@ namespace БК
             {
                 list.Add(Tuple.Create(System.ObjectModel.DataProcessing.DataErrorInfoState.Error, "Не заполнено значение.", СвойствоДатаРождения.Name, (object)this));
             }
-            var rule = DateTime.Today.AddYears(-100);
-            if (this.ДатаРождения != DateTime.MinValue && this.ДатаРождения <= rule)
+            var hundredYearsAgo = DateTime.Today.AddYears(-100);
+            if (this.ДатаРождения != DateTime.MinValue && this.ДатаРождения <= hundredYearsAgo)
             {
                 list.Add(Tuple.Create(System.ObjectModel.DataProcessing.DataErrorInfoState.Warning, "Возраст не может быть больше 100 лет", СвойствоДатаРождения.Name, (object)this));
             }
@@ -119,17 +119,17 @@ namespace БК
             //Строка не пустая. Проверяем
             if (value != null)
             {
-                var isLeeched = false;
+                var hasNonDigit = false;
                 for (int i = 0; i < value.Length; ++i)
                 {
                     if (!char.IsDigit(value[i]))
                     {
                         list.Add(Tuple.Create(DataErrorInfoState.Warning, "Номер паспорта может содержать только цифры.", СвойствоНомер.Name, (object)this));
-                        isLeeched = true;
+                        hasNonDigit = true;
                         break;
                     }
                 }
-                if (!isLeeched && value.Length != 6)
+                if (!hasNonDigit && value.Length != 6)
                 {
                     list.Add(Tuple.Create(DataErrorInfoState.Warning, "Номер паспорта может содержать только 6 цифр.", СвойствоНомер.Name, (object)this));
                 }
@@ -150,17 +150,17 @@ namespace БК
             if (value != null)
             {
                 value = RemoveInnerSpaces(value);
-                var isLeeched = false;
+                var hasNonDigit = false;
                 for (int i = 0; i < value.Length; ++i)
                 {
                     if (!char.IsDigit(value[i]))
                     {
                         list.Add(Tuple.Create(DataErrorInfoState.Warning, "Значение серии паспорта может содержать только цифры.", СвойствоСерия.Name, (object)this));
-                        isLeeched = true;
+                        hasNonDigit = true;
                         break;
                     }
                 }
-                if (!isLeeched && value.Length != 4)
+                if (!hasNonDigit && value.Length != 4)
                 {
                     list.Add(Tuple.Create(DataErrorInfoState.Warning, "Значение серии паспорта может содержать только 4 цифры.", СвойствоСерия.Name, (object)this));
                 }

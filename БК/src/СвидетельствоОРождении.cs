@@ -39,8 +39,8 @@ namespace БК
 				result.Add(Tuple.Create(DataErrorInfoState.Error, "Не заполнено значение.", "ДатаРождения", (object)this));
 			}
 			DateTime сегодня = DateTime.Today;
-			var yaToBylUsypPlus = сегодня.AddYears(-14);
-			if(ДатаРождения != DateTime.MinValue && ДатаРождения <= yaToBylUsypPlus)
+			var четырнадцатьЛетНазад = сегодня.AddYears(-14);
+			if(ДатаРождения != DateTime.MinValue && ДатаРождения <= четырнадцатьЛетНазад)
 			{
 				result.Add(Tuple.Create(DataErrorInfoState.Warning, "Возраст не может быть больше 14 лет (исходя из того, что не указан паспорт)", "ДатаРождения", (object)this));
 			}
