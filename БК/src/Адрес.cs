@@ -65,8 +65,8 @@ namespace БК
         /// <summary>Свойство "Invalid".</summary> 
         public static readonly DependencyProperty СвойствоInvalid = DependencyProperty.Register("Invalid", typeof(bool), typeof(Адрес),
             new FrameworkPropertyMetadata((o, args) => { }, (o,value) => {
-                var a = (Адрес)o;
-                return (bool)value && !a.IsEmpty;
+                var адрес = (Адрес)o;
+                return (bool)value && !адрес.IsEmpty;
                 }));
 
         [Сноска("Поле, рекомендуемое для заполнения")]
@@ -108,9 +108,9 @@ namespace БК
         #endregion
 
         #region Проверка валидности адреса
-        private bool isEmpty(string _s)
+        private bool isEmpty(string value)
         {
-            return _s == null || _s.Trim().Length == 0;
+            return value == null || value.Trim().Length == 0;
         }
 
         [XmlIgnore]
@@ -118,7 +118,7 @@ namespace БК
         {
             get
             {
-                var res = isEmpty(Страна) &&
+                return isEmpty(Страна) &&
               isEmpty(Индекс) &&
               isEmpty(Регион) &&
               isEmpty(Район) &&
@@ -129,7 +129,6 @@ namespace БК
               isEmpty(Строение) &&
               isEmpty(Квартира) &&
               isEmpty(ДополнительнаяИнформация);
-                return res;
             }
         }
 
@@ -225,8 +224,7 @@ namespace БК
                         }
                 , true, this.Dispatcher);
 
-            var list = base.Validate(context).ToList();
-            return list.ToArray();
+            return base.Validate(context);
         }
 
         private volatile bool validating;
