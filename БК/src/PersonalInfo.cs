@@ -32,11 +32,11 @@ namespace БК
             {
                 if (e.OldValue is INotifyPropertyChanged)
                 {
-                    (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((PersonalInfo)(object)d).OnPropertyChanged;
+                    (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((PersonalInfo)d).OnPropertyChanged;
                 }
                 if (e.NewValue is INotifyPropertyChanged)
                 {
-                    (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((PersonalInfo)(object)d).OnPropertyChanged;
+                    (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((PersonalInfo)d).OnPropertyChanged;
                 }
         }));
 
@@ -73,11 +73,11 @@ namespace БК
             {
                 if (e.OldValue is INotifyPropertyChanged)
                 {
-                    (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((PersonalInfo)(object)d).OnPropertyChanged;
+                    (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((PersonalInfo)d).OnPropertyChanged;
                 }
                 if (e.NewValue is INotifyPropertyChanged)
                 {
-                    (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((PersonalInfo)(object)d).OnPropertyChanged;
+                    (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((PersonalInfo)d).OnPropertyChanged;
                 }
         }));
 
@@ -150,11 +150,10 @@ namespace БК
 
         public override Tuple<DataErrorInfoState, string, string, object>[] Validate(Context<IDataErrorInfoProvider, Tuple<DataErrorInfoState, string, string, object>[]> context = null)
         {
-            var e = new List<Tuple<DataErrorInfoState, string, string, object>>();
-            e.AddRange(ДокументУдостоверяющийЛичность.Validate(context));
-            e.AddRange(Регистрация.Validate(context));
-            var a = e.ToArray();
-            return a;
+            var errors = new List<Tuple<DataErrorInfoState, string, string, object>>();
+            errors.AddRange(ДокументУдостоверяющийЛичность.Validate(context));
+            errors.AddRange(Регистрация.Validate(context));
+            return errors.ToArray();
         }
     }
 }
