@@ -13,16 +13,16 @@ namespace БК
             if (fileName == null || fileName.Length < 14) return;
             ТипОбраза = fileName[0].ToString();
             int result;
-            var simbols = "0".ToCharArray();
-            var strPart = fileName.Substring(1, 3).TrimStart(simbols);
+            var zeros = "0".ToCharArray();
+            var strPart = fileName.Substring(1, 3).TrimStart(zeros);
             if (strPart == "") strPart = "0";
             if (int.TryParse(strPart, out result))
                 Лист = result + 1;
-            strPart = (fileName.Substring(4, 2)).TrimStart(simbols);
+            strPart = (fileName.Substring(4, 2)).TrimStart(zeros);
             if (strPart == "") strPart = "0";
             if (int.TryParse(strPart, out result))
                 Раздел = result;
-            strPart = fileName.Substring(6, 3).TrimStart(simbols);
+            strPart = fileName.Substring(6, 3).TrimStart(zeros);
             if (strPart == "") strPart = "0";
             if (int.TryParse(strPart, out result))
                 СтраницаРаздела = result;

@@ -26,9 +26,9 @@ namespace БК.МодельДанных.Прочее
             (DependencyObject o, DependencyPropertyChangedEventArgs args) =>
             {
                 var value = args.NewValue as string;
-                var obj = o as Приложение;
-                if (obj == null || String.IsNullOrEmpty(value)) return;
-                obj._fileSourcePath = value;
+                var приложение = o as Приложение;
+                if (приложение == null || String.IsNullOrEmpty(value)) return;
+                приложение._fileSourcePath = value;
             }
             ));
         private string _fileSourcePath;

@@ -44,8 +44,7 @@ namespace БК.МодельДанных.Управление {
 		/// </summary>
 		public string Order {
 			get {
-				var retval = string.Format("{0}={1,3}", this.Источник.ToString(), this.OrderN);
-				return retval;
+				return string.Format("{0}={1,3}", this.Источник.ToString(), this.OrderN);
 			}
 			set {
 			}
