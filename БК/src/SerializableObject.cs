@@ -765,9 +765,9 @@ namespace БК
         static object ИзСтроки(XmlElement элемент, Type тип, PropertyDescriptor описатель)
         {
             var класс = элемент.GetAttribute("Класс");
-            var t = класс.Length > 0 ? НайтиКласс(класс) : Nullable.GetUnderlyingType(тип) ?? тип;
+            var типЗначения = класс.Length > 0 ? НайтиКласс(класс) : Nullable.GetUnderlyingType(тип) ?? тип;
             var текст = элемент.InnerText;
-            if (t == typeof(string) || t == typeof(object))
+            if (типЗначения == typeof(string) || типЗначения == typeof(object))
             {
                 return текст;
             }
@@ -775,18 +775,18 @@ namespace БК
             {
                 return null;
             }
-            if (t.IsEnum)
+            if (типЗначения.IsEnum)
             {
-                return EnumConverter.Convert(текст, t, null);
+                return EnumConverter.Convert(текст, типЗначения, null);
             }
-            if (t == typeof(DateTime))
+            if (типЗначения == typeof(DateTime))
             {
                 var формат = описатель == null ? null : Атрибут<XmlDateTimeAttribute>(описатель);
                 return формат != null
                     ? DateTime.ParseExact(текст, формат.Format, CultureInfo.InvariantCulture)
                     : DateTime.Parse(текст, CultureInfo.InvariantCulture);
             }
-            return TypeDescriptor.GetConverter(t).ConvertFromInvariantString(текст);
+            return TypeDescriptor.GetConverter(типЗначения).ConvertFromInvariantString(текст);
         }
 
         /// <summary>
