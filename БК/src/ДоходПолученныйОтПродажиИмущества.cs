@@ -26,7 +26,7 @@ namespace БК
         {
             get
             {
-                return string.Format("Доход, полученный от продажи имущества", new object[0]);
+                return string.Format("Доход, полученный от продажи имущества");
             }
             set 
             {

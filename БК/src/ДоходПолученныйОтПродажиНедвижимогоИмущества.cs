@@ -93,8 +93,7 @@ namespace БК
 					ПлощадьДляПечати
 				};
 
-				var результат = String.Join(разделитель, сведенияОДоходе.Where(i => !String.IsNullOrEmpty(i)).ToArray());
-				return результат;
+				return String.Join(разделитель, сведенияОДоходе.Where(i => !String.IsNullOrEmpty(i)).ToArray());
 			}
 			set
 			{
