@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Xml.Serialization;
 using БК.МодельДанных.Имущество;
 using БК.МодельДанных.Управление;
-using b = БК.МодельДанных;
 
 namespace БК.МодельДанных.Доходы
 {

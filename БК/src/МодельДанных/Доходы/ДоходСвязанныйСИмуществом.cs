@@ -27,17 +27,17 @@ namespace БК.МодельДанных.Доходы
         private static readonly DependencyProperty СвойствоСобственность = DependencyProperty.Register("Собственность", typeof(object), typeof(ДоходСвязанныйСИмуществом), new PropertyMetadata(null, (d, e) =>
                                                                                                                                {
                                                                                                                                    if (ReferenceEquals(e.NewValue, e.OldValue)) return;
-                                                                                                                                   ((ДоходСвязанныйСИмуществом)(object)d).ВнешниеСвойстваСобственность = null;
+                                                                                                                                   ((ДоходСвязанныйСИмуществом)d).ВнешниеСвойстваСобственность = null;
                                                                                                                                    if (e.OldValue is INotifyPropertyChanged)
                                                                                                                                    {
-                                                                                                                                       (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((ДоходСвязанныйСИмуществом)(object)d).OnPropertyChanged;
+                                                                                                                                       (e.OldValue as INotifyPropertyChanged).PropertyChanged -= ((ДоходСвязанныйСИмуществом)d).OnPropertyChanged;
                                                                                                                                    }
                                                                                                                                    if (e.NewValue is INotifyPropertyChanged)
                                                                                                                                    {
-                                                                                                                                       (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((ДоходСвязанныйСИмуществом)(object)d).OnPropertyChanged;
+                                                                                                                                       (e.NewValue as INotifyPropertyChanged).PropertyChanged += ((ДоходСвязанныйСИмуществом)d).OnPropertyChanged;
                                                                                                                                    }
                                                                                                                                    if (e.NewValue != null)
-                                                                                                                                       ((ДоходСвязанныйСИмуществом)(object) d).ВнешниеСвойстваСобственность = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<System.ComponentModel.PropertyDescriptor>(System.ComponentModel.TypeDescriptor.GetProperties(e.NewValue)), i => SerializableObject.UpdateDescriptor(i, System.Linq.Enumerable.ToArray(Extensions.Union(System.Linq.Enumerable.OfType<System.Attribute>(i.Attributes), new System.Attribute[]{new System.Xml.Serialization.XmlIgnoreAttribute()})))));
+                                                                                                                                       ((ДоходСвязанныйСИмуществом)d).ВнешниеСвойстваСобственность = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<System.ComponentModel.PropertyDescriptor>(System.ComponentModel.TypeDescriptor.GetProperties(e.NewValue)), i => SerializableObject.UpdateDescriptor(i, System.Linq.Enumerable.ToArray(Extensions.Union(System.Linq.Enumerable.OfType<System.Attribute>(i.Attributes), new System.Attribute[]{new System.Xml.Serialization.XmlIgnoreAttribute()})))));
                                                                                                                                }));
 
         private System.Collections.Generic.IList<System.ComponentModel.PropertyDescriptor> ВнешниеСвойстваСобственность;
@@ -55,10 +55,10 @@ namespace БК.МодельДанных.Доходы
         {
             get
             {
-                var s = (Имущество.Собственность.ToString2(Собственность as Имущество.ИнтерфейсСобственность)).TrimIfNotNull();
-                if (!string.IsNullOrEmpty(s))
+                var видСобственности = (Имущество.Собственность.ToString2(Собственность as Имущество.ИнтерфейсСобственность)).TrimIfNotNull();
+                if (!string.IsNullOrEmpty(видСобственности))
                 {
-                    return string.Format("Собственность: {0}", s);
+                    return string.Format("Собственность: {0}", видСобственности);
                 }
                 return string.Empty;
             }
