@@ -81,13 +81,13 @@ namespace БК.МодельДанных.Имущество
                 var нед = Имущество as НедвижимоеИмущество;
                 if (нед.ВидНедвижимогоИмущества == ВидНедвижимогоИмущества.ЗемельныйУчасток)
                 {
-                    var удалить = pds.FirstOrDefault(i => i.Name == НедвижимоеИмущество.СвойствоНеПредусмотреноУказаниеПлощади.Name);
+                    var свойство = pds.FirstOrDefault(i => i.Name == НедвижимоеИмущество.СвойствоНеПредусмотреноУказаниеПлощади.Name);
 
-                    if(удалить!=null)
+                    if(свойство!=null)
                     {
-                        var индекс = pds.IndexOf(удалить);
-                        var attrs = удалить.Attributes.OfType<Attribute>().Where(i=>!(i is BrowsableAttribute)).ToList();
-                        pds[индекс] = SerializableObject.CreateDescriptor(удалить, attrs);;
+                        var индекс = pds.IndexOf(свойство);
+                        var attrs = свойство.Attributes.OfType<Attribute>().Where(i=>!(i is BrowsableAttribute)).ToList();
+                        pds[индекс] = SerializableObject.CreateDescriptor(свойство, attrs);
                     }
                 }
 
