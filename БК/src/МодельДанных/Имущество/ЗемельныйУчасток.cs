@@ -16,9 +16,7 @@ namespace БК.МодельДанных.Имущество
 
         public override IList<PropertyDescriptor> GetProperties(Attribute[] attributes)
         {
-            var pdsf = base.GetProperties(attributes);
-        
-            return pdsf;
+            return base.GetProperties(attributes);
         }
 
         private void DescriptorFilter(object sender, DescriptorFilterEventArgs e)

@@ -274,13 +274,13 @@ namespace БК.МодельДанных.Имущество
 
         public override IList<PropertyDescriptor> GetProperties(Attribute[] attributes)
         {
-            IList<PropertyDescriptor> p = base.GetProperties(attributes);
+            IList<PropertyDescriptor> descriptors = base.GetProperties(attributes);
 
             if (НеПредусмотреноУказаниеПлощади)
             {
-                RemoveDescriptor(p, СвойствоПлощадь.Name);
+                RemoveDescriptor(descriptors, СвойствоПлощадь.Name);
             }
-            return p;
+            return descriptors;
         }
 
         public override System.ObjectModel.DataProcessing.Tuple<DataErrorInfoState, string, string, object>[] Validate(
