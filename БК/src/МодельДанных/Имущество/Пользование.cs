@@ -179,8 +179,8 @@ namespace БК.МодельДанных.Имущество
       result.AddRange(NestedProperties);
       if (this.Имущество is НедвижимоеИмущество)
       {
-        var property = this.Имущество as НедвижимоеИмущество;
-        if (property.ВидНедвижимогоИмущества == ВидНедвижимогоИмущества.ЗемельныйУчасток)
+        var имущество = this.Имущество as НедвижимоеИмущество;
+        if (имущество.ВидНедвижимогоИмущества == ВидНедвижимогоИмущества.ЗемельныйУчасток)
         {
           var descriptor = result.FirstOrDefault(i => i.Name == НедвижимоеИмущество.СвойствоНеПредусмотреноУказаниеПлощади.Name);
           if (descriptor != null)
@@ -262,15 +262,15 @@ namespace БК.МодельДанных.Имущество
       if (this.Имущество != null)
       {
         var description = GetDescriptionForObject(this.Имущество);
-        var descriptor = new DescriptionAttribute(string.IsNullOrEmpty(description) ?
+        var attribute = new DescriptionAttribute(string.IsNullOrEmpty(description) ?
           "Пользование" : string.Format("Пользование: {0}", description));
         if (descriptionIndex != -1)
         {
-          attributes[descriptionIndex] = descriptor;
+          attributes[descriptionIndex] = attribute;
         }
         else
         {
-          attributes.Add(descriptor);
+          attributes.Add(attribute);
         }
       }
       return base.FilterAttributes(attributes);
