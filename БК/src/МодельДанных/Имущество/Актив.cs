@@ -3,7 +3,6 @@ using System.ObjectModel.DataProcessing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using b = БК.МодельДанных;
 using БК.МодельДанных.Управление;
 
 namespace БК.МодельДанных.Имущество
