@@ -111,8 +111,7 @@ namespace БК.МодельДанных.Расходы
 
 				public override System.Collections.Generic.IList<PropertyDescriptor> GetProperties(Attribute[] attributes)
 				{
-						var r = base.GetProperties(attributes);
-						return r;
+						return base.GetProperties(attributes);
 				}
 
 				protected override object GetPropertyOwner(PropertyDescriptor pd)
@@ -165,8 +164,7 @@ namespace БК.МодельДанных.Расходы
 				{
 						var result = new List<Tuple<DataErrorInfoState, string, string, object>>();
 						result.AddRange(base.Validate(context));
-						var rresult = result.ToArray();
-						return rresult;
+						return result.ToArray();
 				}
 
 				[XmlIgnore]
