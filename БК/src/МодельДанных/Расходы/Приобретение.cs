@@ -61,9 +61,9 @@ namespace БК.МодельДанных.Расходы
 
 				public override System.Collections.Generic.IList<PropertyDescriptor> GetProperties(Attribute[] attributes)
 				{
-						var r = base.GetProperties(attributes);
-						r.AddRange(NestedProperties);
-						return r;
+						var descriptors = base.GetProperties(attributes);
+						descriptors.AddRange(NestedProperties);
+						return descriptors;
 				}
 
 				protected override object GetPropertyOwner(PropertyDescriptor pd)
@@ -131,25 +131,25 @@ namespace БК.МодельДанных.Расходы
 
 				private IList<PropertyDescriptor> ResolveNestedProperties(object source)
 				{
-						var t = TypeDescriptor.GetProperties(source).Cast<PropertyDescriptor>()
+						var descriptors = TypeDescriptor.GetProperties(source).Cast<PropertyDescriptor>()
 								.Where(i => i.Name != (source is УчастиеВКоммерческихОрганизацияхИФондах ? УчастиеВКоммерческихОрганизацияхИФондах.СвойствоОснованиеУчастия.Name : "ОбщаяСтоимость"))
 								.ToList();
-						RemoveDescriptor(t, "Наименование");
+						RemoveDescriptor(descriptors, "Наименование");
 						if (source is ТранспортноеСредство)
 						{
-								var a =
-										t.FirstOrDefault(i => i.Name == ТранспортноеСредство.СвойствоМестоРегистрации.Name);
-								if (a != null)
+								var местоРегистрации =
+										descriptors.FirstOrDefault(i => i.Name == ТранспортноеСредство.СвойствоМестоРегистрации.Name);
+								if (местоРегистрации != null)
 								{
-										var i = t.IndexOf(a);
-										if (i != -1)
+										var index = descriptors.IndexOf(местоРегистрации);
+										if (index != -1)
 										{
-												t[i] = UpdateDescriptor(a, new System.Attribute[] { new СноскаAttribute("Поле, рекомендуемое для заполнения") });
+												descriptors[index] = UpdateDescriptor(местоРегистрации, new System.Attribute[] { new СноскаAttribute("Поле, рекомендуемое для заполнения") });
 										}
 								}
 						}
 
-						return t;
+						return descriptors;
 				}
 
 				[XmlIgnore]
@@ -158,14 +158,14 @@ namespace БК.МодельДанных.Расходы
 				{
 						get
 						{
-								var p = base.СтатусЗаполненностиОбязательныхПолей;
-								if (p != null)
+								var статус = base.СтатусЗаполненностиОбязательныхПолей;
+								if (статус != null)
 								{
-										p.Источник = Актив == null
+										статус.Источник = Актив == null
 												? "Расход"
 												: string.Format("Расход ({0}: \"{1}\")", Актив.ВидАктива.GetDescription(), Актив.Наименование);
 								}
-								return p != null && p.Count > 0 ? p : null;
+								return статус != null && статус.Count > 0 ? статус : null;
 						}
 				}
 
@@ -175,15 +175,15 @@ namespace БК.МодельДанных.Расходы
 						result.AddRange(base.Validate(context));
 						(NestedProperties ?? Enumerable.Empty<PropertyDescriptor>())
 								.Where(p => p.PropertyType == typeof(Адрес))
-								.Aggregate(result, (v, p) =>
+								.Aggregate(result, (errors, p) =>
 								{
-										var oe = Актив as УчастиеВКоммерческихОрганизацияхИФондах;
-										var a = oe != null ? oe.КоммерческаяОрганизация.ЮридическийАдрес : p.GetValue(Актив) as Адрес;
-										if (a != null)
+										var участие = Актив as УчастиеВКоммерческихОрганизацияхИФондах;
+										var адрес = участие != null ? участие.КоммерческаяОрганизация.ЮридическийАдрес : p.GetValue(Актив) as Адрес;
+										if (адрес != null)
 										{
-												v.AddRange(a.Validate(context));
+												errors.AddRange(адрес.Validate(context));
 										}
-										return v;
+										return errors;
 								});
 						return result.ToArray();
 				}
