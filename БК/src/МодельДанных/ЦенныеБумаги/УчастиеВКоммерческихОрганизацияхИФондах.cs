@@ -238,8 +238,7 @@ namespace БК.МодельДанных.ЦенныеБумаги
         {
             get
             {
-                TextBlock tb = new TextBlock() { TextWrapping = TextWrapping.Wrap, Text = this.Наименование };
-                return tb;
+                return new TextBlock() { TextWrapping = TextWrapping.Wrap, Text = this.Наименование };
             }
         }
         [Browsable(false)]
@@ -353,8 +352,7 @@ namespace БК.МодельДанных.ЦенныеБумаги
             ошибки.AddRange(base.Validate(context));
             if (КоммерческаяОрганизация != null)
                 ошибки.AddRange(КоммерческаяОрганизация.Validate(context));
-            var result = ошибки.ToArray();
-            return result;
+            return ошибки.ToArray();
         }
         public override string getFrendlyName()
         {
