@@ -51,9 +51,9 @@ namespace БК.МодельДанных.ЦенныеБумаги
         {
             get
             {
-                var trimmedVid = this.ВидЦеннойБумаги;
-                return trimmedVid != null ?
-                    trimmedVid.ToUpLetrString() : this.ВидЦеннойБумаги;
+                var вид = this.ВидЦеннойБумаги;
+                return вид != null ?
+                    вид.ToUpLetrString() : this.ВидЦеннойБумаги;
             }
         }
 
@@ -156,8 +156,7 @@ namespace БК.МодельДанных.ЦенныеБумаги
 
         public override IList<PropertyDescriptor> GetProperties(Attribute[] attributes)
         {
-            var result = base.GetProperties(attributes);
-            return result;
+            return base.GetProperties(attributes);
         }
 
         protected override object GetPropertyOwner(PropertyDescriptor pd)
