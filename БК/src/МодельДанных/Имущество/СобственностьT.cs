@@ -78,16 +78,16 @@ namespace БК.МодельДанных.Имущество
                 pds.Remove(pds.First(i => i.Name == "ОснованиеПриобретенияИИсточникСредств"));
             } else
             {
-                var нед = Имущество as НедвижимоеИмущество;
-                if (нед.ВидНедвижимогоИмущества == ВидНедвижимогоИмущества.ЗемельныйУчасток)
+                var имущество = Имущество as НедвижимоеИмущество;
+                if (имущество.ВидНедвижимогоИмущества == ВидНедвижимогоИмущества.ЗемельныйУчасток)
                 {
-                    var удалить = pds.FirstOrDefault(i => i.Name == НедвижимоеИмущество.СвойствоНеПредусмотреноУказаниеПлощади.Name);
+                    var свойство = pds.FirstOrDefault(i => i.Name == НедвижимоеИмущество.СвойствоНеПредусмотреноУказаниеПлощади.Name);
 
-                    if(удалить!=null)
+                    if(свойство!=null)
                     {
-                        var индекс = pds.IndexOf(удалить);
-                        var attrs = удалить.Attributes.OfType<Attribute>().Where(i=>!(i is BrowsableAttribute)).ToList();
-                        pds[индекс] = SerializableObject.CreateDescriptor(удалить, attrs);;
+                        var индекс = pds.IndexOf(свойство);
+                        var attrs = свойство.Attributes.OfType<Attribute>().Where(i=>!(i is BrowsableAttribute)).ToList();
+                        pds[индекс] = SerializableObject.CreateDescriptor(свойство, attrs);
                     }
                 }
 
