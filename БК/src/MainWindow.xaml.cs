@@ -298,7 +298,7 @@ namespace БК
                         Instance.PART_NavigationFrame.Visibility = Visibility.Visible;
 
                         Instance.DataContext = Instance.Package;
-                        handler = (param0, param1) =>
+                        handler = (o, args) =>
                         {
                             Instance.PART_BDLB.LayoutUpdated -= handler;
                             spouseInquiryForm.IsSelected = true;
@@ -433,7 +433,7 @@ namespace БК
                         DataContext = Package;
                         PART_BDLB.ScrollIntoView(underageInquiryForm);
                         EventHandler handler = null;
-                        handler = (param0, param1) =>
+                        handler = (o, args) =>
                         {
                             PART_BDLB.LayoutUpdated -= handler;
                             underageInquiryForm.IsSelected = true;
@@ -687,13 +687,13 @@ namespace БК
                     try
                     {
                         BeginWaitCursor();
-                        var хотябыОднаДатаНаКомпьютереБольшеДатыВСправке = false;
-                        foreach (var inqyryForm in Package.Справки)
+                        var хотябыОднаДатаВСправкеБольшеДатыНаКомпьютере = false;
+                        foreach (var inquiryForm in Package.Справки)
                         {
-                            inqyryForm.НазваниеПринтера = БК.Properties.Settings.Default.ПринтерИмя;
-                            хотябыОднаДатаНаКомпьютереБольшеДатыВСправке |= inqyryForm.МеткаВремени.Date > DateTime.Now.Date;
+                            inquiryForm.НазваниеПринтера = БК.Properties.Settings.Default.ПринтерИмя;
+                            хотябыОднаДатаВСправкеБольшеДатыНаКомпьютере |= inquiryForm.МеткаВремени.Date > DateTime.Now.Date;
                         }
-                        if (хотябыОднаДатаНаКомпьютереБольшеДатыВСправке)
+                        if (хотябыОднаДатаВСправкеБольшеДатыНаКомпьютере)
                         {
                             var messageBoxResult = MessageBox.Show(БК.Properties.Resources.ПодтверждениеДатыНаКомпьютере, БК.Properties.Resources.Внимание, MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
                             if (messageBoxResult != MessageBoxResult.Yes)
@@ -702,8 +702,8 @@ namespace БК
                             }
                         }
 
-                        var фильтрПолей = Package.СтатусЗаполненностиОбязательныхПолей;
-                        if (фильтрПолей != null && фильтрПолей.Count > 0)
+                        var статусПолей = Package.СтатусЗаполненностиОбязательныхПолей;
+                        if (статусПолей != null && статусПолей.Count > 0)
                         {
                             EndWaitCursor();
                             var messageBoxResult = MessageBox.Show(БК.Properties.Resources.ОбнаруженыНезаполненныеОбязательныеПоля, БК.Properties.Resources.Внимание, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
@@ -718,8 +718,8 @@ namespace БК
                             }
                         }
 
-                        var клсAдрес = Package.КлассифицированныйАдрес;
-                        if (клсAдрес != null && клсAдрес.Count > 0)
+                        var статусАдресов = Package.КлассифицированныйАдрес;
+                        if (статусАдресов != null && статусАдресов.Count > 0)
                         {
                             EndWaitCursor();
                             var messageBoxResult = MessageBox.Show(БК.Properties.Resources.ПроверкаАдресовПакетаВыявилаПроблемы, БК.Properties.Resources.Внимание, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
@@ -1166,9 +1166,9 @@ namespace БК
                     }
                     БК.Properties.Settings.Default.Save();
                 }
-                foreach (var inqyryForm in Package.Справки)
+                foreach (var inquiryForm in Package.Справки)
                 {
-                    inqyryForm.НазваниеПринтера = БК.Properties.Settings.Default.ПринтерИмя;
+                    inquiryForm.НазваниеПринтера = БК.Properties.Settings.Default.ПринтерИмя;
                 }
                 if (doc.МеткаВремени.Date > DateTime.Now.Date)
                 {
@@ -1212,8 +1212,8 @@ namespace БК
                         return;
                     }
                 }
-                var фильтрПолей = doc.СтатусЗаполненностиОбязательныхПолей;
-                if (фильтрПолей != null && фильтрПолей.Count > 0)
+                var статусПолей = doc.СтатусЗаполненностиОбязательныхПолей;
+                if (статусПолей != null && статусПолей.Count > 0)
                 {
                     EndWaitCursor();
                     var messageBoxResult = MessageBox.Show(БК.Properties.Resources.ОбнаруженыНезаполненныеОбязательныеПоля, БК.Properties.Resources.Внимание, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
@@ -1228,8 +1228,8 @@ namespace БК
                     }
                 }
 
-                var клсAдрес = doc.КлассифицированныйАдрес;
-                if (клсAдрес != null && клсAдрес.Count > 0)
+                var статусАдресов = doc.КлассифицированныйАдрес;
+                if (статусАдресов != null && статусАдресов.Count > 0)
                 {
                     EndWaitCursor();
                     var messageBoxResult = MessageBox.Show(БК.Properties.Resources.ПроверкаАдресовСправкиВыявилаПроблемы, БК.Properties.Resources.Внимание, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
@@ -1276,12 +1276,12 @@ namespace БК
                     {
                         if (PART_NavigationFrame.NavigationService != null)//Запрос справки может происходить до инициализации NavigationService
                         {
-                            var спра = Package.ТекущаяСправка;
+                            var справка = Package.ТекущаяСправка;
                             string url = null;
                             switch (preview.CurrentChapterNumber)
                             {
                                 case 0:
-                                    switch (спра.FillingFor)
+                                    switch (справка.FillingFor)
                                     {
                                         case FillingFor.НаСебя:
                                             url = "/БК;component/Страницы/ИнформацияОЗаявителе.xaml";
@@ -1324,8 +1324,8 @@ namespace БК
                             }
                             if (url != null)
                             {
-                                var раздел = спра.FindSectionByUri(new Uri(url, UriKind.Relative));
-                                PART_NavigationFrame.NavigationService.Navigate(раздел.Uri, спра);
+                                var раздел = справка.FindSectionByUri(new Uri(url, UriKind.Relative));
+                                PART_NavigationFrame.NavigationService.Navigate(раздел.Uri, справка);
                             }
                         }
                     }
@@ -1492,15 +1492,15 @@ namespace БК
                             var cgesture = GetCommandGesture(element);
                             if (!string.IsNullOrEmpty(cgesture))
                             {
-                                var ex = cgesture.Split("+".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                                if (ex.Length != 2)
+                                var parts = cgesture.Split("+".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                if (parts.Length != 2)
                                 {
                                     throw new Exception("Wrong GESTURE expression. Must have '+', format: <Modifier>+<Key>. Example: Ctrl+C");
                                 }
-                                var key = (Key)Enum.Parse(typeof(Key), ex[1]);
-                                var modifier = ex[0] == "Ctrl" ? ModifierKeys.Control
-                                    : (ex[0] == "Alt" ? ModifierKeys.Alt
-                                    : (ex[0] == "Shift" ? ModifierKeys.Shift
+                                var key = (Key)Enum.Parse(typeof(Key), parts[1]);
+                                var modifier = parts[0] == "Ctrl" ? ModifierKeys.Control
+                                    : (parts[0] == "Alt" ? ModifierKeys.Alt
+                                    : (parts[0] == "Shift" ? ModifierKeys.Shift
                                     : ModifierKeys.None));
                                 if (modifier == ModifierKeys.None)
                                 {
@@ -2637,9 +2637,9 @@ namespace БК
                             needToSave = false;
                             try
                             {
-                                var процитированныйДокумент = Пакет.Load(Package.ИмяФайла, null, false).ToXml().OuterXml;
+                                var сохраненныйДокумент = Пакет.Load(Package.ИмяФайла, null, false).ToXml().OuterXml;
                                 var текущийДокумент = Package.ToXml().OuterXml;
-                                needToSave = !string.Equals(процитированныйДокумент, текущийДокумент);
+                                needToSave = !string.Equals(сохраненныйДокумент, текущийДокумент);
                             }
                             catch 
                             {
@@ -2776,7 +2776,7 @@ namespace БК
                 PART_InquiryFormStructureBorder.UpdateTarget(Border.BackgroundProperty);
 
                 EventHandler handler = null;
-                handler = (param0, param1) =>
+                handler = (o, args) =>
                 {
                     PART_BDLB.LayoutUpdated -= handler;
                     PART_BDLB.ScrollIntoView(справка);
@@ -2822,17 +2822,17 @@ namespace БК
 
         private void UpdateLastFiles(string filename)
         {
-            var settingsF = Properties.Settings.Default.ПоследниеФайлы;
-            var ex = new LinkedList<string>(
+            var recentFileNames = Properties.Settings.Default.ПоследниеФайлы;
+            var files = new LinkedList<string>(
                 new HashSet<string>(
-                    settingsF != null ? settingsF.Cast<string>().ToArray() : new string[0]
+                    recentFileNames != null ? recentFileNames.Cast<string>().ToArray() : new string[0]
                 ));
 
-            ex.Remove(filename);
-            ex.AddFirst(filename);
+            files.Remove(filename);
+            files.AddFirst(filename);
 
             Properties.Settings.Default.ПоследниеФайлы = new StringCollection();
-            Properties.Settings.Default.ПоследниеФайлы.AddRange(ex.ToArray());
+            Properties.Settings.Default.ПоследниеФайлы.AddRange(files.ToArray());
 
             lock (Properties.Settings.Default)
             {
@@ -2847,24 +2847,24 @@ namespace БК
         /// </summary>
         private void UpdateLastFilesView()
         {
-            var settingsF = Properties.Settings.Default.ПоследниеФайлы;
-            if (settingsF != null && settingsF.Count > 0)
+            var recentFileNames = Properties.Settings.Default.ПоследниеФайлы;
+            if (recentFileNames != null && recentFileNames.Count > 0)
             {
                 ПоследниеФайлы.Visibility = Visibility.Visible;
                 ПоследниеФайлы.Items.Clear();
                 ПоследниеФайлыРазделитель.Visibility = Visibility.Visible;
-                var rez = settingsF.OfType<string>()
+                var recentFiles = recentFileNames.OfType<string>()
                     .Where(File.Exists)
                     .Select(i => DP.Tuple.Create(i, File.GetLastWriteTime(i)))
                     .Take(8).ToArray();
-                foreach (var file in rez)
+                foreach (var file in recentFiles)
                 {
-                    ItemCollection lItCo = ПоследниеФайлы.Items;
+                    ItemCollection items = ПоследниеФайлы.Items;
                     MenuItem newItem;
-                    lItCo.Add(newItem = new MenuItem { Header = file.Item1 });
+                    items.Add(newItem = new MenuItem { Header = file.Item1 });
                     var filename = file;
                     newItem.Click +=
-                        (param0, param1) => OnExecuteOpen(filename.Item1, false, false);
+                        (o, args) => OnExecuteOpen(filename.Item1, false, false);
                 }
             }
             else
@@ -2972,8 +2972,8 @@ namespace БК
                 {
                     return;
                 }
-                var origRaz = origin.Tag as Раздел;
-                if (origRaz == null)
+                var originSection = origin.Tag as Раздел;
+                if (originSection == null)
                 {
                     return;
                 }
@@ -2982,7 +2982,7 @@ namespace БК
                 {
                     return;
                 }
-                if (origRaz.Uri != header.Uri)
+                if (originSection.Uri != header.Uri)
                 {
                     return;
                 }
@@ -3039,24 +3039,24 @@ namespace БК
 
                 popupMsg.IsOpen = false;
 
-                var sendrr = popupMsg.Tag as Control;
-                if (sendrr != null)
+                var alertSender = popupMsg.Tag as Control;
+                if (alertSender != null)
                 {
-                    if (sendrr.Focusable)
+                    if (alertSender.Focusable)
                     {
-                        DependencyObject tmp = sendrr.Parent;
-                        while (tmp != null && !(tmp is Page))
+                        DependencyObject parent = alertSender.Parent;
+                        while (parent != null && !(parent is Page))
                         {
-                            tmp = VisualTreeHelper.GetParent(tmp) as UIElement;
+                            parent = VisualTreeHelper.GetParent(parent) as UIElement;
                         }
 
-                        if (tmp != null)
+                        if (parent != null)
                         {
-                            PropertyInfo info = tmp.GetType().GetProperty("Раздел");
+                            PropertyInfo info = parent.GetType().GetProperty("Раздел");
 
                             if (info != null)
                             {
-                                var chapter = (Раздел)info.GetValue(tmp, null);
+                                var chapter = (Раздел)info.GetValue(parent, null);
 
                                 var selected = PART_TreeView.Items.OfType<Раздел>().FirstOrDefault(pg => pg.Title == chapter.Title);
 
@@ -3069,7 +3069,7 @@ namespace БК
                                 }
                             }
                         }
-                        sendrr.Focus();
+                        alertSender.Focus();
                     }
                 }
             }
@@ -3086,8 +3086,8 @@ namespace БК
         {
             if (source != null)
             {
-                var filter = source.СтатусЗаполненностиОбязательныхПолей;
-                if (filter != null)
+                var status = source.СтатусЗаполненностиОбязательныхПолей;
+                if (status != null)
                 {
                     var window = new DataInfoWindow
                         {
@@ -3095,7 +3095,7 @@ namespace БК
                             GridTitle = "Незаполненные обязательные поля",
                             FontSize = FontSize,
                             Owner = this,
-                            DataContext = filter,
+                            DataContext = status,
                             Width = ActualWidth * 0.75,
                             Height = ActualHeight * 0.75,
                             WindowState = WindowState.Normal,
