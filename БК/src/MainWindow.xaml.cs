@@ -1771,7 +1771,7 @@ namespace БК
                 while (true)
                 {
                     var handled = new DP.Tuple<bool> { Item1 = false };
-                    if (!((Window)startupWindow).ShowDialog().GetValueOrDefault())
+                    if (!startupWindow.ShowDialog().GetValueOrDefault())
                     {
                         break;
                     }
@@ -1793,7 +1793,7 @@ namespace БК
                     }
                     if (startupWindow.Command == StartupWindowCommand.Open)
                     {
-                        OnExecuteOpen((object)handled);
+                        OnExecuteOpen(handled);
                         if (handled.Item1 && Package != null)
                         {
                             break;
@@ -1801,7 +1801,7 @@ namespace БК
                     }
                     if (startupWindow.Command == StartupWindowCommand.OpenRecent)
                     {
-                        var recentFile = ((FrameworkElement)startupWindow).Tag as string;
+                        var recentFile = startupWindow.Tag as string;
                         OnExecuteOpen(recentFile, false, false);
                         if (Package != null)
                         {
@@ -1827,7 +1827,7 @@ namespace БК
             {
                 while (true)
                 {
-                    Thread.Sleep(60000);
+                    Thread.Sleep(Константы.ВремяЗадержкиЦиклаАвтосохранения);
                     Dispatcher.Invoke(new Action(() =>
                     {
                         lock (_saveSync)
