@@ -19,11 +19,11 @@ namespace БК
       workingArea = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
       
       if (workingArea.Height < Height)
-        Height = (double)(workingArea.Height - 50);
+        Height = workingArea.Height - 50;
       if (workingArea.Width < Width)
-        Width = (double)(workingArea.Width - 50);
-      Top = (double)(workingArea.Height) - Height;
-      Left = (double)(workingArea.Width) - Width;
+        Width = workingArea.Width - 50;
+      Top = workingArea.Height - Height;
+      Left = workingArea.Width - Width;
 
       DataContextChanged += delegate
       {

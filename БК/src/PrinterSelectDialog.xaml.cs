@@ -34,7 +34,7 @@ namespace БК
 
     private PrintServer GetPrintServer()
     {
-      return string.IsNullOrEmpty(ServerName) ? (PrintServer)new LocalPrintServer() : new PrintServer(ServerName);
+      return string.IsNullOrEmpty(ServerName) ? new LocalPrintServer() : new PrintServer(ServerName);
     }
 
     private void RefreshPrintersList()

@@ -96,10 +96,10 @@ namespace БК
         {
             try
             {
-                dc.SignBrush = (Brush)Properties.Settings.Default.SignBrush;
-                dc.PageNumberBrush = (Brush)Properties.Settings.Default.PageNumberBrush;
-                dc.Ean13DigitsBrush = (Brush)Properties.Settings.Default.Ean13DigitsBrush;
-                dc.BoxBrush = (Brush)Properties.Settings.Default.BoxBrush;
+                dc.SignBrush = Properties.Settings.Default.SignBrush;
+                dc.PageNumberBrush = Properties.Settings.Default.PageNumberBrush;
+                dc.Ean13DigitsBrush = Properties.Settings.Default.Ean13DigitsBrush;
+                dc.BoxBrush = Properties.Settings.Default.BoxBrush;
                 dc.PrintAddress = Properties.Settings.Default.ПечатьДопРеквизитов;
                 dc.LoadFromXml(_xml.InnerXml);
                 dc.SelectedDeclarationIndex = _selectedDeclaration;
