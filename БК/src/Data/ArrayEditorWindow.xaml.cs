@@ -200,40 +200,40 @@ namespace БК
             var menu = new ContextMenu();
             foreach (var i in source)
             {
-                var arr = i.Path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                var pathParts = i.Path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
                 var n = 0;
                 ItemsControl parent = menu;
-                while (n < arr.Length)
+                while (n < pathParts.Length)
                 {
-                    var item = FindMenuItemByName(parent, arr[n]);
+                    var item = FindMenuItemByName(parent, pathParts[n]);
                     if (item == null)
                     {
-                        item = new MenuItem { Header = arr[n] };
+                        item = new MenuItem { Header = pathParts[n] };
                         parent.Items.Add(item);
                     }
                     parent = item;
-                    if (n == arr.Length - 1)
+                    if (n == pathParts.Length - 1)
                     {
                         var outerType = i.Type;
                         var outerArgs = i.Arguments;
                         var creationFlags = i.Flags;
-                        Logger.DebugFormat("Установлен обработчик:{0}",arr[n]);
+                        Logger.DebugFormat("Установлен обработчик:{0}",pathParts[n]);
                         item.Click += (o, e) =>
                             {
                                 if ((creationFlags & ListItemTypeCreationFlag.КаскадноеСоздание) == ListItemTypeCreationFlag.КаскадноеСоздание)
                                 {
                                     var objectCreated = false;
                                     var args = new LinkedList<object>();
-                                    var obj = new ОбработчикКаскадногоСоздания(
+                                    var cascadeHandler = new ОбработчикКаскадногоСоздания(
                                         (type, arguments) =>
                                         {
-                                            var o2 = Activator.CreateInstance(type, arguments);
-                                            var wnd = new EditWindow(o2);
+                                            var nestedItem = Activator.CreateInstance(type, arguments);
+                                            var wnd = new EditWindow(nestedItem);
                                             var res = wnd.ShowDialog();
                                             if (res == true)
                                             {
                                                 objectCreated = true;
-                                                return o2;
+                                                return nestedItem;
                                             }
                                             else
                                             {
@@ -241,32 +241,32 @@ namespace БК
                                             }
                                         }
                                     );
-                                    args.AddLast(obj);
+                                    args.AddLast(cascadeHandler);
                                     args.AddRange(outerArgs);
-                                    var objNested = Activator.CreateInstance(outerType, args.ToArray());
+                                    var newItem = Activator.CreateInstance(outerType, args.ToArray());
                                     if (objectCreated)
                                     {
-                                        var l = (IList)DataContext;
-                                        l.Add(objNested);
+                                        var list = (IList)DataContext;
+                                        list.Add(newItem);
                                         UpdateCanSave();
-                                        if (objNested is INotifyPropertyChanged)
+                                        if (newItem is INotifyPropertyChanged)
                                         {
-                                            (objNested as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
+                                            (newItem as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
                                         }
-                                        PART_ListBox.SelectedItem = objNested;
+                                        PART_ListBox.SelectedItem = newItem;
                                     }
                                 }
                                 else
                                 {
-                                    var objNested = Activator.CreateInstance(outerType, outerArgs);
-                                    var l = (IList)DataContext;
-                                    l.Add(objNested);
+                                    var newItem = Activator.CreateInstance(outerType, outerArgs);
+                                    var list = (IList)DataContext;
+                                    list.Add(newItem);
                                     UpdateCanSave();
-                                    if (objNested is INotifyPropertyChanged)
+                                    if (newItem is INotifyPropertyChanged)
                                     {
-                                        (objNested as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
+                                        (newItem as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
                                     }
-                                    PART_ListBox.SelectedItem = objNested;
+                                    PART_ListBox.SelectedItem = newItem;
                                 }
                             };
                     }
@@ -290,28 +290,28 @@ namespace БК
                         {
                             if (AvailableTypes == null || AvailableTypes.Length == 0)
                             {
-                                var obj = Activator.CreateInstance(DataContext.GetType().GetGenericArguments()[0]);
-                                var l = (IList)DataContext;
-                                l.Add(obj);
-                                Logger.DebugFormat("Экземпляр:\"{0}\"", obj.GetType().Name);
+                                var newItem = Activator.CreateInstance(DataContext.GetType().GetGenericArguments()[0]);
+                                var list = (IList)DataContext;
+                                list.Add(newItem);
+                                Logger.DebugFormat("Экземпляр:\"{0}\"", newItem.GetType().Name);
                                 UpdateCanSave();
-                                if (obj is INotifyPropertyChanged)
+                                if (newItem is INotifyPropertyChanged)
                                 {
-                                    (obj as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
+                                    (newItem as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
                                 }
-                                PART_ListBox.SelectedItem = obj;
+                                PART_ListBox.SelectedItem = newItem;
                             }
                             else if (AvailableTypes.Length == 1)
                             {
-                                var obj = Activator.CreateInstance(AvailableTypes[0].Type);
-                                var l = (IList)DataContext;
-                                l.Add(obj);
+                                var newItem = Activator.CreateInstance(AvailableTypes[0].Type);
+                                var list = (IList)DataContext;
+                                list.Add(newItem);
                                 UpdateCanSave();
-                                if (obj is INotifyPropertyChanged)
+                                if (newItem is INotifyPropertyChanged)
                                 {
-                                    (obj as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
+                                    (newItem as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
                                 }
-                                PART_ListBox.SelectedItem = obj;
+                                PART_ListBox.SelectedItem = newItem;
                             }
                             else
                             {
@@ -328,16 +328,16 @@ namespace БК
         }
         private void UpdateCanSave()
         {
-            var l = DataContext as System.Collections.IList;
-            if (l != null)
+            var list = DataContext as System.Collections.IList;
+            if (list != null)
             {
-                if (l.Count == 0)
+                if (list.Count == 0)
                 {
                     this.CanSave = true;
                 }
                 else
                 {
-                    this.CanSave = l.Cast<Object>()
+                    this.CanSave = list.Cast<Object>()
                         .OfType<ICanSaveProvider>()
                         .All((i) => { var canSave = i.CanSave; return canSave.HasValue && canSave.Value; });
                 }
@@ -362,8 +362,8 @@ namespace БК
                 {
                     if (e.OldValue != null && e.OldValue is IList)
                     {
-                        var l = (IList)e.OldValue;
-                        foreach (var o in l)
+                        var oldList = (IList)e.OldValue;
+                        foreach (var o in oldList)
                         {
                             if (o is INotifyPropertyChanged)
                                 (o as INotifyPropertyChanged).PropertyChanged -= this.OnPropertyChanged;
@@ -371,8 +371,8 @@ namespace БК
                     }
                     if (e.NewValue != null && e.NewValue is IList)
                     {
-                        var l = (IList)e.NewValue;
-                        foreach (var o in l)
+                        var newList = (IList)e.NewValue;
+                        foreach (var o in newList)
                         {
                             if (o is INotifyPropertyChanged)
                                 (o as INotifyPropertyChanged).PropertyChanged += this.OnPropertyChanged;
@@ -441,11 +441,11 @@ namespace БК
 
         private void OnExecuteApplyCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            var arr = DataContext as IList;
-            if (arr != null)
+            var list = DataContext as IList;
+            if (list != null)
             {
                 var незаполненныеПодтверждены = false;
-                foreach (var item in arr)
+                foreach (var item in list)
                 {
                     var props = TypeDescriptor.GetProperties(item)
                         .OfType<System.ComponentModel.PropertyDescriptor>()
