@@ -14,7 +14,7 @@ namespace БК
         /// Интересующие нас команды
         /// </summary>
         public static readonly RoutedUICommand CancelCommand;
-        private long _tick;
+        private long _lastClickTicks;
         static DataInfoWindow()
         {
             CancelCommand = new RoutedUICommand("Cancel", "Cancel", typeof(DataInfoWindow));
@@ -68,13 +68,13 @@ namespace БК
         private void PART_TextBlock_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             var nowTicks = DateTime.Now.Ticks;
-            if (nowTicks - _tick < 3000000)
+            if (nowTicks - _lastClickTicks < 3000000)
             {
                 var element = (TextBlock)sender;
                 this.RedirectUri = ((СтатусПолей)element.DataContext).Значение as Uri;
                 this.Close();
             }
-            _tick = nowTicks;
+            _lastClickTicks = nowTicks;
         }
         #endregion
     }

@@ -112,11 +112,11 @@ namespace БК
                             var invalid = properties.FirstOrDefault(i => SerializableObject.IsDefaultValue(this.DataContext, i) && i.Attributes.OfType<DefaultValueIsInvalidAttribute>().FirstOrDefault() != null);
                             if (invalid != null)
                             {
-                                IInputElement elm;
-                                ObjPres.LinkedElements.TryGetValue(invalid, out elm);
-                                object invavVal = invalid.GetValue(SerializableObject.GetPropertyOwner(this.DataContext, invalid));
-                                if (elm is DataGridCellTextBox) invavVal = ((DataGridCellTextBox)elm).Text.TrimIfNotNull();
-                                MessageBox.Show(string.Format("Недопустимое значение \"{0}\" в поле \"{1}\".\nСохранение невозможно.", invavVal, invalid.DisplayName), БК.Properties.Resources.Ошибка, MessageBoxButton.OK, MessageBoxImage.Hand);
+                                IInputElement element;
+                                ObjPres.LinkedElements.TryGetValue(invalid, out element);
+                                object invalidValue = invalid.GetValue(SerializableObject.GetPropertyOwner(this.DataContext, invalid));
+                                if (element is DataGridCellTextBox) invalidValue = ((DataGridCellTextBox)element).Text.TrimIfNotNull();
+                                MessageBox.Show(string.Format("Недопустимое значение \"{0}\" в поле \"{1}\".\nСохранение невозможно.", invalidValue, invalid.DisplayName), БК.Properties.Resources.Ошибка, MessageBoxButton.OK, MessageBoxImage.Hand);
                                 return;
                             }
                         }
@@ -149,8 +149,8 @@ namespace БК
 
         private void Grid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            double delta = e.NewSize.Height + 40;
-            this.MinHeight = this.MaxHeight = delta;
+            double height = e.NewSize.Height + 40;
+            this.MinHeight = this.MaxHeight = height;
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
