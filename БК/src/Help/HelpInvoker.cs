@@ -27,25 +27,25 @@ namespace БК.Help
     private static EditWindow _helpForm;
     private static object _helpFormSync = new object();
 
-    private static readonly Classifier __clsHelpFormTitles = Classifier.Load("HelpFormTitles", null);
+    private static readonly Classifier _helpFormTitles = Classifier.Load("HelpFormTitles", null);
 
     static HelpInvoker()
     {
       var loadHelpRecources = new Action<string, string, Dictionary<string, Tuple<string, string, string, string>>>((file, xpath, dict) =>
       {
-        var xxx = new XmlDocument();
-        xxx.XmlResolver = null;
-        xxx.Load(file);
-        var items = xxx.SelectNodes(xpath);
+        var document = new XmlDocument();
+        document.XmlResolver = null;
+        document.Load(file);
+        var items = document.SelectNodes(xpath);
         if (items == null)
           throw new FileNotFoundException("Файл ресурсов подсказок не найден.", "Reference.xml");
 
-        foreach (XmlNode x in items)
+        foreach (XmlNode node in items)
         {
-          string key = x.Attributes["Id"].Value,
-            watermark = (XmlAttribute)x.Attributes["Watermark"] != null ? x.Attributes["Watermark"].Value : null,
-            text = x.InnerText.TrimEnd().TrimStart("\r\n".ToCharArray()),
-            title = (XmlAttribute) x.Attributes["Title"] != null ? x.Attributes["Title"].Value.TrimIfNotNull() : null;
+          string key = node.Attributes["Id"].Value,
+            watermark = node.Attributes["Watermark"] != null ? node.Attributes["Watermark"].Value : null,
+            text = node.InnerText.TrimEnd().TrimStart("\r\n".ToCharArray()),
+            title = node.Attributes["Title"] != null ? node.Attributes["Title"].Value.TrimIfNotNull() : null;
 
           dict.Add(key, Tuple.Create(xpath.Substring(xpath.LastIndexOf("/") + 1), text, watermark, title));
         }
@@ -83,7 +83,7 @@ namespace БК.Help
         grid.Children.Add(content);
         Grid.SetColumnSpan(content, 2);
 
-        var _oldForm = _helpForm;
+        var oldForm = _helpForm;
         _helpForm = new EditWindow(null)
         {
           FontSize = owner != null ? owner.FontSize : (double)Application.Current.Properties["FontSize"],
@@ -96,23 +96,23 @@ namespace БК.Help
           ResizeMode = ResizeMode.CanResize,
           Owner = owner,
         };
-        if (_oldForm != null)
+        if (oldForm != null)
         {
           var screenSize = System.Windows.Forms.Screen.FromPoint(
-            new System.Drawing.Point((int)_oldForm.Left, (int)_oldForm.Top)).WorkingArea;
-          var left = _oldForm.Left;
-          var top = _oldForm.Top;
+            new System.Drawing.Point((int)oldForm.Left, (int)oldForm.Top)).WorkingArea;
+          var left = oldForm.Left;
+          var top = oldForm.Top;
           _helpForm.Loaded += delegate
           {
-            var ds = _helpForm.DesiredSize;
+            var desiredSize = _helpForm.DesiredSize;
 
             if (left < 0) left = 0;
             if (top < 0) top = 0;
 
-            if (left + ds.Width > screenSize.Left + screenSize.Width)
-              left = screenSize.Left + screenSize.Width - ds.Width;
-            if (top + ds.Height > screenSize.Top + screenSize.Height)
-              top = screenSize.Top + screenSize.Height - ds.Height;
+            if (left + desiredSize.Width > screenSize.Left + screenSize.Width)
+              left = screenSize.Left + screenSize.Width - desiredSize.Width;
+            if (top + desiredSize.Height > screenSize.Top + screenSize.Height)
+              top = screenSize.Top + screenSize.Height - desiredSize.Height;
 
             _helpForm.WindowStartupLocation = WindowStartupLocation.Manual;
             _helpForm.Left = left;
@@ -121,15 +121,15 @@ namespace БК.Help
         }
 
         btn.IsCancel = true;
-        btn.Click += delegate(object sender1, RoutedEventArgs eventArgs)
+        btn.Click += delegate(object sender, RoutedEventArgs eventArgs)
         {
           _helpForm.Visibility = Visibility.Hidden;
         };
 
         _helpForm.Show();
 
-        if (_oldForm != null)
-          _oldForm.Close();
+        if (oldForm != null)
+          oldForm.Close();
         _helpForm.Dispatcher.BeginInvoke(new Action(() =>
         {
           _helpForm.Focus();
@@ -235,9 +235,9 @@ namespace БК.Help
       var scrollViewer = MakeScrollViewer(key, triple, true);
 
       string title = null;
-      if (__clsHelpFormTitles.Items != null)
+      if (_helpFormTitles.Items != null)
       {
-        var item = __clsHelpFormTitles.Items.SingleOrDefault(a => a.Id.ToLower() == key.ToLower());
+        var item = _helpFormTitles.Items.SingleOrDefault(a => a.Id.ToLower() == key.ToLower());
         if (item != null)
           title = item.Value;
       }
