@@ -17,11 +17,11 @@ namespace БК
         /// <returns></returns>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            if (!(value is DateTime Dt))
+            if (!(value is DateTime date))
             {
                 return new ValidationResult(false, "Значение не задано");
             }
-            if (Dt < System.DateTime.Parse("2000-01-01"))
+            if (date < System.DateTime.Parse("2000-01-01"))
             {
                 return new ValidationResult(false, "Дата должна быть больше 1 января 2000г.");
             }

@@ -37,12 +37,12 @@ namespace БК
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
 		
-            StringCollection s = БК.Properties.Settings.Default.ПоследниеФайлы;
+            StringCollection recentFiles = БК.Properties.Settings.Default.ПоследниеФайлы;
 			
-            if ((s != null) && (s.Count > 0))
+            if ((recentFiles != null) && (recentFiles.Count > 0))
             {
                 PART_RecentFilesPanel.Visibility = Visibility.Visible;
-                PART_RecentFiles.ItemsSource = s
+                PART_RecentFiles.ItemsSource = recentFiles
                     .Cast<String>()
                     .Where(File.Exists)
                     .Select(i => System.ObjectModel.DataProcessing.Tuple.Create(i, Path.GetFileName(i), File.GetLastWriteTime(i)))

@@ -77,18 +77,18 @@ namespace БК
         {
             if (address == null || address.IsEmpty)
                 return;
-            bool f = false;
+            bool added = false;
             lock (Addresses)
             {
-                var newAddresses = Addresses.Where(a => Адрес.Equals(a.Item1, address)).ToList();
-                newAddresses.ForEach(a => a.Item2++);
-                if (newAddresses.Count == 0)
+                var sameAddresses = Addresses.Where(a => Адрес.Equals(a.Item1, address)).ToList();
+                sameAddresses.ForEach(a => a.Item2++);
+                if (sameAddresses.Count == 0)
                 {
                     Addresses.Add(new System.ObjectModel.DataProcessing.Tuple<ИнтерфейсАдреса, int>(address, 1));
-                    f = true;
+                    added = true;
                 }
             }
-            if (f)
+            if (added)
             {
                 Cladr.CladrBrowser.CheckAddress(address, null, true, Dispatcher.CurrentDispatcher);
                 AddressesChangedInvoker();
@@ -100,8 +100,8 @@ namespace БК
             int removed = 0;
             lock (Addresses)
             {
-                var addr = Addresses.Where(a => Адрес.Equals(a.Item1, address)).ToList();
-                addr.ForEach(a =>
+                var sameAddresses = Addresses.Where(a => Адрес.Equals(a.Item1, address)).ToList();
+                sameAddresses.ForEach(a =>
                     {
                         a.Item2--;
                         if (a.Item2 == 0)
