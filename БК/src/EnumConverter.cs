@@ -84,22 +84,22 @@ namespace БК
 				if (value is string)
 				{
 					var comparisonType = parameter is StringComparison ? (StringComparison) parameter : default(StringComparison);
-					var filds =
+					var fields =
 						(
-							from fild in targetType.GetFields()
-							where fild.IsLiteral
+							from field in targetType.GetFields()
+							where field.IsLiteral
 							select
-								System.ObjectModel.DataProcessing.Tuple.Create(fild.GetCustomAttributes<ОписаниеAttribute>(false).ToArray(), fild.GetValue(null), fild.Name,
-								             fild.GetCustomAttribute<XmlEnumAttribute>(false))
+								System.ObjectModel.DataProcessing.Tuple.Create(field.GetCustomAttributes<ОписаниеAttribute>(false).ToArray(), field.GetValue(null), field.Name,
+								             field.GetCustomAttribute<XmlEnumAttribute>(false))
 						).ToArray();
-					var result = filds.FirstOrDefault(
+					var result = fields.FirstOrDefault(
 						i =>
 						String.Equals(i.Item3, (string) value, comparisonType))
 					             ??
-					             filds.FirstOrDefault(i => приоритетПадежей.Select(падеж=>i.Item1.FirstOrDefault(o => o.Падеж == падеж)).Any(
+					             fields.FirstOrDefault(i => приоритетПадежей.Select(падеж=>i.Item1.FirstOrDefault(o => o.Падеж == падеж)).Any(
 						             attribute => attribute != null && String.Equals(attribute.Описание.ToUpLetrString(), ((string) value).ToUpLetrString(), comparisonType)))
 					             ??
-					             filds.FirstOrDefault(i => i.Item4 != null && String.Equals(i.Item4.Name, (string) value, comparisonType));
+					             fields.FirstOrDefault(i => i.Item4 != null && String.Equals(i.Item4.Name, (string) value, comparisonType));
 					if (result != null)
 					{
 						return result.Item2;
@@ -153,8 +153,7 @@ namespace БК
 						}
 						if (value is string)
 						{
-							var res = EnumConverter.Convert(value, pt, null);
-							return res;
+							return EnumConverter.Convert(value, pt, null);
 						}
 					}
 					if (pt.IsGenericType)
