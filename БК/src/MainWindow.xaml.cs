@@ -1271,14 +1271,13 @@ namespace БК
                     {
                         return;
                     }
-                    var preview = reportPreview;
-                    if (preview.CurrentChapterNumber >= 0)//Если значение равно -1, то значит переход не нужен
+                    if (reportPreview.CurrentChapterNumber >= 0)//Если значение равно -1, то значит переход не нужен
                     {
                         if (PART_NavigationFrame.NavigationService != null)//Запрос справки может происходить до инициализации NavigationService
                         {
                             var справка = Package.ТекущаяСправка;
                             string url = null;
-                            switch (preview.CurrentChapterNumber)
+                            switch (reportPreview.CurrentChapterNumber)
                             {
                                 case 0:
                                     switch (справка.FillingFor)
@@ -2862,9 +2861,8 @@ namespace БК
                     ItemCollection items = ПоследниеФайлы.Items;
                     MenuItem newItem;
                     items.Add(newItem = new MenuItem { Header = file.Item1 });
-                    var filename = file;
                     newItem.Click +=
-                        (o, args) => OnExecuteOpen(filename.Item1, false, false);
+                        (o, args) => OnExecuteOpen(file.Item1, false, false);
                 }
             }
             else
