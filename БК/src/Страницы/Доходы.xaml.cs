@@ -494,7 +494,7 @@ namespace БК.Страницы
 				PART_View.RowDefinitions[i - 2].Tag = null;
 				PART_View.RowDefinitions[i - 2].ContextMenu = null;
 
-				var _total = new System.Windows.Data.MultiBinding()
+				var total = new System.Windows.Data.MultiBinding()
 				{
 					Converter = new LengthConverter()
 					{
@@ -503,7 +503,7 @@ namespace БК.Страницы
 					ConverterParameter = "+",
 					Mode = System.Windows.Data.BindingMode.OneWay
 				};
-				_total.Bindings.AddRange(bindings);
+				total.Bindings.AddRange(bindings);
 
 				Bindings = bindings;
 
@@ -520,7 +520,7 @@ namespace БК.Страницы
 
 				PART_View[current_row, 3].SetBinding(
 					DataGridCell.ValueProperty,
-					_total);
+					total);
 				PART_View[current_row, 3].StringFormat = "### ### ###\u00A0##0.00";
 				PART_View[current_row, 3].IsReadOnly = true;
 				PART_View[current_row, 3].HorizontalTextAlignment = TextAlignment.Right;
@@ -725,11 +725,11 @@ namespace БК.Страницы
 
 		void PartViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<DataGridCell> e)
 		{
-			var item = e.NewValue;
-			var item2 = item != null ? item.Tag as Tuple<Доход, string> : null;
-			if (item2 != null && !String.IsNullOrEmpty(item2.Item2))
+			var cell = e.NewValue;
+			var tag = cell != null ? cell.Tag as Tuple<Доход, string> : null;
+			if (tag != null && !String.IsNullOrEmpty(tag.Item2))
 			{
-				PART_InfoPanel.Content = CreateToolTip(item2.Item2, Double.PositiveInfinity);
+				PART_InfoPanel.Content = CreateToolTip(tag.Item2, Double.PositiveInfinity);
 			}
 			else
 			{
