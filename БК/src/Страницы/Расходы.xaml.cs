@@ -437,8 +437,8 @@ namespace БК.Страницы
 
         void ДобавитьРасходы(ref int row, ref int number, ВидИмущества вид, string title, IEnumerable<RoutedUICommand> commands, ContextMenu menu = null)
         {
-            int grow = 1;
-            int number1 = row;
+            int index = 1;
+            int firstRow = row;
             {
                 PART_View[row, 0].Value = number++;
                 PART_View[row, 0].IsReadOnly = true;
@@ -460,17 +460,17 @@ namespace БК.Страницы
                 {
                     if (cell.Tag is ContextMenu)
                     {
-                        var menu2 = cell.Tag as ContextMenu;
-                        if (menu2.Items.Count > 1)
+                        var commandsMenu = cell.Tag as ContextMenu;
+                        if (commandsMenu.Items.Count > 1)
                         {
-                            menu2.PlacementTarget = plus;
-                            menu2.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-                            menu2.PlacementRectangle = new Rect(0, 0, plus.ActualWidth, plus.ActualHeight);
-                            menu2.IsOpen = true;
+                            commandsMenu.PlacementTarget = plus;
+                            commandsMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                            commandsMenu.PlacementRectangle = new Rect(0, 0, plus.ActualWidth, plus.ActualHeight);
+                            commandsMenu.IsOpen = true;
                         }
                         else
                         {
-                            ExecuteCommand((menu2.Items[0] as MenuItem).Command as RoutedUICommand, this);
+                            ExecuteCommand((commandsMenu.Items[0] as MenuItem).Command as RoutedUICommand, this);
                         }
                     }
                 };
@@ -478,17 +478,17 @@ namespace БК.Страницы
                 {
                     if (e.Cell.Tag is ContextMenu)
                     {
-                        var menu2 = e.Cell.Tag as ContextMenu;
-                        if (menu2.Items.Count > 1)
+                        var commandsMenu = e.Cell.Tag as ContextMenu;
+                        if (commandsMenu.Items.Count > 1)
                         {
-                            menu2.PlacementTarget = e.Cell.Presenter;
-                            menu2.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-                            menu2.PlacementRectangle = new Rect(0, 0, e.Cell.Presenter.ActualWidth, e.Cell.Presenter.ActualHeight);
-                            menu2.IsOpen = true;
+                            commandsMenu.PlacementTarget = e.Cell.Presenter;
+                            commandsMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                            commandsMenu.PlacementRectangle = new Rect(0, 0, e.Cell.Presenter.ActualWidth, e.Cell.Presenter.ActualHeight);
+                            commandsMenu.IsOpen = true;
                         }
                         else
                         {
-                            ExecuteCommand((menu2.Items[0] as MenuItem).Command as RoutedUICommand, this);
+                            ExecuteCommand((commandsMenu.Items[0] as MenuItem).Command as RoutedUICommand, this);
                         }
                     }
                 };
@@ -496,16 +496,16 @@ namespace БК.Страницы
                 row++;
                 foreach (var i in Справка.Расходы.Where(i => (i.Актив.ВидАктива == БК.МодельДанных.Имущество.ВидАктива.Имущество || i.Актив.ВидАктива == БК.МодельДанных.Имущество.ВидАктива.НедвижимоеИмущество) && ((МодельДанных.Имущество.Имущество)i.Актив).ВидИмущества == вид))
                 {
-                    ДобавитьРасход(ref row, ref grow, i);
+                    ДобавитьРасход(ref row, ref index, i);
                 }
             }
-            PART_View[number1, 0].RowSpan = grow;
+            PART_View[firstRow, 0].RowSpan = index;
         }
 
         void ДобавитьРасходы(ref int row, ref int number, Func<БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив>, bool> predicate, string title, IEnumerable<RoutedUICommand> commands, ContextMenu menu = null)
         {
-            int grow = 1;
-            int number1 = row;
+            int index = 1;
+            int firstRow = row;
             {
                 PART_View[row, 0].Value = number++;
                 PART_View[row, 0].IsReadOnly = true;
@@ -527,17 +527,17 @@ namespace БК.Страницы
                 {
                     if (cell.Tag is ContextMenu)
                     {
-                        var menu2 = cell.Tag as ContextMenu;
-                        if (menu2.Items.Count > 1)
+                        var commandsMenu = cell.Tag as ContextMenu;
+                        if (commandsMenu.Items.Count > 1)
                         {
-                            menu2.PlacementTarget = plus;
-                            menu2.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-                            menu2.PlacementRectangle = new Rect(0, 0, plus.ActualWidth, plus.ActualHeight);
-                            menu2.IsOpen = true;
+                            commandsMenu.PlacementTarget = plus;
+                            commandsMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                            commandsMenu.PlacementRectangle = new Rect(0, 0, plus.ActualWidth, plus.ActualHeight);
+                            commandsMenu.IsOpen = true;
                         }
                         else
                         {
-                            ExecuteCommand((menu2.Items[0] as MenuItem).Command as RoutedUICommand, this);
+                            ExecuteCommand((commandsMenu.Items[0] as MenuItem).Command as RoutedUICommand, this);
                         }
                     }
                 };
@@ -545,17 +545,17 @@ namespace БК.Страницы
                 {
                     if (e.Cell.Tag is ContextMenu)
                     {
-                        var menu2 = e.Cell.Tag as ContextMenu;
-                        if (menu2.Items.Count > 1)
+                        var commandsMenu = e.Cell.Tag as ContextMenu;
+                        if (commandsMenu.Items.Count > 1)
                         {
-                            menu2.PlacementTarget = e.Cell.Presenter;
-                            menu2.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
-                            menu2.PlacementRectangle = new Rect(0, 0, e.Cell.Presenter.ActualWidth, e.Cell.Presenter.ActualHeight);
-                            menu2.IsOpen = true;
+                            commandsMenu.PlacementTarget = e.Cell.Presenter;
+                            commandsMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                            commandsMenu.PlacementRectangle = new Rect(0, 0, e.Cell.Presenter.ActualWidth, e.Cell.Presenter.ActualHeight);
+                            commandsMenu.IsOpen = true;
                         }
                         else
                         {
-                            ExecuteCommand((menu2.Items[0] as MenuItem).Command as RoutedUICommand, this);
+                            ExecuteCommand((commandsMenu.Items[0] as MenuItem).Command as RoutedUICommand, this);
                         }
                     }
                 };
@@ -563,10 +563,10 @@ namespace БК.Страницы
 
                 foreach (var i in Справка.Расходы.Where(predicate))
                 {
-                    ДобавитьРасход(ref row, ref grow, i);
+                    ДобавитьРасход(ref row, ref index, i);
                 }
             }
-            PART_View[number1, 0].RowSpan = grow;
+            PART_View[firstRow, 0].RowSpan = index;
         }
 
         void UpdateView()
@@ -613,10 +613,10 @@ namespace БК.Страницы
 
         void Update(DataGridColumnDefinition target, string key)
         {
-            var obj = Настройки.ТекущиеНастройки[key];
-            if (obj != null && obj is GridLength)
+            var width = Настройки.ТекущиеНастройки[key];
+            if (width != null && width is GridLength)
             {
-                target.Width = (GridLength)obj;
+                target.Width = (GridLength)width;
             }
         }
 
