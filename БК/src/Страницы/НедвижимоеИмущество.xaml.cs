@@ -108,8 +108,8 @@ namespace БК.Страницы
                 {
                     if (PART_View[i, j].Tag != null)
                     {
-                        var value2 = PART_View[i, j].Tag as Tuple<T, string>;
-                        if (value2 != null && ReferenceEquals(value2.Item1, value))
+                        var tag = PART_View[i, j].Tag as Tuple<T, string>;
+                        if (tag != null && ReferenceEquals(tag.Item1, value))
                         {
                             return i;
                         }
@@ -235,7 +235,7 @@ namespace БК.Страницы
             if (e.Cell != null)
             {
                 Собственность<МодельДанных.Имущество.НедвижимоеИмущество> owner = ((Tuple<Собственность<МодельДанных.Имущество.НедвижимоеИмущество>, string>)e.Cell.Tag).Item1;
-                Собственность<МодельДанных.Имущество.НедвижимоеИмущество> clone = (Собственность<МодельДанных.Имущество.НедвижимоеИмущество>)((ICloneable)owner).Clone();
+                Собственность<МодельДанных.Имущество.НедвижимоеИмущество> clone = (Собственность<МодельДанных.Имущество.НедвижимоеИмущество>)owner.Clone();
                 clone.FilterObject = Activator.CreateInstance(typeof(ФильтрСвойствНедвижимогоИмущества));
 
                 var window = new EditWindow(clone) { Owner = MainWindow.Instance };
@@ -273,16 +273,16 @@ namespace БК.Страницы
         }
         private void ОбновитьИмущество(int row, Собственность<МодельДанных.Имущество.НедвижимоеИмущество> @new, Собственность<МодельДанных.Имущество.НедвижимоеИмущество> old)
         {
-            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, (object)@new.Имущество, "НаименованиеНедвижимогоИмуществаСПояснением");
+            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, @new.Имущество, "НаименованиеНедвижимогоИмуществаСПояснением");
             PART_View[row, 2].IsReadOnly = true;
             PART_View[row, 2].TextWrapping = TextWrapping.Wrap;
-            PART_View[row, 2].Tag = Tuple.Create((Собственность<МодельДанных.Имущество.НедвижимоеИмущество>)@new, string.Empty);
+            PART_View[row, 2].Tag = Tuple.Create(@new, string.Empty);
             PART_View[row, 2].EllipsisVisibility = Visibility.Visible;
-            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, (object)@new, "ВидСобственностиДляПечати");
+            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, @new, "ВидСобственностиДляПечати");
             PART_View[row, 3].IsReadOnly = true;
             PART_View[row, 3].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 3].SetBinding(DataGridCell.BackgroundProperty, RuntimeObjectPresenter.SetBinding_СубъектПрава(@new));
-            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, (object)@new.Имущество, "МестонахождениеИмущества");
+            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, @new.Имущество, "МестонахождениеИмущества");
             PART_View[row, 4].IsReadOnly = true;
             PART_View[row, 4].TextWrapping = TextWrapping.Wrap;
             if (@new.Имущество != null && @new.Имущество.МестонахождениеИмущества != null)
@@ -297,10 +297,10 @@ namespace БК.Страницы
                         new Binding("ShowInvalidAddresses") { Source = MainWindow.Instance }
                     });
             }
-            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, (object)@new.Имущество, "ПлощадьДляПечати");
+            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, @new.Имущество, "ПлощадьДляПечати");
             PART_View[row, 5].IsReadOnly = true;
             PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
-            PART_View[row, 6].SetBinding(DataGridCell.ValueProperty, (object)@new, "ОснованиеПриобретенияИИсточникСредств");
+            PART_View[row, 6].SetBinding(DataGridCell.ValueProperty, @new, "ОснованиеПриобретенияИИсточникСредств");
             PART_View[row, 6].IsReadOnly = true;
             PART_View[row, 6].TextWrapping = TextWrapping.Wrap;
 
@@ -320,18 +320,18 @@ namespace БК.Страницы
             PART_View[row, 1].Value = $"{index++})";
             PART_View[row, 1].IsReadOnly = true;
             PART_View[row, 1].HorizontalTextAlignment = TextAlignment.Center;
-            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, (object)собственность.Имущество, "НаименованиеНедвижимогоИмуществаСПояснением");
+            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, собственность.Имущество, "НаименованиеНедвижимогоИмуществаСПояснением");
             PART_View[row, 2].IsReadOnly = true;
             PART_View[row, 2].TextWrapping = TextWrapping.Wrap;
-            PART_View[row, 2].Tag = Tuple.Create((Собственность<МодельДанных.Имущество.НедвижимоеИмущество>)собственность, string.Empty);
+            PART_View[row, 2].Tag = Tuple.Create(собственность, string.Empty);
             PART_View[row, 2].EllipsisVisibility = Visibility.Visible;
             PART_View[row, 2].EllipsisClick += OnEllipsisClick;
             PART_View[row, 2].DoubleClick += OnEllipsisClick;
-            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, (object)собственность, "ВидСобственностиДляПечати");
+            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, собственность, "ВидСобственностиДляПечати");
             PART_View[row, 3].IsReadOnly = true;
             PART_View[row, 3].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 3].SetBinding(DataGridCell.BackgroundProperty, RuntimeObjectPresenter.SetBinding_СубъектПрава(собственность));
-            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, (object)собственность.Имущество, "МестонахождениеИмущества");
+            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, собственность.Имущество, "МестонахождениеИмущества");
             PART_View[row, 4].IsReadOnly = true;
             PART_View[row, 4].TextWrapping = TextWrapping.Wrap;
             if (собственность.Имущество != null && собственность.Имущество.МестонахождениеИмущества != null)
@@ -346,10 +346,10 @@ namespace БК.Страницы
                         new Binding("ShowInvalidAddresses") { Source = MainWindow.Instance }
                     });
             }
-            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, (object)собственность.Имущество, "ПлощадьДляПечати");
+            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, собственность.Имущество, "ПлощадьДляПечати");
             PART_View[row, 5].IsReadOnly = true;
             PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
-            PART_View[row, 6].SetBinding(DataGridCell.ValueProperty, (object)собственность, "ОснованиеПриобретенияИИсточникСредств");
+            PART_View[row, 6].SetBinding(DataGridCell.ValueProperty, собственность, "ОснованиеПриобретенияИИсточникСредств");
             PART_View[row, 6].IsReadOnly = true;
             PART_View[row, 6].TextWrapping = TextWrapping.Wrap;
 
@@ -383,7 +383,7 @@ namespace БК.Страницы
             PART_View[row, 5].IsReadOnly = true;
             PART_View[row, 6].IsReadOnly = true;
             PART_View[row, 1].Tag = CreateContextMenu(commands);
-            PART_View[row, 1].Bottom = (Button)(plus = CreatePlusButton());
+            PART_View[row, 1].Bottom = plus = CreatePlusButton();
             cell = PART_View[row, 1];
             plus.Click += delegate
             {
@@ -453,7 +453,7 @@ namespace БК.Страницы
             PART_View[row, 5].IsReadOnly = true;
             PART_View[row, 6].IsReadOnly = true;
             PART_View[row, 1].Tag = CreateContextMenu(commands);
-            PART_View[row, 1].Bottom = (Button)(plus = CreatePlusButton());
+            PART_View[row, 1].Bottom = plus = CreatePlusButton();
             cell = PART_View[row, 1];
             plus.Click += delegate
             {
