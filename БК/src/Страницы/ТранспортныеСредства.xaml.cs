@@ -72,31 +72,31 @@ namespace БК.Страницы
 			ВидТранспортногоСредства kind;
 			if (Factory.TryGetValue(e.Command, out kind)) {
 
-				var group = new Собственность<ТранспортноеСредство>() { Имущество = new ТранспортноеСредство() { ВидТранспортногоСредства = kind } };
-				group.Имущество.DescriptorFilter += new DecriptorFilterEventHandler(this.DescriptorFilter);
-				group.DescriptorFilter += new DecriptorFilterEventHandler(this.DescriptorFilter);
+				var собственность = new Собственность<ТранспортноеСредство>() { Имущество = new ТранспортноеСредство() { ВидТранспортногоСредства = kind } };
+				собственность.Имущество.DescriptorFilter += new DecriptorFilterEventHandler(this.DescriptorFilter);
+				собственность.DescriptorFilter += new DecriptorFilterEventHandler(this.DescriptorFilter);
 
 				// Необходимо обновить скрытые поля и др.
-				var transport = group.Имущество;
-				group.Имущество = null;
-				group.Имущество = transport;
+				var transport = собственность.Имущество;
+				собственность.Имущество = null;
+				собственность.Имущество = transport;
 
-				var edit = new EditWindow(group) { Owner = MainWindow.Instance };
+				var edit = new EditWindow(собственность) { Owner = MainWindow.Instance };
 				if (edit.ShowDialog() == true) {
-					this.Справка.ТранспортныеСредства.Add(group);
+					this.Справка.ТранспортныеСредства.Add(собственность);
 					this.UpdateView();
 
 					// Выделим добавленную строку
 					this.PART_View.Focus();
 					this.PART_View.Select(0, 0);
-					this.PART_View.Select(FindObjectRow<Собственность<ТранспортноеСредство>>(group), 2);
+					this.PART_View.Select(FindObjectRow<Собственность<ТранспортноеСредство>>(собственность), 2);
 				}
 
-				group.Имущество.DescriptorFilter -= new DecriptorFilterEventHandler(this.DescriptorFilter);
-				group.DescriptorFilter -= new DecriptorFilterEventHandler(this.DescriptorFilter);
+				собственность.Имущество.DescriptorFilter -= new DecriptorFilterEventHandler(this.DescriptorFilter);
+				собственность.DescriptorFilter -= new DecriptorFilterEventHandler(this.DescriptorFilter);
 
-				group.Имущество = null;
-				group.Имущество = transport;
+				собственность.Имущество = null;
+				собственность.Имущество = transport;
 				e.Handled = true;
 			}
 		}
@@ -207,9 +207,9 @@ namespace БК.Страницы
 		}
 
 		private void RemoveButton_Click(object sender, RoutedEventArgs e) {
-			var resource = sender as FrameworkElement;
-			if (resource != null) {
-				var tag = resource.Tag as DataProcessing.Tuple<object>;
+			var element = sender as FrameworkElement;
+			if (element != null) {
+				var tag = element.Tag as DataProcessing.Tuple<object>;
 				if (tag != null && MessageBox.Show("Вы действительно хотите удалить запись?", "Внимание",MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes) {
 					var item = tag.Item1 as Собственность<ТранспортноеСредство>;
 					if (item != null) {
@@ -222,17 +222,17 @@ namespace БК.Страницы
 		}
 
 		private void CopyButton_Click(object sender, RoutedEventArgs e) {
-			var resource = sender as FrameworkElement;
-			if (resource == null) return;
-			var tag = resource.Tag as DataProcessing.Tuple<object>;
+			var element = sender as FrameworkElement;
+			if (element == null) return;
+			var tag = element.Tag as DataProcessing.Tuple<object>;
 			if (tag == null || !(tag.Item1 is Собственность<ТранспортноеСредство>)) return;
 			ContextMenuTools.SetData(tag.Item1);
 		}
 
 		private void CutButton_Click(object sender, RoutedEventArgs e) {
-			var resource = sender as FrameworkElement;
-			if (resource == null) return;
-			var tag = resource.Tag as DataProcessing.Tuple<object>;
+			var element = sender as FrameworkElement;
+			if (element == null) return;
+			var tag = element.Tag as DataProcessing.Tuple<object>;
 			if (tag == null || !(tag.Item1 is Собственность<ТранспортноеСредство>)) return;
 			ContextMenuTools.SetData(tag.Item1);
 			var i = this.Справка.ТранспортныеСредства.IndexOf(tag.Item1 as Собственность<ТранспортноеСредство>);
@@ -252,7 +252,7 @@ namespace БК.Страницы
 				// Исходное
 				var source = ((DataProcessing.Tuple<Собственность<ТранспортноеСредство>, string>)e.Cell.Tag).Item1;
 				// Клонированный
-				var copy = (Собственность<ТранспортноеСредство>)((ICloneable)source).Clone();
+				var copy = (Собственность<ТранспортноеСредство>)source.Clone();
 				var transport = copy.Имущество;
 				transport.DescriptorFilter += new DecriptorFilterEventHandler(this.DescriptorFilter);
 
@@ -317,7 +317,7 @@ namespace БК.Страницы
 			this.PART_View[row, 1].Bottom = plus = CreatePlusButton();
 
 			var cell = this.PART_View[row, 1];
-			plus.Click += (@object, e) => {
+			plus.Click += (sender, e) => {
 				if (cell.Tag is ContextMenu) {
 					var contextMenu = (ContextMenu)cell.Tag;
 					
@@ -332,7 +332,7 @@ namespace БК.Страницы
 				}
 			};
 
-			this.PART_View[row, 1].Click += new DataGridCellEventHandler((@object, e) => {
+			this.PART_View[row, 1].Click += new DataGridCellEventHandler((sender, e) => {
 				if (e.Cell.Tag is ContextMenu) {
 					var contextMenu = (ContextMenu)e.Cell.Tag;
 
@@ -349,8 +349,8 @@ namespace БК.Страницы
 
 			row = row + 1;
 
-			foreach (var наем in this.Справка.ТранспортныеСредства.Where(i => i.Имущество.ВидТранспортногоСредства == kind)) {
-				ДобавитьСобственность(ref row, ref n, наем);
+			foreach (var собственность in this.Справка.ТранспортныеСредства.Where(i => i.Имущество.ВидТранспортногоСредства == kind)) {
+				ДобавитьСобственность(ref row, ref n, собственность);
 			}
 
 			this.PART_View[begin, 0].RowSpan = n;
