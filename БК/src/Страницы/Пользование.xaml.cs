@@ -85,14 +85,14 @@ namespace БК.Страницы {
                         e.Handled = true;
                         return;
                     }
-                    var old = НедвижимоеИмуществоВПользовании.Имущество;
-                    var _old = item.Имущество;
+                    var имущество = НедвижимоеИмуществоВПользовании.Имущество;
+                    var скопированное = item.Имущество;
 
-                    if (_old.МестонахождениеИмущества != null) {
-                        old.МестонахождениеИмущества = (Адрес)_old.МестонахождениеИмущества.Clone();
+                    if (скопированное.МестонахождениеИмущества != null) {
+                        имущество.МестонахождениеИмущества = (Адрес)скопированное.МестонахождениеИмущества.Clone();
                     }
-                    old.Площадь = _old.Площадь;
-                    old.Пояснения = _old.Пояснения;
+                    имущество.Площадь = скопированное.Площадь;
+                    имущество.Пояснения = скопированное.Пояснения;
 
                     НедвижимоеИмуществоВПользовании.ВидПользования = item.ВидПользования;
                     НедвижимоеИмуществоВПользовании.ОснованиеПользования = item.ОснованиеПользования;
@@ -111,8 +111,8 @@ namespace БК.Страницы {
 
                 НедвижимоеИмуществоВПользовании.DescriptorFilter += DescriptorFilter;
                 НедвижимоеИмуществоВПользовании.Имущество.DescriptorFilter += DescriptorFilter;
-                var tmp = new EditWindow(НедвижимоеИмуществоВПользовании) { Owner = MainWindow.Instance };
-                if (tmp.ShowDialog() == true) {
+                var window = new EditWindow(НедвижимоеИмуществоВПользовании) { Owner = MainWindow.Instance };
+                if (window.ShowDialog() == true) {
                     Справка.НедвижимоеИмуществоВПользовании.Add(НедвижимоеИмуществоВПользовании);
                     UpdateView();
                     // Выделяем только что добавленную строку (для наглядности и чтобы переключиться на соответствующую вкладку)
@@ -180,10 +180,10 @@ namespace БК.Страницы {
             if (MessageBox.Show("Вы действительно хотите удалить запись?",
                                 "Внимание", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) ==
                 MessageBoxResult.Yes) {
-                var прочие = tuple.Item1 as Пользование<БК.МодельДанных.Имущество.НедвижимоеИмущество>;
-                if (прочие == null)
+                var пользование = tuple.Item1 as Пользование<БК.МодельДанных.Имущество.НедвижимоеИмущество>;
+                if (пользование == null)
                     return;
-                var index = Справка.НедвижимоеИмуществоВПользовании.IndexOf(прочие);
+                var index = Справка.НедвижимоеИмуществоВПользовании.IndexOf(пользование);
                 Справка.НедвижимоеИмуществоВПользовании.RemoveAt(index);
                 UpdateView();
             }
@@ -313,9 +313,9 @@ namespace БК.Страницы {
                     PART_View[row, 5].VerticalTextAlignment = VerticalAlignment.Center;
                     PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
 
-                    (PART_View.RowDefinitions[row] as DataGridRowDefinition).Tag = editData;
-                    (PART_View.RowDefinitions[row] as DataGridRowDefinition).Content = CreateRemoveButton(editData);
-                    (PART_View.RowDefinitions[row] as DataGridRowDefinition).ContextMenu = CreateContextMenu(editData);
+                    PART_View.RowDefinitions[row].Tag = editData;
+                    PART_View.RowDefinitions[row].Content = CreateRemoveButton(editData);
+                    PART_View.RowDefinitions[row].ContextMenu = CreateContextMenu(editData);
                     value.ValidateAsync();
 
                     index++;
@@ -337,8 +337,8 @@ namespace БК.Страницы {
                 var value = (e.Cell.Tag as Tuple<Пользование<БК.МодельДанных.Имущество.НедвижимоеИмущество>, string>).Item1;
                 var new_value = (Пользование<БК.МодельДанных.Имущество.НедвижимоеИмущество>)value.Clone();
                 new_value.DescriptorFilter += DescriptorFilter;
-                var tmp = new EditWindow(new_value) { Owner = MainWindow.Instance };
-                if (tmp.ShowDialog() == true) {
+                var window = new EditWindow(new_value) { Owner = MainWindow.Instance };
+                if (window.ShowDialog() == true) {
                     ОбновитьПользование(e.Cell.RowIndex, new_value, value);
                 }
                 new_value.DescriptorFilter -= DescriptorFilter;
@@ -386,9 +386,9 @@ namespace БК.Страницы {
             int index = Справка.НедвижимоеИмуществоВПользовании.IndexOf(old);
             Справка.НедвижимоеИмуществоВПользовании[index] = @new;
             var tag = new Tuple<object>(@new);
-            (PART_View.RowDefinitions[row] as DataGridRowDefinition).Tag = tag;
-            (PART_View.RowDefinitions[row] as DataGridRowDefinition).Content = CreateRemoveButton(tag);
-            (PART_View.RowDefinitions[row] as DataGridRowDefinition).ContextMenu = CreateContextMenu(tag);
+            PART_View.RowDefinitions[row].Tag = tag;
+            PART_View.RowDefinitions[row].Content = CreateRemoveButton(tag);
+            PART_View.RowDefinitions[row].ContextMenu = CreateContextMenu(tag);
             @new.ValidateAsync();
         }
 
