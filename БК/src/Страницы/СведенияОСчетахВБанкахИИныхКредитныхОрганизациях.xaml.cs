@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using DataGrid = System.ObjectModel.DataProcessing.UI;
+using UI = System.ObjectModel.DataProcessing.UI;
 
 namespace БК.Страницы
 {
@@ -33,7 +33,7 @@ namespace БК.Страницы
 					PART_View[rowIndex, 0].HorizontalTextAlignment = TextAlignment.Center;
 					PART_View[rowIndex, 0].IsReadOnly = true;
 					
-					PART_View[rowIndex, 1].SetBinding(DataGrid.DataGridCell.ValueProperty, счет, "КредитнаяОрганизацияДляПечати", System.Windows.Data.BindingMode.OneWay);
+					PART_View[rowIndex, 1].SetBinding(UI.DataGridCell.ValueProperty, счет, "КредитнаяОрганизацияДляПечати", System.Windows.Data.BindingMode.OneWay);
 					PART_View[rowIndex, 1].TextWrapping = TextWrapping.Wrap;
 					PART_View[rowIndex, 1].EllipsisVisibility = Visibility.Visible;
 					PART_View[rowIndex, 1].EllipsisClick += OnEllipsisClick;
@@ -45,22 +45,22 @@ namespace БК.Страницы
 					PART_View[rowIndex, 1].Tag = тег;
 					PART_View[rowIndex, 1].IsReadOnly = true;
 					
-					PART_View[rowIndex, 2].SetBinding(DataGrid.DataGridCell.ValueProperty, счет, "ВидСчетаИВалютаДляПечати", System.Windows.Data.BindingMode.OneWay);
+					PART_View[rowIndex, 2].SetBinding(UI.DataGridCell.ValueProperty, счет, "ВидСчетаИВалютаДляПечати", System.Windows.Data.BindingMode.OneWay);
 					PART_View[rowIndex, 2].IsReadOnly = true;
 					PART_View[rowIndex, 2].TextWrapping = TextWrapping.Wrap;
 					
-					PART_View[rowIndex, 3].SetBinding(DataGrid.DataGridCell.ValueProperty, new System.Windows.Data.Binding("ДатаОткрытияСчетаДляОтображения") { Source = счет, Mode = System.Windows.Data.BindingMode.OneWay });
+					PART_View[rowIndex, 3].SetBinding(UI.DataGridCell.ValueProperty, new System.Windows.Data.Binding("ДатаОткрытияСчетаДляОтображения") { Source = счет, Mode = System.Windows.Data.BindingMode.OneWay });
 					PART_View[rowIndex, 3].TextWrapping = TextWrapping.Wrap;
 					PART_View[rowIndex, 3].HorizontalTextAlignment = TextAlignment.Center;
 					PART_View[rowIndex, 3].VerticalTextAlignment = VerticalAlignment.Center;
 					PART_View[rowIndex, 3].IsReadOnly = true;
 					
-					PART_View[rowIndex, 4].SetBinding(DataGrid.DataGridCell.ValueProperty, счет, "ОстатокНаСчетеДляПечати", System.Windows.Data.BindingMode.OneWay);
+					PART_View[rowIndex, 4].SetBinding(UI.DataGridCell.ValueProperty, счет, "ОстатокНаСчетеДляПечати", System.Windows.Data.BindingMode.OneWay);
 					PART_View[rowIndex, 4].HorizontalTextAlignment = TextAlignment.Right;
 					PART_View[rowIndex, 4].VerticalTextAlignment = VerticalAlignment.Center;
 					PART_View[rowIndex, 4].IsReadOnly = true;
 					
-					PART_View[rowIndex, 5].SetBinding(DataGrid.DataGridCell.ValueProperty, счет, "СуммаПоступившихСредствДляПечати", System.Windows.Data.BindingMode.OneWay);
+					PART_View[rowIndex, 5].SetBinding(UI.DataGridCell.ValueProperty, счет, "СуммаПоступившихСредствДляПечати", System.Windows.Data.BindingMode.OneWay);
 					PART_View[rowIndex, 5].HorizontalTextAlignment = TextAlignment.Right;
 					PART_View[rowIndex, 5].VerticalTextAlignment = VerticalAlignment.Center;
 					PART_View[rowIndex, 5].TextWrapping = TextWrapping.Wrap;
@@ -78,12 +78,12 @@ namespace БК.Страницы
 			}
 		}
 		
-		private void OnEllipsisClick(object sender, DataGrid.DataGridCellEventArgs e)
+		private void OnEllipsisClick(object sender, UI.DataGridCellEventArgs e)
 		{
 			if (e.Cell != null)
 			{
 				БК.МодельДанных.Счета.Счет счет = (БК.МодельДанных.Счета.Счет)e.Cell.Tag;
-				БК.МодельДанных.Счета.Счет клон = (БК.МодельДанных.Счета.Счет)((ICloneable)счет).Clone();
+				БК.МодельДанных.Счета.Счет клон = (БК.МодельДанных.Счета.Счет)счет.Clone();
 				EditWindow editWindow = new EditWindow(клон) { Owner = MainWindow.Instance };
 				if (editWindow.ShowDialog() == true)
 				{
@@ -92,7 +92,7 @@ namespace БК.Страницы
 			}
 		}
 		
-		private void OnPlusClick(object sender, DataGrid.DataGridCellEventArgs e)
+		private void OnPlusClick(object sender, UI.DataGridCellEventArgs e)
 		{
 			СоздатьСчетВТомЖеБанке((БК.МодельДанных.Счета.Счет)e.Cell.Tag);
 		}
@@ -110,7 +110,7 @@ namespace БК.Страницы
 		
 		private void ОбновитьСчет(int row, БК.МодельДанных.Счета.Счет @new, БК.МодельДанных.Счета.Счет old)
 		{
-			PART_View[row, 1].SetBinding(DataGrid.DataGridCell.ValueProperty, @new, "КредитнаяОрганизацияДляПечати", System.Windows.Data.BindingMode.OneWay);
+			PART_View[row, 1].SetBinding(UI.DataGridCell.ValueProperty, @new, "КредитнаяОрганизацияДляПечати", System.Windows.Data.BindingMode.OneWay);
 			PART_View[row, 1].TextWrapping = TextWrapping.Wrap;
 			PART_View[row, 1].EllipsisToolTip = "Редактировать счет";
 			PART_View[row, 1].EllipsisVisibility = Visibility.Visible;
@@ -119,22 +119,22 @@ namespace БК.Страницы
 			PART_View[row, 1].Tag = @new;
 			PART_View[row, 1].IsReadOnly = true;
 			
-			PART_View[row, 2].SetBinding(DataGrid.DataGridCell.ValueProperty, @new, "ВидСчетаИВалютаДляПечати", System.Windows.Data.BindingMode.OneWay);
+			PART_View[row, 2].SetBinding(UI.DataGridCell.ValueProperty, @new, "ВидСчетаИВалютаДляПечати", System.Windows.Data.BindingMode.OneWay);
 			PART_View[row, 2].IsReadOnly = true;
 			PART_View[row, 2].TextWrapping = TextWrapping.Wrap;
 			
-			PART_View[row, 3].SetBinding(DataGrid.DataGridCell.ValueProperty, new System.Windows.Data.Binding("ДатаОткрытияСчетаДляОтображения") { Source = @new, Mode = System.Windows.Data.BindingMode.OneWay });
+			PART_View[row, 3].SetBinding(UI.DataGridCell.ValueProperty, new System.Windows.Data.Binding("ДатаОткрытияСчетаДляОтображения") { Source = @new, Mode = System.Windows.Data.BindingMode.OneWay });
 			PART_View[row, 3].IsReadOnly = true;
 			PART_View[row, 3].HorizontalTextAlignment = TextAlignment.Center;
 			PART_View[row, 3].VerticalTextAlignment = VerticalAlignment.Center;
 			PART_View[row, 3].TextWrapping = TextWrapping.Wrap;
 			
-			PART_View[row, 4].SetBinding(DataGrid.DataGridCell.ValueProperty, @new, "ОстатокНаСчетеДляПечати", System.Windows.Data.BindingMode.OneWay);
+			PART_View[row, 4].SetBinding(UI.DataGridCell.ValueProperty, @new, "ОстатокНаСчетеДляПечати", System.Windows.Data.BindingMode.OneWay);
 			PART_View[row, 4].HorizontalTextAlignment = TextAlignment.Right;
 			PART_View[row, 4].VerticalTextAlignment = VerticalAlignment.Center;
 			PART_View[row, 4].IsReadOnly = true;
 			
-			PART_View[row, 5].SetBinding(DataGrid.DataGridCell.ValueProperty, @new, "СуммаПоступившихСредствДляПечати", System.Windows.Data.BindingMode.OneWay);
+			PART_View[row, 5].SetBinding(UI.DataGridCell.ValueProperty, @new, "СуммаПоступившихСредствДляПечати", System.Windows.Data.BindingMode.OneWay);
 			PART_View[row, 5].HorizontalTextAlignment = TextAlignment.Right;
 			PART_View[row, 5].VerticalTextAlignment = VerticalAlignment.Center;
 			PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
@@ -214,7 +214,7 @@ namespace БК.Страницы
 		{
 			if (счет == null) return;
 			
-			счет = (БК.МодельДанных.Счета.Счет)((ICloneable)счет).Clone();
+			счет = (БК.МодельДанных.Счета.Счет)счет.Clone();
 			счет.ОстатокНаСчете = null;
 			счет.СуммаПоступившихСредств = null;
 			Создать(счет);
@@ -235,7 +235,7 @@ namespace БК.Страницы
 			}
 		}
 		
-		private void Update(DataGrid.DataGridColumnDefinition target, string key)
+		private void Update(UI.DataGridColumnDefinition target, string key)
 		{
 			object value = Настройки.ТекущиеНастройки[key];
 			if (value != null && value is GridLength)
