@@ -160,8 +160,8 @@ namespace БК.Страницы
             PART_View[row, 5].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 5].VerticalTextAlignment = VerticalAlignment.Center;
 
-            int obj_index = Справка.ЦенныеБумаги.IndexOf(old);
-            Справка.ЦенныеБумаги[obj_index] = @new;
+            int index = Справка.ЦенныеБумаги.IndexOf(old);
+            Справка.ЦенныеБумаги[index] = @new;
             Tuple<object> tag = new Tuple<object>(@new);
             PART_View.RowDefinitions[row].Tag = tag;
             PART_View.RowDefinitions[row].Content = CreateRemoveButton(tag);
@@ -176,11 +176,11 @@ namespace БК.Страницы
                     (e.Cell.Tag as Tuple<УчастиеВКоммерческихОрганизацияхИФондах, string>).Item1;
                 var @new =
                     (УчастиеВКоммерческихОрганизацияхИФондах)
-                        (old as ICloneable).Clone();
+                        old.Clone();
                 @new.DescriptorFilter += DescriptorFilter;
                 EditWindow editWindow = new EditWindow(@new) { Owner = MainWindow.Instance };
-                bool? isChecked;
-                if ((isChecked = editWindow.ShowDialog()).GetValueOrDefault() && isChecked.HasValue)
+                bool? dialogResult;
+                if ((dialogResult = editWindow.ShowDialog()).GetValueOrDefault() && dialogResult.HasValue)
                 {
                     @new.CheckForErrors();
                     ОбновитьИнформацию(e.Cell.RowIndex, @new, old);
@@ -231,7 +231,7 @@ namespace БК.Страницы
 
         private Button CreateRemoveButton(object tag)
         {
-            var b = new Button
+            var button = new Button
             {
                 Focusable = false,
                 VerticalContentAlignment = VerticalAlignment.Center,
@@ -242,8 +242,8 @@ namespace БК.Страницы
                 Tag = tag,
                 ToolTip = "Удалить запись"
             };
-            b.Click += RemoveButton_Click;
-            return b;
+            button.Click += RemoveButton_Click;
+            return button;
         }
 
         private void DescriptorFilter(object sender, DescriptorFilterEventArgs e)
@@ -276,8 +276,8 @@ namespace БК.Страницы
                     var value = tag.Item1 as УчастиеВКоммерческихОрганизацияхИФондах;
                     if (value != null)
                     {
-                        int obj_index = Справка.ЦенныеБумаги.IndexOf(value);
-                        Справка.ЦенныеБумаги.RemoveAt(obj_index);
+                        int index = Справка.ЦенныеБумаги.IndexOf(value);
+                        Справка.ЦенныеБумаги.RemoveAt(index);
                         UpdateView();
                     }
                 }
@@ -300,8 +300,8 @@ namespace БК.Страницы
             Tuple<object> tag = element.Tag as Tuple<object>;
             if (tag == null || !(tag.Item1 is УчастиеВКоммерческихОрганизацияхИФондах)) return;
             ContextMenuTools.SetData(tag.Item1);
-            int obj_index = Справка.ЦенныеБумаги.IndexOf(tag.Item1 as УчастиеВКоммерческихОрганизацияхИФондах);
-            Справка.ЦенныеБумаги.RemoveAt(obj_index);
+            int index = Справка.ЦенныеБумаги.IndexOf(tag.Item1 as УчастиеВКоммерческихОрганизацияхИФондах);
+            Справка.ЦенныеБумаги.RemoveAt(index);
             UpdateView();
         }
 
@@ -317,9 +317,9 @@ namespace БК.Страницы
         {
             if (NavigationService != null)
             {
-                Раздел uri = Справка.FindSectionByUri(new Uri("/БК;component/Страницы/ИныеЦенныеБумаги.xaml",
+                Раздел раздел = Справка.FindSectionByUri(new Uri("/БК;component/Страницы/ИныеЦенныеБумаги.xaml",
                     UriKind.Relative));
-                NavigationService.Navigate(uri.Uri, Справка);
+                NavigationService.Navigate(раздел.Uri, Справка);
             }
         }
 
@@ -346,8 +346,8 @@ namespace БК.Страницы
             value.КоммерческаяОрганизация = new КоммерческаяОрганизация();
             value.DescriptorFilter += DescriptorFilter;
             EditWindow editWindow = new EditWindow(value) { Owner = MainWindow.Instance };
-            bool? isChecked;
-            if ((isChecked = editWindow.ShowDialog()).GetValueOrDefault() && isChecked.HasValue)
+            bool? dialogResult;
+            if ((dialogResult = editWindow.ShowDialog()).GetValueOrDefault() && dialogResult.HasValue)
             {
                 Справка.ЦенныеБумаги.Add(value);
                 UpdateView();
@@ -362,9 +362,9 @@ namespace БК.Страницы
         {
             if (NavigationService != null)
             {
-                Раздел uri =
+                Раздел раздел =
                     Справка.FindSectionByUri(new Uri("/БК;component/Страницы/СведенияОСчетахВБанкахИИныхКредитныхОрганизациях.xaml", UriKind.Relative));
-                NavigationService.Navigate(uri.Uri, Справка);
+                NavigationService.Navigate(раздел.Uri, Справка);
             }
         }
 
