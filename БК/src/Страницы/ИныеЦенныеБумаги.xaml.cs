@@ -89,39 +89,39 @@ namespace БК.Страницы
             PART_Panel.ContextMenu = ContextMenuTools.CreateContextMenu(new ContextMenuTools.TMenuItem("Вставить запись", PasteButton_Click));
             }
 
-        private void ОбновитьИнформацию(Int32 row, ЦеннаяБумага цбН, ЦеннаяБумага цбС)
+        private void ОбновитьИнформацию(Int32 row, ЦеннаяБумага @new, ЦеннаяБумага old)
             {
-            PART_View[row, 1].SetBinding(DataGridCell.ValueProperty, цбН, "ВидЦеннойБумагиДляПечати", BindingMode.OneWay);
+            PART_View[row, 1].SetBinding(DataGridCell.ValueProperty, @new, "ВидЦеннойБумагиДляПечати", BindingMode.OneWay);
             PART_View[row, 1].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 1].EllipsisVisibility = Visibility.Visible;
-            PART_View[row, 1].Tag = Tuple.Create((ICloneable)цбН, String.Empty);
+            PART_View[row, 1].Tag = Tuple.Create((ICloneable)@new, String.Empty);
             PART_View[row, 1].IsReadOnly = true;
             PART_View[row, 1].VerticalTextAlignment = VerticalAlignment.Center;
 
-            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, цбН, "Эмитент", BindingMode.OneWay);
+            PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, @new, "Эмитент", BindingMode.OneWay);
             PART_View[row, 2].IsReadOnly = true;
             PART_View[row, 2].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 2].VerticalTextAlignment = VerticalAlignment.Center;
 
-            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, цбН, "НоминальнаяВеличинаОбязательства", BindingMode.TwoWay);
+            PART_View[row, 3].SetBinding(DataGridCell.ValueProperty, @new, "НоминальнаяВеличинаОбязательства", BindingMode.TwoWay);
             PART_View[row, 3].StringFormat = "### ### ###\u00A0##0.00";
             PART_View[row, 3].HorizontalTextAlignment = TextAlignment.Right;
             PART_View[row, 3].VerticalTextAlignment = VerticalAlignment.Center;
 
-            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, цбН, "ОбщееКоличество", BindingMode.TwoWay);
+            PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, @new, "ОбщееКоличество", BindingMode.TwoWay);
             PART_View[row, 4].HorizontalTextAlignment = TextAlignment.Right;
             PART_View[row, 4].VerticalTextAlignment = VerticalAlignment.Center;
             
-            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, цбН, "ОбщаяСтоимость", BindingMode.OneWay);
+            PART_View[row, 5].SetBinding(DataGridCell.ValueProperty, @new, "ОбщаяСтоимость", BindingMode.OneWay);
             PART_View[row, 5].StringFormat = "### ### ###\u00A0##0.00";
             PART_View[row, 5].HorizontalTextAlignment = TextAlignment.Right;
             PART_View[row, 5].VerticalTextAlignment = VerticalAlignment.Center;
             PART_View[row, 5].IsReadOnly = true;
 
-            Int32 index = Справка.ИныеЦенныеБумаги.IndexOf(цбС);
-            Справка.ИныеЦенныеБумаги[index] = цбН;
+            Int32 index = Справка.ИныеЦенныеБумаги.IndexOf(old);
+            Справка.ИныеЦенныеБумаги[index] = @new;
 
-            var tag = new Tuple<Object>(цбН);
+            var tag = new Tuple<Object>(@new);
             PART_View.RowDefinitions[row].Tag = tag;
             PART_View.RowDefinitions[row].Content = CreateRemoveButton(tag);
             PART_View.RowDefinitions[row].ContextMenu = CreateContextMenu(tag);
@@ -143,7 +143,7 @@ namespace БК.Страницы
             {
             if (e.Cell != null)
                 {
-                var цб = ((Tuple<ICloneable>)(Tuple<ICloneable, String>)e.Cell.Tag).Item1;
+                var цб = ((Tuple<ICloneable, String>)e.Cell.Tag).Item1;
                 var цбClone = (ЦеннаяБумага)цб.Clone();
                 цбClone.FilterObject = Activator.CreateInstance(typeof(ФильтрСброситьВсеСноски));
                 var window = new EditWindow(цбClone) { Owner = MainWindow.Instance };
