@@ -93,27 +93,27 @@ namespace БК.Страницы
       PART_Panel.ContextMenu = ContextMenuTools.CreateContextMenu (new ContextMenuTools.TMenuItem ("Вставить запись", PasteButton_Click));
     }
 
-    private void ОбновитьИнформацию (Int32 row, МодельДанных.Прочее.Приложение приложениеН, МодельДанных.Прочее.Приложение приложениеС)
+    private void ОбновитьИнформацию (Int32 row, МодельДанных.Прочее.Приложение @new, МодельДанных.Прочее.Приложение old)
     {
-      PART_View [row, 1].SetBinding (DataGridCell.ValueProperty, приложениеН, "Наименование", BindingMode.OneWay);
+      PART_View [row, 1].SetBinding (DataGridCell.ValueProperty, @new, "Наименование", BindingMode.OneWay);
       PART_View [row, 1].TextWrapping = TextWrapping.Wrap;
       PART_View [row, 1].EllipsisVisibility = Visibility.Visible;
-      PART_View [row, 1].Tag = Tuple.Create <ICloneable, String> (приложениеН, String.Empty);
+      PART_View [row, 1].Tag = Tuple.Create <ICloneable, String> (@new, String.Empty);
       PART_View [row, 1].IsReadOnly = true;
       PART_View [row, 1].VerticalTextAlignment = VerticalAlignment.Center;
 
-      PART_View [row, 2].SetBinding (DataGridCell.ValueProperty, приложениеН, "КоличествоЛистов", BindingMode.TwoWay);
+      PART_View [row, 2].SetBinding (DataGridCell.ValueProperty, @new, "КоличествоЛистов", BindingMode.TwoWay);
       PART_View [row, 2].HorizontalTextAlignment = TextAlignment.Right;
       PART_View [row, 2].VerticalTextAlignment = VerticalAlignment.Center;
 
-      PART_View [row, 3].SetBinding (DataGridCell.ValueProperty, приложениеН, "ИмяФайла", BindingMode.TwoWay);
+      PART_View [row, 3].SetBinding (DataGridCell.ValueProperty, @new, "ИмяФайла", BindingMode.TwoWay);
       PART_View [row, 3].HorizontalTextAlignment = TextAlignment.Right;
       PART_View [row, 3].VerticalTextAlignment = VerticalAlignment.Center;
 
-      Int32 index = Справка.Приложения.IndexOf (приложениеС);
-      Справка.Приложения [index] = приложениеН;
+      Int32 index = Справка.Приложения.IndexOf (old);
+      Справка.Приложения [index] = @new;
 
-      var dataContext = new Tuple <Object> (приложениеН);
+      var dataContext = new Tuple <Object> (@new);
       PART_View.RowDefinitions [row].Tag = dataContext;
       PART_View.RowDefinitions [row].Content = CreateRemoveButton (dataContext);
       PART_View.RowDefinitions [row].ContextMenu = CreateContextMenu (dataContext);
@@ -136,16 +136,16 @@ namespace БК.Страницы
         return;
 
       ICloneable вещь = ((Tuple <ICloneable, String>)e.Cell.Tag).Item1;
-      var приложениеС = (МодельДанных.Прочее.Приложение)вещь;
-      var приложениеН = (МодельДанных.Прочее.Приложение)вещь.Clone ();
-      var dialog = new EditWindow (приложениеН) {Owner = MainWindow.Instance};
+      var old = (МодельДанных.Прочее.Приложение)вещь;
+      var @new = (МодельДанных.Прочее.Приложение)вещь.Clone ();
+      var dialog = new EditWindow (@new) {Owner = MainWindow.Instance};
       if (dialog.ShowDialog () ?? false) {
-        if (!String.IsNullOrEmpty (приложениеН.ИмяФайла)) {
-          if (!МодельДанных.Прочее.Приложение.FileSourceEquals (приложениеН, приложениеС))
-            CopyFile (приложениеН.ИмяФайла);
-          приложениеН.UpdateFileName ();
+        if (!String.IsNullOrEmpty (@new.ИмяФайла)) {
+          if (!МодельДанных.Прочее.Приложение.FileSourceEquals (@new, old))
+            CopyFile (@new.ИмяФайла);
+          @new.UpdateFileName ();
         }
-        ОбновитьИнформацию (e.Cell.RowIndex, приложениеН, приложениеС);
+        ОбновитьИнформацию (e.Cell.RowIndex, @new, old);
       }
     }
 
@@ -289,9 +289,9 @@ namespace БК.Страницы
     private Int32 FindObjectRow <T> (T value)
     {
       for (var row = 0; row < PART_View.RowCount; row++) {
-        for (var cell = 0; cell < PART_View.ColumnCount; cell++) {
-          if (PART_View [row, cell].Tag != null) {
-            var tag = PART_View [row, cell].Tag as Tuple <T, String>;
+        for (var column = 0; column < PART_View.ColumnCount; column++) {
+          if (PART_View [row, column].Tag != null) {
+            var tag = PART_View [row, column].Tag as Tuple <T, String>;
             if (tag != null && ReferenceEquals (tag.Item1, value))
               return row;
           }
