@@ -86,18 +86,18 @@ namespace БК.Страницы
             НаименованиеКадровогоПодразделения.CommandBindings.Add(ClosePackageCommandBinding);
             PART_Registration.Owner = MainWindow.Instance;
 
-            МестоРаботы.Click += (param0, param1) =>
+            МестоРаботы.Click += (sender, e) =>
             {
                 if (Справка != null)
                     Справка.ЛичныеДанные.МестоРаботы.IsHasJob = true;
             };
-            РодЗанятий.Click += (param0, param1) =>
+            РодЗанятий.Click += (sender, e) =>
             {
                 if (Справка != null)
                     Справка.ЛичныеДанные.МестоРаботы.IsHasJob = false;
             };
 
-            Отчество.LostFocus += (param0, param1) =>
+            Отчество.LostFocus += (sender, e) =>
             {
                 if (Справка != null)
                 {
@@ -111,7 +111,7 @@ namespace БК.Страницы
                 }
             };
 
-            Фамилия.TextChanged += (param0, param1) =>
+            Фамилия.TextChanged += (sender, e) =>
             {
                 if (Справка != null)
                 {
@@ -121,14 +121,14 @@ namespace БК.Страницы
                     Фамилия.CaretIndex = i;
                 }
             };
-            ВРамкахДекларационнойКомпании.Checked += (param0, param1) =>
+            ВРамкахДекларационнойКомпании.Checked += (sender, e) =>
             {
                 if (Справка != null)
                 {
-                    var text = ДатаОтчета.GetBindingExpression(DateTimePicker.ValueProperty);
-                    if (text != null && text.ValidationError != null)
+                    var expression = ДатаОтчета.GetBindingExpression(DateTimePicker.ValueProperty);
+                    if (expression != null && expression.ValidationError != null)
                     {
-                        text.UpdateTarget();
+                        expression.UpdateTarget();
                     }
                 }
             };
@@ -148,11 +148,11 @@ namespace БК.Страницы
 
             if (ReferenceEquals(e.Property, FrameworkElement.DataContextProperty))
             {
-                var oldд = DataContext as Справка;
-                if (!ReferenceEquals(oldд, Справка) && Справка != null)
+                var справка = DataContext as Справка;
+                if (!ReferenceEquals(справка, Справка) && Справка != null)
                     Справка.PropertyChanged -= OnPropertyChanged;
-                if (!ReferenceEquals(oldд, Справка) && oldд != null)
-                    oldд.PropertyChanged += OnPropertyChanged;
+                if (!ReferenceEquals(справка, Справка) && справка != null)
+                    справка.PropertyChanged += OnPropertyChanged;
 
                 Справка = (DataContext as Справка);
                 if (Справка != null)
@@ -291,22 +291,22 @@ namespace БК.Страницы
             if (xmlClsf.Items == null)
                 return false;
 
-            var tmp1 = xmlClsf.Text;
+            var text = xmlClsf.Text;
 
-            if (string.IsNullOrEmpty(tmp1))
+            if (string.IsNullOrEmpty(text))
                 return false;
 
-            var tmp = xmlClsf.Items.Items.FirstOrDefault(a => a.Value.ToLower() == tmp1.ToLower());
+            var item = xmlClsf.Items.Items.FirstOrDefault(a => a.Value.ToLower() == text.ToLower());
 
-            if (tmp == null)
+            if (item == null)
                 return false;
 
-            var sexXA = tmp.RawXElement.Attribute("Sex");
+            var sexAttribute = item.RawXElement.Attribute("Sex");
 
-            if (sexXA == null)
+            if (sexAttribute == null)
                 return false;
 
-            var сlsfSex = sexXA.Value;
+            var classifierSex = sexAttribute.Value;
             if (cmbSex == null) return false;
             var selectedItem = cmbSex.SelectedValue as ComboBoxItem;
 
@@ -320,8 +320,7 @@ namespace БК.Страницы
 
             var selectedSex = (Пол)EnumConverter.Convert(cmbSexText, typeof(Пол), null);
 
-            var s = _sexMnemoValues[selectedSex].ToLower();
-            return s != сlsfSex.ToLower(); //true, если есть расхождение
+            return _sexMnemoValues[selectedSex].ToLower() != classifierSex.ToLower(); //true, если есть расхождение
 
         }
         private bool _hasNameSexConflict;
