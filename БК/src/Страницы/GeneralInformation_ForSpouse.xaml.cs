@@ -49,17 +49,17 @@ namespace БК.Страницы
 			Ввод_НазваниеОрганизации.CommandBindings.Add(ClosePackageCommandBinding);
 			PART_SpouseRegistration.Owner = MainWindow.Instance;
 
-			МестоРаботы.Click += (param0, param1) =>
+			МестоРаботы.Click += (sender, e) =>
 			{
 				if (Справка != null)
 					Справка.ЛичныеДанные.МестоРаботы.IsHasJob = true;
 			};
-			РодЗанятий.Click += (param0, param1) =>
+			РодЗанятий.Click += (sender, e) =>
 			{
 				if (Справка != null)
 					Справка.ЛичныеДанные.МестоРаботы.IsHasJob = false;
 			};
-			Фамилия.TextChanged += (param0, param1) => 
+			Фамилия.TextChanged += (sender, e) => 
 			{
 				if (Справка != null)
 				{
