@@ -182,8 +182,8 @@ namespace БК.Страницы
 		{
 			if (NavigationService != null)
 			{
-                var sect1004 = Справка.FindSectionByUri(new Uri(@"/БК;component/Страницы/Доходы.xaml", UriKind.Relative));
-				NavigationService.Navigate(sect1004.Uri, Справка);
+                var раздел = Справка.FindSectionByUri(new Uri(@"/БК;component/Страницы/Доходы.xaml", UriKind.Relative));
+				NavigationService.Navigate(раздел.Uri, Справка);
 			}
 		}
 
@@ -191,8 +191,8 @@ namespace БК.Страницы
 		{
 			if (NavigationService != null)
 			{
-                var sect1001 = Справка.СправкаЗаявителя.FindSectionByUri(new Uri(@"/БК;component/Страницы/ИнформацияОЗаявителе.xaml", UriKind.Relative));
-                NavigationService.Navigate(sect1001.Uri, Справка.СправкаЗаявителя);
+                var раздел = Справка.СправкаЗаявителя.FindSectionByUri(new Uri(@"/БК;component/Страницы/ИнформацияОЗаявителе.xaml", UriKind.Relative));
+                NavigationService.Navigate(раздел.Uri, Справка.СправкаЗаявителя);
 			}
 		}
 
