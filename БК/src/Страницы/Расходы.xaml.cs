@@ -355,14 +355,14 @@ namespace БК.Страницы
 
         void ОбновитьРасход(int row, БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> @new, БК.МодельДанных.Расходы.Приобретение<БК.МодельДанных.Имущество.Актив> old)
         {
-            var вид = string.Empty;
+            var описание = string.Empty;
 
             PART_View[row, 2].ClearBinding(DataGridCell.ValueProperty);
             PART_View[row, 2].SetBinding(DataGridCell.ValueProperty, @new, nameof(@new.Наименование), BindingMode.OneWay);
             PART_View[row, 2].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 2].IsReadOnly = true;
-            PART_View[row, 2].Tag = Tuple.Create(@new, вид);
-            if (!string.IsNullOrEmpty(вид))
+            PART_View[row, 2].Tag = Tuple.Create(@new, описание);
+            if (!string.IsNullOrEmpty(описание))
             {
                 PART_View[row, 2].LeftIcon = new ContentControl
                 {
@@ -371,7 +371,7 @@ namespace БК.Страницы
                     Margin = new Thickness(2, 2, 5, 2),
                     SnapsToDevicePixels = false,
                     Cursor = Cursors.Hand,
-                    ToolTip = CreateToolTip(вид, 300),
+                    ToolTip = CreateToolTip(описание, 300),
                 };
             }
             PART_View[row, 2].SetMultiBinding(
