@@ -355,7 +355,6 @@ namespace БК.Страницы {
             PART_View[row, 1].SetBinding(DataGridCell.ValueProperty, @new, "НаименованиеНедвижимогоИмуществаСПояснением", BindingMode.OneWay);
             PART_View[row, 1].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 1].IsReadOnly = true;
-            PART_View[row, 1].TextWrapping = TextWrapping.Wrap;
             PART_View[row, 1].EllipsisVisibility = Visibility.Visible;
             PART_View[row, 1].VerticalTextAlignment = VerticalAlignment.Center;
             PART_View[row, 1].Tag = Tuple.Create(@new, String.Empty);
