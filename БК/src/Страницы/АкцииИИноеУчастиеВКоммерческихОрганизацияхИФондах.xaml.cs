@@ -148,7 +148,6 @@ namespace БК.Страницы
                 BindingMode.OneWay);
             PART_View[row, 3].StringFormat = "### ### ###\u00A0##0.00";
             PART_View[row, 3].HorizontalTextAlignment = TextAlignment.Right;
-            PART_View[row, 5].VerticalTextAlignment = VerticalAlignment.Center;
             PART_View[row, 4].SetBinding(DataGridCell.ValueProperty, @new, "ДоляУчастияДляПечати",
                 BindingMode.OneWay);
             PART_View[row, 4].HorizontalTextAlignment = TextAlignment.Right;
